@@ -161,7 +161,7 @@ namespace Quant.UnifiedApi
 						int size = Marshal.SizeOf(typeof(IndexTickData));
 						for (int i = 0; i < count; ++i)
 						{
-							IndexTickData s = (IndexTickData)Marshal.PtrToStructure(new IntPtr(ptr.ToInt32() + (size * i)), typeof(IndexTickData));
+							IndexTickData s = (IndexTickData)Marshal.PtrToStructure(new IntPtr(ptr.ToInt64() + (size * i)), typeof(IndexTickData));
 							int digits = GetDigits(stocks, s.sSymbol, 2);
 							list.Add(ConvertToTickData(s, digits));
 						}
@@ -175,7 +175,7 @@ namespace Quant.UnifiedApi
 						int size = Marshal.SizeOf(typeof(FuturesTickData));
 						for (int i = 0; i < count; ++i)
 						{
-							FuturesTickData s = (FuturesTickData)Marshal.PtrToStructure(new IntPtr(ptr.ToInt32() + (size * i)), typeof(FuturesTickData));
+							FuturesTickData s = (FuturesTickData)Marshal.PtrToStructure(new IntPtr(ptr.ToInt64() + (size * i)), typeof(FuturesTickData));
 							int digits = GetDigits(stocks, s.sSymbol, 3);
 							list.Add(ConvertToTickData(s, digits));
 						}
@@ -189,7 +189,7 @@ namespace Quant.UnifiedApi
 						int size = Marshal.SizeOf(typeof(OptionsTickData));
 						for (int i = 0; i < count; ++i)
 						{
-							OptionsTickData s = (OptionsTickData)Marshal.PtrToStructure(new IntPtr(ptr.ToInt32() + (size * i)), typeof(OptionsTickData));
+							OptionsTickData s = (OptionsTickData)Marshal.PtrToStructure(new IntPtr(ptr.ToInt64() + (size * i)), typeof(OptionsTickData));
 							int digits = GetDigits(stocks, s.sSymbol, 3);
 							list.Add(ConvertToTickData(s, digits));
 						}
@@ -203,7 +203,7 @@ namespace Quant.UnifiedApi
 						int size = Marshal.SizeOf(typeof(SecurityTickData));
 						for (int i = 0; i < count; ++i)
 						{
-							SecurityTickData s = (SecurityTickData)Marshal.PtrToStructure(new IntPtr(ptr.ToInt32() + (size * i)), typeof(SecurityTickData));
+							SecurityTickData s = (SecurityTickData)Marshal.PtrToStructure(new IntPtr(ptr.ToInt64() + (size * i)), typeof(SecurityTickData));
 							int digits = GetDigits(stocks, s.sSymbol, 3);
 							list.Add(ConvertToTickData(s, digits));
 						}
@@ -254,7 +254,7 @@ namespace Quant.UnifiedApi
 						int size = Marshal.SizeOf(typeof(IndexTickData));
 						for (int i = 0; i < count; ++i)
 						{
-							IndexTickData s = (IndexTickData)Marshal.PtrToStructure(new IntPtr(ptr.ToInt32() + (size * i)), typeof(IndexTickData));
+							IndexTickData s = (IndexTickData)Marshal.PtrToStructure(new IntPtr(ptr.ToInt64() + (size * i)), typeof(IndexTickData));
 							int digits = GetDigits(stocks, s.sSymbol, 2);
 							list.Add(ConvertToTickData(s, digits));
 						}
@@ -268,7 +268,7 @@ namespace Quant.UnifiedApi
 						int size = Marshal.SizeOf(typeof(FuturesTickData));
 						for (int i = 0; i < count; ++i)
 						{
-							FuturesTickData s = (FuturesTickData)Marshal.PtrToStructure(new IntPtr(ptr.ToInt32() + (size * i)), typeof(FuturesTickData));
+							FuturesTickData s = (FuturesTickData)Marshal.PtrToStructure(new IntPtr(ptr.ToInt64() + (size * i)), typeof(FuturesTickData));
 							int digits = GetDigits(stocks, s.sSymbol, 3);
 							list.Add(ConvertToTickData(s, digits));
 						}
@@ -282,7 +282,7 @@ namespace Quant.UnifiedApi
 						int size = Marshal.SizeOf(typeof(OptionsTickData));
 						for (int i = 0; i < count; ++i)
 						{
-							OptionsTickData s = (OptionsTickData)Marshal.PtrToStructure(new IntPtr(ptr.ToInt32() + (size * i)), typeof(OptionsTickData));
+							OptionsTickData s = (OptionsTickData)Marshal.PtrToStructure(new IntPtr(ptr.ToInt64() + (size * i)), typeof(OptionsTickData));
 							int digits = GetDigits(stocks, s.sSymbol, 3);
 							list.Add(ConvertToTickData(s, digits));
 						}
@@ -296,7 +296,7 @@ namespace Quant.UnifiedApi
 						int size = Marshal.SizeOf(typeof(SecurityTickData));
 						for (int i = 0; i < count; ++i)
 						{
-							SecurityTickData s = (SecurityTickData)Marshal.PtrToStructure(new IntPtr(ptr.ToInt32() + (size * i)), typeof(SecurityTickData));
+							SecurityTickData s = (SecurityTickData)Marshal.PtrToStructure(new IntPtr(ptr.ToInt64() + (size * i)), typeof(SecurityTickData));
 							int digits = GetDigits(stocks, s.sSymbol, 3);
 							list.Add(ConvertToTickData(s, digits));
 						}
@@ -344,7 +344,7 @@ namespace Quant.UnifiedApi
 					int size = Marshal.SizeOf(typeof(SecurityKdata));
 					for (int i = 0; i < count; ++i)
 					{
-						SecurityKdata kdata = (SecurityKdata)Marshal.PtrToStructure(new IntPtr(ptr.ToInt32() + (size * i)), typeof(SecurityKdata));
+						SecurityKdata kdata = (SecurityKdata)Marshal.PtrToStructure(new IntPtr(ptr.ToInt64() + (size * i)), typeof(SecurityKdata));
 						int digits = GetDigits(stocks, kdata.sSymbol, 3);
 						list.Add(ConvertToKdata(kdata, digits));
 					}
@@ -389,7 +389,7 @@ namespace Quant.UnifiedApi
 					int size = Marshal.SizeOf(typeof(SecurityKdata));
 					for (int i = 0; i < count; ++i)
 					{
-						SecurityKdata kdata = (SecurityKdata)Marshal.PtrToStructure(new IntPtr(ptr.ToInt32() + (size * i)), typeof(SecurityKdata));
+						SecurityKdata kdata = (SecurityKdata)Marshal.PtrToStructure(new IntPtr(ptr.ToInt64() + (size * i)), typeof(SecurityKdata));
 						int digits = GetDigits(stocks, kdata.sSymbol, 3);
 						list.Add(ConvertToKdata(kdata, digits));
 					}
@@ -431,7 +431,7 @@ namespace Quant.UnifiedApi
 					int size = Marshal.SizeOf(typeof(SecurityKdata));
 					for (int i = 0; i < count; ++i)
 					{
-						SecurityKdata kdata = (SecurityKdata)Marshal.PtrToStructure(new IntPtr(ptr.ToInt32() + (size * i)), typeof(SecurityKdata));
+						SecurityKdata kdata = (SecurityKdata)Marshal.PtrToStructure(new IntPtr(ptr.ToInt64() + (size * i)), typeof(SecurityKdata));
 						int digits = GetDigits(stocks, kdata.sSymbol, 3);
 						list.Add(ConvertToKdata(kdata, digits));
 					}
