@@ -19,7 +19,7 @@ using Quant.Core.Utils;
 using Quant.Framework;
 using Quant.UnifiedApi;
 using Quant.UnifiedApi.GlobalApi;
-using Quant.UnifiedApi.SipMarketApi;
+using static Quant.UnifiedApi.SipMarketApi;
 
 namespace Quant.Services
 {
@@ -78,7 +78,7 @@ namespace Quant.Services
 						CThostFtdcMessageHead messageHead = (CThostFtdcMessageHead)Marshal.PtrToStructure(pData, typeof(CThostFtdcMessageHead));
 						// The body starts right after the message head, so its address is the
 						// head's address plus the marshalled size of the head structure.
-						IntPtr body = new IntPtr(pData.ToInt32() + Marshal.SizeOf(messageHead));
+						IntPtr body = new IntPtr(pData.ToInt64() + Marshal.SizeOf(messageHead));
 						ProcessFuturesMessage(messageHead, body);
 					}
 				}

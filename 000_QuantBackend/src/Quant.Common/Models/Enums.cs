@@ -19,7 +19,8 @@ namespace Quant.Common.Models
 		深市,
 		指数,
 		期货,
-		期权
+		期权,
+		港股
 	}
 
 	/// <summary>

@@ -7,7 +7,11 @@ namespace Quant.Common.Models
 	/// </summary>
 	public class StockKData
 	{
+		public string Market { get; set; }
+
 		public string StockCode { get; set; }
+
+		public string StockName { get; set; }
 
 		public DateTime Time { get; set; }
 
