@@ -28,6 +28,24 @@ namespace Quant.Services
 		}
 
 		/// <summary>
+		/// 设置中的期货交易前置
+		/// </summary>
+		public static List<ServerInfo> FuturesServers
+		{
+			get { return ProfileSetting.FuturesServers; }
+		}
+
+		/// <summary>
+		/// 选中的期货交易前置，没有可用的时为 null
+		/// </summary>
+		public static ServerInfo CurrentFuturesServer { get; set; }
+
+		/// <summary>
+		/// 期货交易前置是否已连接（且认证通过）
+		/// </summary>
+		public static bool IsFuturesServerConnected { get; set; }
+
+		/// <summary>
 		/// 在timeout毫秒内能否建立TCP连接
 		/// </summary>
 		public static bool IsServerAlive(string host, int port, int timeout)

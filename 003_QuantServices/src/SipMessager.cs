@@ -18,7 +18,7 @@ using Quant.Core;
 using Quant.Core.Utils;
 using Quant.Framework;
 using Quant.UnifiedApi;
-using Quant.UnifiedApi.GlobalApi;
+using static Quant.UnifiedApi.GlobalApi;
 using static Quant.UnifiedApi.SipMarketApi;
 
 namespace Quant.Services
@@ -543,6 +543,24 @@ namespace Quant.Services
 
 		public static void ProcessFuturesMessage(CThostFtdcMessageHead messageHead, IntPtr pData)
 		{
+			// The head's record type names the struct that follows it; an error ends the call.
+			Type type;
+			switch (messageHead.MessageType)
+			{
+				case CThostFtdcMessageHead.RspInfo:
+					Quant.Futures.FuturesApi.RaiseError(messageHead.TargetID, (CThostFtdcRspInfoField)Marshal.PtrToStructure(pData, typeof(CThostFtdcRspInfoField)));
+					return;
+				case CThostFtdcMessageHead.RspUserLogin: type = typeof(CThostFtdcRspUserLoginField); break;
+				case CThostFtdcMessageHead.UserLogout: type = typeof(CThostFtdcUserLogoutField); break;
+				case CThostFtdcMessageHead.TradingAccount: type = typeof(CThostFtdcTradingAccountField); break;
+				case CThostFtdcMessageHead.InvestorPosition: type = typeof(CThostFtdcInvestorPositionField); break;
+				case CThostFtdcMessageHead.Order: type = typeof(CThostFtdcOrderField); break;
+				case CThostFtdcMessageHead.ArbitrageOrder: type = typeof(CThostFtdcArbitrageOrderField); break;
+				default:
+					LogHelper.Error("未知的期货应答类型：" + messageHead.MessageType);
+					return;
+			}
+			Quant.Futures.FuturesApi.AddCache(messageHead.TargetID, Marshal.PtrToStructure(pData, type), messageHead.IsLast != 0);
 		}
 
 		public static void PublishDebugMessage(string message)

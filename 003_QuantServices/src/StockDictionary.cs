@@ -78,6 +78,14 @@ namespace Quant.Services
 			return _stocks.FirstOrDefault(p => p.StockCode == code && (string.IsNullOrEmpty(marketID) || p.MarketID == marketID));
 		}
 
+		/// <summary>
+		/// 输入提示：代码以text开头的在前，其次名称含text的，最多count个
+		/// </summary>
+		public static List<StockInfoItem> Search(string text, int count)
+		{
+			return _stocks.Where(p => p.StockCode.StartsWith(text)).Concat(_stocks.Where(p => !p.StockCode.StartsWith(text) && p.StockName.Contains(text))).Take(count).ToList();
+		}
+
 		public static StockInfoItem GetStockByName(string name)
 		{
 			return _stocks.FirstOrDefault(p => p.StockName == name);

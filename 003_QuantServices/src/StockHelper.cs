@@ -1,4 +1,5 @@
 using System;
+using Quant.Common.Models;
 
 namespace Quant.Services
 {
@@ -74,6 +75,52 @@ namespace Quant.Services
 		public static decimal GetPrice(decimal price, int digits)
 		{
 			return Math.Round(price, digits, MidpointRounding.AwayFromZero);
+		}
+	
+		/// <summary>
+		/// 按价格档位取价：0 最新价，1-10 买一至买十，11-20 卖一至卖十
+		/// </summary>
+		public static decimal GetStockPrice(MarketRealData marketData, int level)
+		{
+			if (marketData == null)
+			{
+				return decimal.Zero;
+			}
+			if (level == 0)
+			{
+				return marketData.NDealPrice;
+			}
+			var list = level <= 10 ? marketData.BuyList : marketData.SellList;
+			var index = (level - 1) % 10;
+			return index < list.Count ? list[index].Price : decimal.Zero;
+		}
+
+		/// <summary>
+		/// 价差条件：condition 为 >、>=、<、<=、=
+		/// </summary>
+		public static bool PriceDiff(decimal price, decimal conditionPrice, string condition)
+		{
+			switch (condition)
+			{
+				case ">":
+					return price > conditionPrice;
+				case ">=":
+					return price >= conditionPrice;
+				case "<":
+					return price < conditionPrice;
+				case "<=":
+					return price <= conditionPrice;
+				default:
+					return price == conditionPrice;
+			}
+		}
+
+		/// <summary>
+		/// 金额保留2位小数（四舍五入）
+		/// </summary>
+		public static decimal GetAmount(decimal amount)
+		{
+			return Math.Round(amount, 2, MidpointRounding.AwayFromZero);
 		}
 	}
 }

@@ -290,6 +290,20 @@ namespace Quant.Services
 		}
 
 		/// <summary>
+		/// 资金查询（功能号100002，fundid 为空时查当前账号）；查不到时为 null
+		/// </summary>
+		public static StockFund GetStockFund(string fundID = "")
+		{
+			DataResult result = StockApi.DoTrade("100002", "fundid:" + (string.IsNullOrEmpty(fundID) ? AccountManager.Account.FundID : fundID));
+			if (!result.IsSuccess)
+			{
+				return null;
+			}
+			var rows = StockApi.GetDataTableFromResult(result.Result).Rows;
+			return rows.Count == 0 ? null : new StockFund { StockValue = DataConvert.ToDecimal(rows[0]["stockvalue"]) };
+		}
+
+		/// <summary>
 		/// 公告（MessageType 4）：strTitle strContent strTime；读不了时为 null
 		/// </summary>
 		public static Notice GetLatestNotice(string message)

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 
 namespace Quant.Stubs
@@ -29,14 +30,17 @@ namespace Quant.Stubs
 		{
 			_data = data;
 			Functions["100001"] = Login;
+			Functions["100002"] = QueryFund;
 		}
 
 		public void Serve(TcpClient client)
 		{
-			Wire.Serve(client.GetStream(), Handle);
+			// The account logged in (100001) on this connection, passed on with its later calls.
+			StrongBox<Account> session = new StrongBox<Account>();
+			Wire.Serve(client.GetStream(), (op, r) => Handle(op, r, session));
 		}
 
-		private WireWriter Handle(string op, WireReader r)
+		private WireWriter Handle(string op, WireReader r, StrongBox<Account> session)
 		{
 			switch (op)
 			{
@@ -49,7 +53,12 @@ namespace Quant.Stubs
 					string funcId = r.Str();
 					Dictionary<string, string> p = Parameters(r.Str());
 					string orgId = r.Str(), account = r.Str();
-					// The caller's login org and account are passed on under their own keys, when given.
+					if (account.Length == 0 && session.Value != null)
+					{
+						orgId = session.Value.OrgId;
+						account = session.Value.FundId;
+					}
+					// The caller's login org and account (else the connection's) are passed on under their own keys.
 					if (orgId.Length > 0)
 					{
 						p.TryAdd("loginorgid", orgId);
@@ -57,6 +66,10 @@ namespace Quant.Stubs
 					if (account.Length > 0)
 					{
 						p.TryAdd("loginaccount", account);
+					}
+					if (funcId == "100001")
+					{
+						session.Value = FindLogin(p) ?? session.Value;
 					}
 					return Execute(funcId, p);
 				}
@@ -112,8 +125,7 @@ namespace Quant.Stubs
 		// 100001 客户登录: fundid and password (plain or as EncodePassword's hex).
 		private List<Dictionary<string, object>> Login(Dictionary<string, string> p)
 		{
-			string password = Get(p, "password");
-			Account a = _data.Accounts.FirstOrDefault(x => x.FundId == Get(p, "fundid") && (x.Password == password || MarketData.Hex(x.Password) == password));
+			Account a = FindLogin(p);
 			if (a == null)
 			{
 				throw new TradeError(1002, "资金账号或密码错误");
@@ -121,6 +133,26 @@ namespace Quant.Stubs
 			return new List<Dictionary<string, object>>
 			{
 				new Dictionary<string, object> { { "fundid", a.FundId }, { "orgid", a.OrgId }, { "custid", a.CustId }, { "name", a.Name }, { "type", a.Type } }
+			};
+		}
+
+		private Account FindLogin(Dictionary<string, string> p)
+		{
+			string password = Get(p, "password");
+			return _data.Accounts.FirstOrDefault(x => x.FundId == Get(p, "fundid") && (x.Password == password || MarketData.Hex(x.Password) == password));
+		}
+
+		// 100002 资金查询: fundid.
+		private List<Dictionary<string, object>> QueryFund(Dictionary<string, string> p)
+		{
+			Account a = _data.Accounts.FirstOrDefault(x => x.FundId == Get(p, "fundid"));
+			if (a == null)
+			{
+				throw new TradeError(1003, "资金账号不存在");
+			}
+			return new List<Dictionary<string, object>>
+			{
+				new Dictionary<string, object> { { "fundid", a.FundId }, { "fundavl", a.FundAvl }, { "stockvalue", a.StockValue } }
 			};
 		}
 	}

@@ -59,7 +59,8 @@ namespace Quant.Stubs
 
 	public class Account
 	{
-		public string FundId, Password, OrgId, CustId, Name, Type;
+		public string FundId, Password, OrgId, CustId, Name, Type, FuturesInvestor;
+		public decimal FundAvl, StockValue;
 	}
 
 	public class MarketData
@@ -115,7 +116,7 @@ namespace Quant.Stubs
 			}
 			foreach (var r in ReadCsv(dir, "accounts.csv"))
 			{
-				Accounts.Add(new Account { FundId = r("fundid"), Password = r("password"), OrgId = r("orgid"), CustId = r("custid"), Name = r("name"), Type = r("type") });
+				Accounts.Add(new Account { FundId = r("fundid"), Password = r("password"), OrgId = r("orgid"), CustId = r("custid"), Name = r("name"), Type = r("type"), FundAvl = Dec(r("fundavl")), StockValue = Dec(r("stockvalue")), FuturesInvestor = r("futuresinvestor") });
 			}
 		}
 
@@ -379,7 +380,7 @@ namespace Quant.Stubs
 		}
 
 		// Each row as a lookup by column name; a missing column reads as empty.
-		private static List<Func<string, string>> ReadCsv(string dir, string name)
+		internal static List<Func<string, string>> ReadCsv(string dir, string name)
 		{
 			string path = Path.Combine(dir, name);
 			string[] lines = File.Exists(path) ? File.ReadAllLines(path, Encoding.UTF8) : new string[0];
@@ -391,7 +392,7 @@ namespace Quant.Stubs
 			})).ToList();
 		}
 
-		private static decimal Dec(string s)
+		internal static decimal Dec(string s)
 		{
 			return string.IsNullOrEmpty(s) ? 0 : decimal.Parse(s, NumberStyles.Float, CultureInfo.InvariantCulture);
 		}

@@ -19,24 +19,31 @@ namespace Quant.Stubs
 		public readonly FeedService Feed;
 		public readonly HistoryService History;
 		public readonly GatewayService Gateway;
+		public readonly FuturesState Futures;
+		private readonly FuturesFront _futuresFront;
 
 		public int FeedPort { get; private set; }
 		public int HistoryPort { get; private set; }
 		public int GatewayPort { get; private set; }
+		public int FuturesPort { get; private set; }
 
 		public StubServer(string dataDir)
 		{
 			Data = new MarketData(dataDir);
 			Feed = new FeedService(Data);
 			History = new HistoryService(Data);
+			Futures = new FuturesState(dataDir, Data);
 			Gateway = new GatewayService(Data);
+			_futuresFront = new FuturesFront(Futures);
+			new GatewayFutures(this);
 		}
 
-		public void Start(int feedPort = 0, int historyPort = 0, int gatewayPort = 0)
+		public void Start(int feedPort = 0, int historyPort = 0, int gatewayPort = 0, int futuresPort = 0)
 		{
 			FeedPort = Listen(feedPort, Feed.Serve);
 			HistoryPort = Listen(historyPort, History.Serve);
 			GatewayPort = Listen(gatewayPort, Gateway.Serve);
+			FuturesPort = Listen(futuresPort, _futuresFront.Serve);
 		}
 
 		public void PushToAll(int marketId, string code, string name, int serviceId, byte[] data)

@@ -4,7 +4,12 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 
+// stubs/CTP links this file too, under its own namespace, so that the two assemblies don't both hold Quant.Stubs.Wire.
+#if CTP_STANDIN
+namespace CTP.Transport
+#else
 namespace Quant.Stubs
+#endif
 {
 	public class WireReader
 	{

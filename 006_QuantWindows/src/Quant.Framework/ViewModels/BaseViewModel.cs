@@ -1,0 +1,17 @@
+using System.ComponentModel;
+
+namespace Quant.Framework.ViewModels
+{
+	/// <summary>
+	/// 视图模型基类
+	/// </summary>
+	public class BaseViewModel : INotifyPropertyChanged
+	{
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		protected void RaisePropertyChanged(string propertyName)
+		{
+			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+		}
+	}
+}
