@@ -26,7 +26,7 @@ namespace Quant.Services
 		internal bool IsBusy { get; set; }
 	}
 
-	public static class AccountManager
+	public static partial class AccountManager
 	{
 		private const int PoolSize = 3;
 

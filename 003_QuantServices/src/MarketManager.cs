@@ -11,7 +11,7 @@ namespace Quant.Services
 	/// <summary>
 	/// 行情转换与快照。行情接口的价格为整数×10000，按证券的小数位数四舍五入；unit换算成交量（如股转手为100）
 	/// </summary>
-	public static class MarketManager
+	public static partial class MarketManager
 	{
 		/// <summary>
 		/// 行情接口的市场ID

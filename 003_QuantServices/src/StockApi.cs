@@ -15,7 +15,7 @@ namespace Quant.Services
 	/// <summary>
 	/// 交易网关的功能调用：参数为 key:value,key:value，应答为JSON记录数组，出错时为 ErrCode=n,ErrMsg=...
 	/// </summary>
-	public static class StockApi
+	public static partial class StockApi
 	{
 		private const int ResultCapacity = 256 * 1024;
 

@@ -3,7 +3,7 @@ using Quant.Common.Models;
 
 namespace Quant.Services
 {
-	public static class StockHelper
+	public static partial class StockHelper
 	{
 		public static DateTime Now
 		{

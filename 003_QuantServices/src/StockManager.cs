@@ -22,7 +22,7 @@ namespace Quant.Services
 	//   strBsflag（B、S）strCreditType（0、1、2）dOrderPrice nOrderQty strOrderTime nErrorCode strErrMsg；成交另有 strMatchno
 	//   nMatchType（0 成交、1 撤单、2 部撤）dMatchPrice nMatchQty dMatchAmt strMatchTime；撤单 strOrdersno nErrorCode strErrMsg strTime；
 	//   期权 strOrderid strOptCode strOptName strStkbiz nWithdraw；其余消息的键见下面各方法。时间为 yyyy-MM-dd HH:mm:ss。
-	public static class StockManager
+	public static partial class StockManager
 	{
 		/// <summary>
 		/// 一次回报中超过这个笔数时只发一条汇总提醒

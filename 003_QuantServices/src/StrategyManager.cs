@@ -4,7 +4,7 @@ using Quant.Common.Models;
 
 namespace Quant.Services
 {
-	public static class StrategyManager
+	public static partial class StrategyManager
 	{
 		/// <summary>
 		/// 每个委托已计入的成交（类型_成交编号），同一笔成交从两条路径到达时只计一次

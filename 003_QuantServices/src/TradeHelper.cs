@@ -6,7 +6,7 @@ using Quant.Core;
 
 namespace Quant.Services
 {
-	public static class TradeHelper
+	public static partial class TradeHelper
 	{
 		private static readonly object _lock = new object();
 
