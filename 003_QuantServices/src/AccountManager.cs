@@ -51,7 +51,7 @@ namespace Quant.Services
 			{
 				var row = StockApi.GetDataTableFromResult(result.Result).Rows[0];
 				_password = encoded.ToString();
-				Account = new AccountInfo { FundID = fundID, OrgID = row["orgid"].ToString() };
+				Account = new AccountInfo { FundID = fundID, OrgID = row["orgid"].ToString(), CreditFlag = row["type"].ToString() == "credit" ? "1" : "0" };
 			}
 			return result;
 		}

@@ -11,7 +11,7 @@ namespace Quant.Services
 		}
 
 		/// <summary>
-		/// 交易类型文字：bsFlag 为 B、S，creditType 为 0 普通、1 融资融券、2 还款还券；bsFlag 不是 B、S 时为 defaultText
+		/// 交易类型文字：bsFlag 为 B、S，creditType 为 0 普通、1 融资（融资买入、卖券还款）、2 融券（融券卖出、买券还券）；bsFlag 不是 B、S 时为 defaultText
 		/// </summary>
 		public static string GetTradeType(string bsFlag, string defaultText, string creditType)
 		{
@@ -23,9 +23,9 @@ namespace Quant.Services
 			switch (creditType)
 			{
 				case "1":
-					return isBuy ? "融资买入" : "融券卖出";
+					return isBuy ? "融资买入" : "卖券还款";
 				case "2":
-					return isBuy ? "买券还券" : "卖券还款";
+					return isBuy ? "买券还券" : "融券卖出";
 				default:
 					return isBuy ? "买入" : "卖出";
 			}

@@ -235,7 +235,7 @@ namespace Quant.Services
 		}
 
 		/// <summary>
-		/// 固收理财流水：strExecuteUnit（A、B1、B2、C）strMarket strStkCode dMatchAmt strContent strTime
+		/// 固收理财流水：strExecuteUnit（A、B1、B2、C）strMarket strStkCode strBsflag strCreditType dMatchAmt strContent strTime
 		/// </summary>
 		public static FixedFinanceRecord GetFixedFinanceRecord(string message)
 		{
@@ -287,20 +287,6 @@ namespace Quant.Services
 				ModuleName = r.GetString("strModuleName"),
 				StrategyName = r.GetString("strStrategyName")
 			};
-		}
-
-		/// <summary>
-		/// 资金查询（功能号100002，fundid 为空时查当前账号）；查不到时为 null
-		/// </summary>
-		public static StockFund GetStockFund(string fundID = "")
-		{
-			DataResult result = StockApi.DoTrade("100002", "fundid:" + (string.IsNullOrEmpty(fundID) ? AccountManager.Account.FundID : fundID));
-			if (!result.IsSuccess)
-			{
-				return null;
-			}
-			var rows = StockApi.GetDataTableFromResult(result.Result).Rows;
-			return rows.Count == 0 ? null : new StockFund { StockValue = DataConvert.ToDecimal(rows[0]["stockvalue"]) };
 		}
 
 		/// <summary>
@@ -431,6 +417,9 @@ namespace Quant.Services
 				ExecuteUnit = r.GetString("strExecuteUnit"),
 				Market = Leg(r, "strMarket", leg),
 				StockCode = Leg(r, "strStkCode", leg),
+				BsFlag = r.GetString("strBsflag"),
+				CreditType = r.GetString("strCreditType") ?? "0",
+				MatchTypeText = StockHelper.GetTradeType(r.GetString("strBsflag"), "", r.GetString("strCreditType") ?? "0"),
 				MatchAmount = r.GetString("dMatchAmt" + leg) != null ? r.GetDecimal("dMatchAmt" + leg) : r.GetDecimal("dMatchAmt"),
 				Content = r.GetString("strContent"),
 				CreatedOn = Date(r, "strTime")

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Quant.Common.Models;
+using Quant.Common.Events;
 using Quant.Core;
+using Quant.Framework;
 
 namespace Quant.Services
 {
@@ -99,6 +101,15 @@ namespace Quant.Services
 						{
 							_marginOrders.Remove(order.FundID + "_" + order.InOrdersno);
 						}
+					}
+				}
+				// 成交改变了资金，刷新各资金账号的资金
+				foreach (string fundID in deals.Select(p => p.FundID).Distinct())
+				{
+					StockFund fund = StockManager.GetStockFund(fundID);
+					if (fund != null)
+					{
+						ServiceProvider.GetEvent<AccountFundRefreshEvent>().Publish(fund);
 					}
 				}
 			}

@@ -9,6 +9,7 @@ using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
 using static Quant.UnifiedApi.GlobalApi;
+using static Quant.Stubs.GatewayService;
 
 namespace Quant.Stubs
 {
@@ -293,20 +294,5 @@ namespace Quant.Stubs
 			return bytes;
 		}
 
-		private static int Int(Dictionary<string, string> p, string key)
-		{
-			return (int)Dec(p, key);
-		}
-
-		private static decimal Dec(Dictionary<string, string> p, string key)
-		{
-			decimal value = 0;
-			string text = GatewayService.Get(p, key);
-			if (text.Length > 0 && !decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
-			{
-				throw new TradeError(5009, "参数" + key + "错误");
-			}
-			return value;
-		}
 	}
 }

@@ -1,6 +1,7 @@
 // Stand-in for the broker's trade gateway that TradeApi.dll talks to: logins and a registry of function ids.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
@@ -30,7 +31,6 @@ namespace Quant.Stubs
 		{
 			_data = data;
 			Functions["100001"] = Login;
-			Functions["100002"] = QueryFund;
 		}
 
 		public void Serve(TcpClient client)
@@ -122,6 +122,47 @@ namespace Quant.Stubs
 			return p.TryGetValue(key, out value) ? value : "";
 		}
 
+		public static Dictionary<string, object> Row(params object[] pairs)
+		{
+			Dictionary<string, object> row = new Dictionary<string, object>();
+			for (int i = 0; i + 1 < pairs.Length; i += 2)
+			{
+				row[(string)pairs[i]] = pairs[i + 1];
+			}
+			return row;
+		}
+
+		public static List<Dictionary<string, object>> Rows(Dictionary<string, object> row)
+		{
+			return new List<Dictionary<string, object>> { row };
+		}
+
+		public static string Fund(Dictionary<string, string> p)
+		{
+			string fund = Get(p, "fundid").Length > 0 ? Get(p, "fundid") : Get(p, "loginaccount");
+			if (fund.Length == 0)
+			{
+				throw new TradeError(2054, "资金账号未登录");
+			}
+			return fund;
+		}
+
+		public static int Int(Dictionary<string, string> p, string key)
+		{
+			return (int)Dec(p, key);
+		}
+
+		public static decimal Dec(Dictionary<string, string> p, string key)
+		{
+			decimal value = 0;
+			string text = Get(p, key);
+			if (text.Length > 0 && !decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+			{
+				throw new TradeError(3009, "参数" + key + "错误");
+			}
+			return value;
+		}
+
 		// 100001 客户登录: fundid and password (plain or as EncodePassword's hex).
 		private List<Dictionary<string, object>> Login(Dictionary<string, string> p)
 		{
@@ -140,20 +181,6 @@ namespace Quant.Stubs
 		{
 			string password = Get(p, "password");
 			return _data.Accounts.FirstOrDefault(x => x.FundId == Get(p, "fundid") && (x.Password == password || MarketData.Hex(x.Password) == password));
-		}
-
-		// 100002 资金查询: fundid.
-		private List<Dictionary<string, object>> QueryFund(Dictionary<string, string> p)
-		{
-			Account a = _data.Accounts.FirstOrDefault(x => x.FundId == Get(p, "fundid"));
-			if (a == null)
-			{
-				throw new TradeError(1003, "资金账号不存在");
-			}
-			return new List<Dictionary<string, object>>
-			{
-				new Dictionary<string, object> { { "fundid", a.FundId }, { "fundavl", a.FundAvl }, { "stockvalue", a.StockValue } }
-			};
 		}
 	}
 }

@@ -20,6 +20,7 @@ namespace Quant.Stubs
 		public readonly HistoryService History;
 		public readonly GatewayService Gateway;
 		public readonly FuturesState Futures;
+		public readonly StockState Stock;
 		private readonly FuturesFront _futuresFront;
 
 		public int FeedPort { get; private set; }
@@ -36,6 +37,9 @@ namespace Quant.Stubs
 			Gateway = new GatewayService(Data);
 			_futuresFront = new FuturesFront(Futures);
 			new GatewayFutures(this);
+			Stock = new StockState(this, dataDir);
+			new GatewayStock(this);
+			new GatewayFinance(this);
 		}
 
 		public void Start(int feedPort = 0, int historyPort = 0, int gatewayPort = 0, int futuresPort = 0)

@@ -71,7 +71,7 @@ namespace Quant.Tests
 		[Fact]
 		public void GetStockFundAnswersTheAccountsFigures()
 		{
-			Assert.Equal(_fixture.Server.Data.Accounts.Single(a => a.FundId == "10001234").StockValue, StockManager.GetStockFund().StockValue);
+			Assert.Equal(_fixture.Server.Stock.StockValue("10001234"), StockManager.GetStockFund().StockValue);
 		}
 	}
 }

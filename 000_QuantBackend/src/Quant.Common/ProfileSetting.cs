@@ -22,6 +22,18 @@ namespace Quant.Common
 		public static string MarketPassword { get; set; }
 
 		/// <summary>
+		/// 启动时登录的资金账号
+		/// </summary>
+		public static string FundID { get; set; }
+
+		public static string FundPassword { get; set; }
+
+		/// <summary>
+		/// 融易点标签页的策略号
+		/// </summary>
+		public static int FinanceTradeStrategyNo { get; set; }
+
+		/// <summary>
 		/// 交易网关列表，依次尝试
 		/// </summary>
 		public static List<ServerInfo> TradeServers { get; set; } = new List<ServerInfo>();

@@ -57,6 +57,30 @@ namespace Quant.Common.Models
 		/// 卖档，卖一在前
 		/// </summary>
 		public List<TickPriceInfo> SellList { get; set; } = new List<TickPriceInfo>();
+
+		/// <summary>
+		/// 买一价，没有买盘时为0
+		/// </summary>
+		public decimal N1BuyPrice
+		{
+			get { return BuyList.Count > 0 ? BuyList[0].Price : decimal.Zero; }
+		}
+
+		/// <summary>
+		/// 卖一价，没有卖盘时为0
+		/// </summary>
+		public decimal N1SellPrice
+		{
+			get { return SellList.Count > 0 ? SellList[0].Price : decimal.Zero; }
+		}
+
+		/// <summary>
+		/// 停牌：没有成交量，买卖盘都空
+		/// </summary>
+		public bool IsStop
+		{
+			get { return IVolume == decimal.Zero && N1BuyPrice == decimal.Zero && N1SellPrice == decimal.Zero; }
+		}
 	}
 
 	/// <summary>

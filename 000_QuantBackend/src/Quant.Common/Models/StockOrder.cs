@@ -1,12 +1,15 @@
 using System;
+using System.Collections.Generic;
 
 namespace Quant.Common.Models
 {
 	/// <summary>
 	/// 股票委托
 	/// </summary>
-	public class StockOrder : BaseEntity
+	public class StockOrder : NotifyEntity
 	{
+		private bool _isSelected;
+
 		public string FundID { get; set; }
 
 		public string CustID { get; set; }
@@ -45,7 +48,7 @@ namespace Quant.Common.Models
 		public string BsFlag { get; set; }
 
 		/// <summary>
-		/// 信用类型：0 普通（担保品）、1 融资/融券、2 买券还券/卖券还款
+		/// 信用类型：0 普通（担保品）；1 融资：B 融资买入、S 卖券还款；2 融券：S 融券卖出、B 买券还券
 		/// </summary>
 		public string CreditType { get; set; }
 
@@ -56,6 +59,14 @@ namespace Quant.Common.Models
 		public decimal MatchQuantity { get; set; }
 
 		public decimal MatchAmount { get; set; }
+
+		/// <summary>
+		/// 委托金额
+		/// </summary>
+		public decimal OrderAmount
+		{
+			get { return OrderPrice * OrderQuantity; }
+		}
 
 		/// <summary>
 		/// 已撤单
@@ -79,5 +90,32 @@ namespace Quant.Common.Models
 		/// 已在下单时提示过，批量回报时不再提示
 		/// </summary>
 		public bool IsPublished { get; set; }
+
+		/// <summary>
+		/// 可撤：已受理、未撤、非废单且未全部成交
+		/// </summary>
+		public bool CancelEnabled
+		{
+			get { return !HasError && !IsTrash && !IsCancel && !string.IsNullOrEmpty(Ordersno) && Ordersno != "0" && MatchQuantity < OrderQuantity; }
+		}
+
+		/// <summary>
+		/// 列表中勾选
+		/// </summary>
+		public bool IsSelected
+		{
+			get { return _isSelected; }
+			set { Set(ref _isSelected, value); }
+		}
+
+		/// <summary>
+		/// 所属的固收理财流程ID（补单时填写）
+		/// </summary>
+		public int ID { get; set; }
+
+		/// <summary>
+		/// 所属流程的交易号
+		/// </summary>
+		public List<int> TradeNoList { get; set; }
 	}
 }

@@ -30,7 +30,11 @@ namespace Quant.Common.Models
 		/// <summary>撤单（数量为撤销的数量）</summary>
 		Cancelt = 1,
 		/// <summary>部成部撤</summary>
-		Partcanceled = 2
+		Partcanceled = 2,
+		/// <summary>改单（原委托的剩余数量撤销）</summary>
+		Amending = 3,
+		/// <summary>成交，同 CJ</summary>
+		Success = CJ
 	}
 
 	public enum RiskStatus

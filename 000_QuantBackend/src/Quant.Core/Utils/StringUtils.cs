@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Quant.Core.Utils
 {
@@ -34,6 +35,15 @@ namespace Quant.Core.Utils
 				index = text.IndexOf(key, index + key.Length, comparison);
 			}
 			return string.Empty;
+		}
+
+		/// <summary>
+		/// 是不是一个数（可带符号、小数点），如"5"、"-1.5"；空串不是
+		/// </summary>
+		public static bool IsNumeric(string text)
+		{
+			decimal value;
+			return !string.IsNullOrWhiteSpace(text) && decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 		}
 	}
 }

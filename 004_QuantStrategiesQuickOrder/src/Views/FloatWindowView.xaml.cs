@@ -1,0 +1,89 @@
+using System.ComponentModel;
+using System.Windows;
+using GalaSoft.MvvmLight.Command;
+using Quant.Common;
+using Quant.Strategies.QuickOrder.ViewModels;
+
+namespace Quant.Strategies.QuickOrder.Views
+{
+    /// <summary>
+    /// 快捷下单浮动窗口：按金额、数量买卖当前证券，下单热键按的是这里的按钮。关闭只是隐藏，由标签页再显示
+    /// </summary>
+    public partial class FloatWindowView : Window
+    {
+        private readonly FloatWindowViewModel _viewModel;
+
+        public FloatWindowView(string stockText)
+        {
+            InitializeComponent();
+            _viewModel = new FloatWindowViewModel(this, stockText);
+            DataContext = _viewModel;
+
+            // Hooked once the bindings hold their first values, so only the user's changes are
+            // passed on to the tab.
+            Loaded += (s, e) =>
+            {
+                sellAmt.ValueChanged += (obj, args) => { _viewModel.StockSellAmount = (decimal)args.NewValue; _viewModel.StockSellAmountChangedCommand.Execute(null); };
+                buyAmt.ValueChanged += (obj, args) => { _viewModel.StockBuyAmount = (decimal)args.NewValue; _viewModel.StockBuyAmountChangedCommand.Execute(null); };
+                sellQty.ValueChanged += (obj, args) => { _viewModel.StockSellQuantity = (decimal)args.NewValue; _viewModel.StockSellQuantityChangedCommand.Execute(null); };
+                buyQty.ValueChanged += (obj, args) => { _viewModel.StockBuyQuantity = (decimal)args.NewValue; _viewModel.StockBuyQuantityChangedCommand.Execute(null); };
+            };
+            MouseLeftButtonDown += (s, e) => DragMove();
+            HotKeyHelper.HotKeyPressed += OnHotKey;
+            RegisterHotKeys();
+        }
+
+        /// <summary>
+        /// 设置中保存的热键在浮动窗口建好时生效（以后由设置面板改）；被占用的不生效
+        /// </summary>
+        private static void RegisterHotKeys()
+        {
+            if (CustomSetting.IsHotKeysEnabled)
+            {
+                HotKeyHelper.RegisterHotKey(11, CustomSetting.BuyHotKey);
+                HotKeyHelper.RegisterHotKey(12, CustomSetting.SellHotKey);
+                HotKeyHelper.RegisterHotKey(13, CustomSetting.FundBuyHotKey);
+                HotKeyHelper.RegisterHotKey(14, CustomSetting.FundSellHotKey);
+                HotKeyHelper.RegisterHotKey(15, CustomSetting.MarginBuyHotKey);
+                HotKeyHelper.RegisterHotKey(16, CustomSetting.MarginSellHotKey);
+                HotKeyHelper.RegisterHotKey(21, CustomSetting.HighLimitBuyKey);
+            }
+        }
+
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            base.OnClosing(e);
+            e.Cancel = true;
+            Hide();
+        }
+
+        /// <summary>
+        /// 热键按对应的按钮：浮动窗口显示金额一行时按金额，否则按数量
+        /// </summary>
+        private void OnHotKey(int id)
+        {
+            if (!IsVisible)
+            {
+                return;
+            }
+            var byAmount = _viewModel.IsOrderByAmtVisible || !_viewModel.IsOrderByQtyVisible;
+            RelayCommand command = null;
+            switch (id)
+            {
+                case 11:
+                    command = byAmount ? _viewModel.BuyAmountStockCommand : _viewModel.BuyQuantityStockCommand;
+                    break;
+                case 12:
+                    command = byAmount ? _viewModel.SellAmountStockCommand : _viewModel.SellQuantityStockCommand;
+                    break;
+                case 13:
+                    command = byAmount ? _viewModel.FundBuyAmountStockCommand : _viewModel.FundBuyQuantityStockCommand;
+                    break;
+                case 16:
+                    command = byAmount ? _viewModel.FundSellAmountStockCommand : _viewModel.FundSellQuantityStockCommand;
+                    break;
+            }
+            command?.Execute(null);
+        }
+    }
+}

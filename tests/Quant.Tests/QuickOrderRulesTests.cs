@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using Newtonsoft.Json.Linq;
+using Quant.Common;
+using Quant.Common.Models;
+using Quant.Services;
+using Xunit;
+
+namespace Quant.Tests
+{
+	/// <summary>
+	/// The rules the QuickOrder tab's prices, quantities, lists and settings rest on.
+	/// </summary>
+	[Collection("program")]
+	public class QuickOrderRulesTests
+	{
+		private static MarketRealData Quote()
+		{
+			return new MarketRealData
+			{
+				NPreClose = 10.20m, NDealPrice = 10.30m, NHighLimit = 11.22m, NLowLimit = 9.18m,
+				BuyList = new List<TickPriceInfo> { new TickPriceInfo { Price = 10.29m }, new TickPriceInfo { Price = 10.28m }, new TickPriceInfo { Price = 0m } },
+				SellList = new List<TickPriceInfo> { new TickPriceInfo { Price = 10.31m }, new TickPriceInfo { Price = 0m } }
+			};
+		}
+
+		[Fact]
+		public void ValidPriceTakesTheLevelFallsBackToTheLastPriceAndStaysWithinTheLimits()
+		{
+			var quote = Quote();
+			Assert.Equal(10.28m, StockHelper.GetValidPrice(quote, 2));
+			Assert.Equal(10.31m, StockHelper.GetValidPrice(quote, -1));
+			Assert.Equal(10.30m, StockHelper.GetValidPrice(quote, 0));
+			// Empty levels (limit up or down, or fewer levels than asked) take the last price.
+			Assert.Equal(10.30m, StockHelper.GetValidPrice(quote, -2));
+			Assert.Equal(10.30m, StockHelper.GetValidPrice(quote, 5));
+			quote.NDealPrice = 0m;
+			Assert.Equal(10.20m, StockHelper.GetValidPrice(quote, 3));
+			quote.BuyList[0].Price = 12m;
+			quote.SellList[0].Price = 9m;
+			Assert.Equal((11.22m, 9.18m), (StockHelper.GetValidPrice(quote, 1), StockHelper.GetValidPrice(quote, -1)));
+			Assert.Equal(0m, StockHelper.GetValidPrice(null, 1));
+		}
+
+		[Fact]
+		public void QuantitiesRoundDownToTheLotOfTheStock()
+		{
+			Assert.Equal(300m, StockHelper.GetQuantity(1000m / 3, 100));
+			Assert.Equal((0m, 0m, 7m), (StockHelper.GetQuantity(99m, 100), StockHelper.GetQuantity(-100m, 100), StockHelper.GetQuantity(7.9m, 0)));
+			Func<string, string, decimal> lot = (market, code) => new StockInfoItem { Market = market, StockCode = code, StockType = StockType.沪市 }.MinQuantity;
+			Assert.Equal((100m, 200m, 1000m, 10m, 10m), (lot("SH", "600000"), lot("SH", "688001"), lot("SH", "204001"), lot("SZ", "131810"), lot("SH", "113001")));
+			Assert.Equal(FundType.Fund_Reverse, new StockInfoItem { Market = "SZ", StockCode = "131810" }.FundType);
+			Assert.True(MarketManager.IsReverseRepurchase("204001", "SH"));
+			Assert.False(MarketManager.IsReverseRepurchase("204001", "SZ"));
+		}
+
+		[Fact]
+		public void SettingsAreWrittenToTheSettingsFileAndReadBackKeepingTheRest()
+		{
+			var path = Path.Combine(Path.GetTempPath(), "quickorder-" + Guid.NewGuid().ToString("N") + ".json");
+			File.WriteAllText(path, "{ \"MarketUser\": \"quant\", \"CustomSetting\": { \"BuyHotKey\": \"F1\" } }");
+			try
+			{
+				CustomSetting.Load(path);
+				Assert.Equal(("F1", "", 1m), (CustomSetting.BuyHotKey, CustomSetting.SellHotKey, CustomSetting.QuickBuyAmount));
+				CustomSetting.SellHotKey = "Ctrl + S";
+				CustomSetting.QuickRebate = 1.5m;
+				CustomSetting.IsHotKeysEnabled = true;
+
+				CustomSetting.Load(path);
+				Assert.Equal(("F1", "Ctrl + S", 1.5m, true), (CustomSetting.BuyHotKey, CustomSetting.SellHotKey, CustomSetting.QuickRebate, CustomSetting.IsHotKeysEnabled));
+				Assert.Equal("quant", (string)JObject.Parse(File.ReadAllText(path))["MarketUser"]);
+			}
+			finally
+			{
+				CustomSetting.Load(Path.Combine(AppContext.BaseDirectory, "settings.json"));
+				File.Delete(path);
+			}
+		}
+
+		[Fact]
+		public void ReportsKeepTheCancelListToTheOrdersThatCanStillBeCancelled()
+		{
+			var orders = new ObservableCollection<StockOrder>();
+			var cancels = new ObservableCollection<StockOrder>();
+			var deals = new ObservableCollection<StockDeal>();
+			var pager = new PageInfo(20);
+			Func<string, StockOrder> order = no => new StockOrder { FundID = "F1", Ordersno = no, InOrdersno = "I1", StockCode = "600000", BsFlag = "B", OrderQuantity = 500 };
+			Func<string, decimal, StockDeal> deal = (no, qty) => new StockDeal { FundID = "F1", Ordersno = "1001", MatchNo = no, MatchType = Quant.Common.Models.MatchType.CJ, StockCode = "600000", BsFlag = "B", MatchQuantity = qty };
+
+			// Sent, then accepted under its order number: one row, cancellable once accepted and selected as the header says.
+			StockHelper.AddOrderRows(new CacheResult<StockOrder> { List = new List<StockOrder> { order("0") } }, cancels, orders, pager, null, null, true);
+			Assert.Empty(cancels);
+			StockHelper.AddOrderRows(new CacheResult<StockOrder> { List = new List<StockOrder> { order("1001") } }, cancels, orders, pager, null, null, true);
+			Assert.Equal(("1001", 1), (Assert.Single(orders).Ordersno, pager.TotalCount));
+			Assert.True(Assert.Single(cancels).IsSelected);
+
+			// A part fill keeps it cancellable; the same fill twice counts once and shows once; the rest filled removes it.
+			var dealPager = new PageInfo(20);
+			var batch = new CacheResult<StockDeal> { List = new List<StockDeal> { deal("M1", 200) } };
+			StockHelper.AddDealRows(batch, null, cancels, orders, deals, dealPager);
+			StockHelper.AddDealRows(batch, null, cancels, orders, deals, dealPager);
+			Assert.Equal((200m, 1, 1), (orders[0].MatchQuantity, cancels.Count, deals.Count));
+			StockHelper.AddDealRows(new CacheResult<StockDeal> { List = new List<StockDeal> { deal("M2", 300) } }, null, cancels, orders, deals, dealPager);
+			Assert.Equal((500m, 0, 2, 2), (orders[0].MatchQuantity, cancels.Count, deals.Count, dealPager.TotalCount));
+		}
+	}
+}
