@@ -67,60 +67,42 @@ namespace Quant.Services
 
 		public static MarketRealData GetMarketData(Stock_MarketDataL1 data, int digits, string market, decimal unit)
 		{
-			return new MarketRealData
-			{
-				Market = market,
-				Time = data.nTime,
-				NPreClose = GetPrice(data.nPreClose, digits),
-				NOpen = GetPrice(data.nOpen, digits),
-				NHigh = GetPrice(data.nHigh, digits),
-				NLow = GetPrice(data.nLow, digits),
-				NDealPrice = GetPrice(data.nMatch, digits),
-				NHighLimit = GetPrice(data.nHighLimited, digits),
-				NLowLimit = GetPrice(data.nLowLimited, digits),
-				IVolume = data.iVolume / unit,
-				IValTotal = data.iTurnover,
-				BuyList = GetLevels(data.nBidPrice, data.nBidVol, digits, unit),
-				SellList = GetLevels(data.nAskPrice, data.nAskVol, digits, unit)
-			};
+			return GetMarketData(data.nTime, new[] { data.nPreClose, data.nOpen, data.nHigh, data.nLow, data.nMatch, data.nHighLimited, data.nLowLimited },
+				data.iVolume, data.iTurnover, data.nBidPrice, data.nBidVol, data.nAskPrice, data.nAskVol, digits, market, unit);
 		}
 
 		public static MarketRealData GetMarketData(Stock_MarketDataL2 data, int digits, string market, decimal unit)
 		{
-			return new MarketRealData
-			{
-				Market = market,
-				Time = data.nTime,
-				NPreClose = GetPrice(data.nPreClose, digits),
-				NOpen = GetPrice(data.nOpen, digits),
-				NHigh = GetPrice(data.nHigh, digits),
-				NLow = GetPrice(data.nLow, digits),
-				NDealPrice = GetPrice(data.nMatch, digits),
-				NHighLimit = GetPrice(data.nHighLimited, digits),
-				NLowLimit = GetPrice(data.nLowLimited, digits),
-				IVolume = data.iVolume / unit,
-				IValTotal = data.iTurnover,
-				BuyList = GetLevels(data.nBidPrice, data.nBidVol, digits, unit),
-				SellList = GetLevels(data.nAskPrice, data.nAskVol, digits, unit)
-			};
+			return GetMarketData(data.nTime, new[] { data.nPreClose, data.nOpen, data.nHigh, data.nLow, data.nMatch, data.nHighLimited, data.nLowLimited },
+				data.iVolume, data.iTurnover, data.nBidPrice, data.nBidVol, data.nAskPrice, data.nAskVol, digits, market, unit);
 		}
 
 		public static MarketRealData GetFuturesMarketData(Futures_MarketData data, int digits)
 		{
+			return GetMarketData(data.nTime, new[] { data.nPreClose, data.nOpen, data.nHigh, data.nLow, data.nMatch, data.nHighLimited, data.nLowLimited },
+				data.iVolume, data.iTurnover, data.nBidPrice, data.nBidVol, data.nAskPrice, data.nAskVol, digits, null, decimal.One);
+		}
+
+		/// <summary>
+		/// prices：昨收、开、高、低、最新、涨停、跌停
+		/// </summary>
+		private static MarketRealData GetMarketData(int time, uint[] prices, long volume, long turnover, uint[] bidPrices, uint[] bidVolumes, uint[] askPrices, uint[] askVolumes, int digits, string market, decimal unit)
+		{
 			return new MarketRealData
 			{
-				Time = data.nTime,
-				NPreClose = GetPrice(data.nPreClose, digits),
-				NOpen = GetPrice(data.nOpen, digits),
-				NHigh = GetPrice(data.nHigh, digits),
-				NLow = GetPrice(data.nLow, digits),
-				NDealPrice = GetPrice(data.nMatch, digits),
-				NHighLimit = GetPrice(data.nHighLimited, digits),
-				NLowLimit = GetPrice(data.nLowLimited, digits),
-				IVolume = data.iVolume,
-				IValTotal = data.iTurnover,
-				BuyList = GetLevels(data.nBidPrice, data.nBidVol, digits, decimal.One),
-				SellList = GetLevels(data.nAskPrice, data.nAskVol, digits, decimal.One)
+				Market = market,
+				Time = time,
+				NPreClose = GetPrice(prices[0], digits),
+				NOpen = GetPrice(prices[1], digits),
+				NHigh = GetPrice(prices[2], digits),
+				NLow = GetPrice(prices[3], digits),
+				NDealPrice = GetPrice(prices[4], digits),
+				NHighLimit = GetPrice(prices[5], digits),
+				NLowLimit = GetPrice(prices[6], digits),
+				IVolume = volume / unit,
+				IValTotal = turnover,
+				BuyList = GetLevels(bidPrices, bidVolumes, digits, unit),
+				SellList = GetLevels(askPrices, askVolumes, digits, unit)
 			};
 		}
 
