@@ -171,6 +171,11 @@ namespace Quant.Services
 				row.Ordersno = IsAccepted(order) ? order.Ordersno : row.Ordersno;
 				row.OrderPrice = order.OrderPrice;
 				row.OrderQuantity = order.OrderQuantity;
+				if (order.MatchQuantity > row.MatchQuantity)
+				{
+					// 取回报中更多的成交时，它已计入的成交也算本行已计入，成交回报不再重复加
+					StrategyManager.CopyAppliedDeals(order, row);
+				}
 				row.MatchQuantity = Math.Max(row.MatchQuantity, order.MatchQuantity);
 				row.MatchAmount = Math.Max(row.MatchAmount, order.MatchAmount);
 				row.IsCancel |= order.IsCancel;

@@ -41,6 +41,25 @@ namespace Quant.Services
 			order.MatchAmount += deal.MatchAmount;
 		}
 
+		/// <summary>
+		/// 同一委托的另一份已计入的成交，也记为本份已计入
+		/// </summary>
+		public static void CopyAppliedDeals(object from, object to)
+		{
+			HashSet<string> applied;
+			if (_appliedDeals.TryGetValue(from, out applied))
+			{
+				HashSet<string> target = _appliedDeals.GetValue(to, p => new HashSet<string>());
+				lock (applied)
+				{
+					lock (target)
+					{
+						target.UnionWith(applied);
+					}
+				}
+			}
+		}
+
 		private static bool IsNewDeal(object order, string matchNo, string matchType)
 		{
 			// 没有成交编号的无法识别重复，每次都计入

@@ -106,5 +106,21 @@ namespace Quant.Tests
 			StockHelper.AddDealRows(new CacheResult<StockDeal> { List = new List<StockDeal> { deal("M2", 300) } }, null, cancels, orders, deals, dealPager);
 			Assert.Equal((500m, 0, 2, 2), (orders[0].MatchQuantity, cancels.Count, deals.Count, dealPager.TotalCount));
 		}
+
+		[Fact]
+		public void AFillIsCountedOnceWhenTheOrderReportThatCarriesItComesBeforeTheDealBatch()
+		{
+			var orders = new ObservableCollection<StockOrder>();
+			Func<StockOrder> order = () => new StockOrder { FundID = "F1", Ordersno = "2001", StockCode = "600000", BsFlag = "B", OrderQuantity = 8050 };
+			var deal = new StockDeal { FundID = "F1", Ordersno = "2001", MatchNo = "M9", MatchType = Quant.Common.Models.MatchType.CJ, StockCode = "600000", BsFlag = "B", MatchQuantity = 8050 };
+			StockHelper.AddOrderRows(new CacheResult<StockOrder> { List = new List<StockOrder> { order() } }, null, orders, null, null, null, false);
+
+			// The counter's copy of the order meets the deal that came before it (SipMessager.AddStockOrder), then both batches reach the list.
+			var pushed = order();
+			StrategyManager.UpdateStrategyOrder(pushed, deal);
+			StockHelper.AddOrderRows(new CacheResult<StockOrder> { List = new List<StockOrder> { pushed } }, null, orders, null, null, null, false);
+			StockHelper.AddDealRows(new CacheResult<StockDeal> { List = new List<StockDeal> { deal } }, null, null, orders, null, null);
+			Assert.Equal(8050m, Assert.Single(orders).MatchQuantity);
+		}
 	}
 }
