@@ -135,6 +135,7 @@ namespace CTP
 					Thread.Sleep(1000);
 					continue;
 				}
+				Stream stream;
 				lock (_lock)
 				{
 					if (_released)
@@ -143,11 +144,12 @@ namespace CTP
 						return;
 					}
 					_client = client;
-					_stream = client.GetStream();
+					_stream = stream = client.GetStream();
 				}
 				OnFrontConnected?.Invoke();
 				byte[] body;
-				while ((body = Wire.ReadFrame(client.GetStream())) != null && !_released)
+				// Read from the stream taken under the lock: once Release disposes the client, the read ends with null.
+				while ((body = Wire.ReadFrame(stream)) != null && !_released)
 				{
 					try
 					{

@@ -55,6 +55,16 @@ namespace Quant.Tests
 		}
 
 		[Fact]
+		public void DisconnectFuturesServerEndsTheConnectionQuietlyAndTheNextLoginConnectsAgain()
+		{
+			Login();
+			FuturesManager.DisconnectFuturesServer();
+			Assert.False(ServerManager.IsFuturesServerConnected);
+			System.Threading.Thread.Sleep(1500);
+			Login();
+		}
+
+		[Fact]
 		public void TryFuturesServerFailsWhenNoServerAnswers()
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
