@@ -13,6 +13,7 @@ using System.Windows.Threading;
 using Microsoft.Practices.Prism.Events;
 using Quant.Common;
 using Quant.Common.Events;
+using Quant.Common.Models;
 using Quant.Framework;
 using Quant.Services;
 using Quant.Windows;
@@ -61,5 +62,53 @@ namespace Quant.Strategies.QuickOrder.Views
             this.stockHeaderContextMenu.IsOpen = false;
             this.stockHeaderPopup.IsOpen = true;
         }  
+
+        private void OrderPreviousPage(object sender, RoutedEventArgs e)
+        {
+            var vm = DataContext as QuickOrderViewModel;
+            if (vm != null)
+            {
+                GoToPage(vm.OrderPager, -1);
+            }
+        }
+
+        private void OrderNextPage(object sender, RoutedEventArgs e)
+        {
+            var vm = DataContext as QuickOrderViewModel;
+            if (vm != null)
+            {
+                GoToPage(vm.OrderPager, 1);
+            }
+        }
+
+        private void DealPreviousPage(object sender, RoutedEventArgs e)
+        {
+            var vm = DataContext as QuickOrderViewModel;
+            if (vm != null)
+            {
+                GoToPage(vm.DealPager, -1);
+            }
+        }
+
+        private void DealNextPage(object sender, RoutedEventArgs e)
+        {
+            var vm = DataContext as QuickOrderViewModel;
+            if (vm != null)
+            {
+                GoToPage(vm.DealPager, 1);
+            }
+        }
+
+        /// <summary>
+        /// 翻页：GoTo 把页码限在第一页和最后一页之间，再交给分页的回调（BindOrder、BindDeal）重新查询
+        /// </summary>
+        private static void GoToPage(PageInfo pager, int step)
+        {
+            if (pager == null)
+            {
+                return;
+            }
+            pager.GoTo(pager.PageIndex + step);
+        }
     }
 }
