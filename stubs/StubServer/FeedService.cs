@@ -267,8 +267,8 @@ namespace Quant.Stubs
 		{
 			Security sec = _data.Find(market, code);
 			int service = kind == 1 ? 9 : kind == 2 ? 4 : kind == 3 ? 0 : kind == 4 ? 1 : -1;
-			// Services 9, 4, 0 and 1 give L1, L2, index and futures records, each only for its kind of security.
-			byte[] record = sec == null ? null : _data.Record(sec, service);
+			// Services 9, 4, 0 and 1 give L1, L2, index and futures records, each only for its kind of security (1 is a stock's step trades).
+			byte[] record = sec == null || kind == 4 && !sec.IsFutures ? null : _data.Record(sec, service);
 			return record == null ? Wire.Rc(-1).Blob(null) : Wire.Rc(0).Blob(record);
 		}
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 using Quant.UnifiedApi;
 
@@ -13,6 +14,8 @@ namespace Quant.Stubs
 	{
 		public string Market, Code, Name, Type;
 		public int Digits, Multiplier;
+		// Shares bought today can be sold today (T+0), else from the next day.
+		public bool T0;
 
 		public string Key => Market + "." + Code;
 		public bool IsIndex => Type == "index";
@@ -83,7 +86,7 @@ namespace Quant.Stubs
 			foreach (var r in ReadCsv(dir, "securities.csv"))
 			{
 				int multiplier = Int(r("multiplier"));
-				Securities.Add(new Security { Market = r("market"), Code = r("code"), Name = r("name"), Type = r("type"), Digits = Int(r("digits")), Multiplier = multiplier > 0 ? multiplier : 1 });
+				Securities.Add(new Security { Market = r("market"), Code = r("code"), Name = r("name"), Type = r("type"), Digits = Int(r("digits")), Multiplier = multiplier > 0 ? multiplier : 1, T0 = r("t0") == "1" });
 			}
 			foreach (var r in ReadCsv(dir, "quotes.csv"))
 			{
@@ -294,11 +297,50 @@ namespace Quant.Stubs
 			{
 				return Wire.Bytes(L2(q));
 			}
+			if (s.IsStock && service == 1)
+			{
+				return StepTrade(s);
+			}
 			if (s.IsFutures && service == 1)
 			{
 				return Wire.Bytes(Futures(q));
 			}
+			if (s.Market == "SHOP" && service == 2)
+			{
+				return Wire.Bytes(Option(q));
+			}
+			if (s.Market == "HK" && service == 2)
+			{
+				return Wire.Bytes(HK(s, q));
+			}
 			return null;
+		}
+
+		// The code's last tick as one trade: the volume since the tick before it that day, at the tick's price; an up tick
+		// is a buy, a down tick a sell. Null when the code has no ticks.
+		private byte[] StepTrade(Security s)
+		{
+			List<Tick> ticks;
+			if (!_ticks.TryGetValue(s.Key, out ticks))
+			{
+				return null;
+			}
+			Tick t = ticks[ticks.Count - 1];
+			Tick before = ticks.Count > 1 && ticks[ticks.Count - 2].Date == t.Date ? ticks[ticks.Count - 2] : new Tick { Price = t.Price };
+			long qty = t.Volume - before.Volume;
+			char bs = t.Price > before.Price ? 'B' : t.Price < before.Price ? 'S' : 'N';
+			if (s.Market == "SH")
+			{
+				return Wire.Bytes(new SipMarketApi.SH_StockStepTrade
+				{
+					nTradeIndex = ticks.Count, nTradeTime = t.Time, nTradePrice = Px(t.Price), iTradeQty = qty, iTradeMoney = Amt(t.Price * qty), cTradeBSflag = bs, sRes = new char[3]
+				});
+			}
+			return Wire.Bytes(new SipMarketApi.SZ_StockStepTrade
+			{
+				i64ApplSeqNum = ticks.Count, sMDStreamID = new char[3], sSecurityID = s.Code.PadRight(8, '\0').ToCharArray(), sSecurityIDSource = new char[4],
+				i64LastPx = Px(t.Price), i64LastQty = qty, cExecType = 'F', i64TransactTime = t.Date * 1000000000L + t.Time
+			});
 		}
 
 		public static SipMarketApi.Stock_MarketDataL1 L1(Quote q)
@@ -340,6 +382,32 @@ namespace Quant.Stubs
 				iVolume = q.Volume, iTurnover = Amt(q.Amount), iOpenInterest = q.OpenInterest, nHighLimited = U(q.HighLimit), nLowLimited = U(q.LowLimit),
 				nAskPrice = Prices(q.Asks, 5), nAskVol = Volumes(q.Asks, 5), nBidPrice = Prices(q.Bids, 5), nBidVol = Volumes(q.Bids, 5)
 			};
+		}
+
+		public static SipMarketApi.SHOP_MarketData Option(Quote q)
+		{
+			return new SipMarketApi.SHOP_MarketData
+			{
+				DataTimeStamp = q.Time, PreSettlPrice = Px(q.PreSettle), OpenPx = Px(q.Open), HighPx = Px(q.High), LowPx = Px(q.Low), LastPx = Px(q.Last),
+				TotalLongPosition = q.OpenInterest, TotalVolumeTrade = q.Volume, TotalValueTrade = Amt(q.Amount), TradingPhaseCode = "",
+				BidPx = Array.ConvertAll(Prices(q.Bids, 5), p => (long)p), BidSize = Array.ConvertAll(Volumes(q.Bids, 5), v => (long)v),
+				OfferPx = Array.ConvertAll(Prices(q.Asks, 5), p => (long)p), OfferSize = Array.ConvertAll(Volumes(q.Asks, 5), v => (long)v)
+			};
+		}
+
+		// One HK quote in a packet of one message.
+		public static SipMarketApi.PomdPacket HK(Security s, Quote q)
+		{
+			SipMarketApi.Stock_HKMarketData data = new SipMarketApi.Stock_HKMarketData
+			{
+				usMsgSize = (ushort)Marshal.SizeOf<SipMarketApi.Stock_HKMarketData>(), uSecurityCode = uint.Parse(s.Code), ltime = q.Date * 1000000000L + q.Time,
+				iPrelosePrice = Px(q.PreClose), iPrice = Px(q.Open), iHighPrice = Px(q.High), iLowPrice = Px(q.Low), iLastPrice = Px(q.Last),
+				ulSharesTraded = (ulong)q.Volume, lTurnover = Amt(q.Amount), iVWAP = q.Volume > 0 ? Px(q.Amount / q.Volume) : 0,
+				iPrice_b = Array.ConvertAll(Prices(q.Bids, 10), p => (int)p), uQuantity_b = Array.ConvertAll(Volumes(q.Bids, 10), v => (ulong)v),
+				iPrice_s = Array.ConvertAll(Prices(q.Asks, 10), p => (int)p), uQuantity_s = Array.ConvertAll(Volumes(q.Asks, 10), v => (ulong)v)
+			};
+			int head = (int)Marshal.OffsetOf<SipMarketApi.PomdPacket>("MarketData");
+			return new SipMarketApi.PomdPacket { usPkgSize = (ushort)(head + data.usMsgSize), ucMsgCout = (char)1, MarketData = data, pdata = new char[7856] };
 		}
 
 		public static uint U(decimal price)

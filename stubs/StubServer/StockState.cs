@@ -2,7 +2,8 @@
 // type, and for a credit account creditline, financedebt, marginavl), holdings (positions.csv), and limit orders.
 // An order is checked (code, price within the day's limits, lot, quantity at most MaxOrderQuantity, funds, holdings,
 // credit), accepted and matched at once against the code's last price: a buy at or above it, a sell at or below it, fills
-// whole at its limit price; else it rests until cancelled. Shares bought today are not sellable (T+1). Credit types:
+// whole at its limit price; else it rests until cancelled. Shares bought today are sellable today only for the securities
+// marked t0 in securities.csv (T+0, as the gold and cross-border ETFs), else from the next day (T+1). Credit types:
 // 0 plain; 1 financing (B 融资买入 adds to the debt, S 卖券还款 repays it); 2 short (S 融券卖出, B 买券还券). A plain sell
 // of a credit account with financing debt repays the debt first. Credit trades use margin and credit one for one.
 // Each accepted or rejected order, each fill and each cancel is pushed over the feed (market 0, service 1) as the
@@ -30,7 +31,7 @@ namespace Quant.Stubs
 	{
 		public string FundId;
 		public Security Security;
-		// Balance: shares held; Available: sellable now (not today's buys, not held by resting sells); Short*: shares sold short.
+		// Balance: shares held; Available: sellable now (not today's buys unless T+0, not held by resting sells); Short*: shares sold short.
 		public long Balance, Available, ShortQty;
 		public decimal CostPrice, ShortAmount;
 	}
@@ -330,6 +331,7 @@ namespace Quant.Stubs
 			{
 				h.CostPrice = (h.CostPrice * h.Balance + amount) / (h.Balance + qty);
 				h.Balance += qty;
+				h.Available += o.Security.T0 ? qty : 0;
 				if (o.CreditType == "1")
 				{
 					f.FinanceDebt += amount;

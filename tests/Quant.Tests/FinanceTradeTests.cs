@@ -113,5 +113,26 @@ namespace Quant.Tests
 			var restored = StrategyManager.GetFinanceTradeOrder(Fund, 9102).First();
 			Assert.Equal((25m, "B1"), (restored.Progress, StrategyManager.GetFinanceTradeRecords(Fund, 9102, flow.ID, 0, 0).First().ExecuteUnit));
 		}
+
+		/// <summary>
+		/// B2 and C sell the same day what B1 and A bought: the sample account held nothing, so this needs T+0 ETFs.
+		/// </summary>
+		[Fact]
+		public void AFlowOnTheSampleDataRunsThroughItsFourUnitsToFinished()
+		{
+			var flow = NewOrder(9103);
+			var deals = MarketServerTests.Collect<StrategyDealsAddedEvent, CacheResult<StockDeal>>(p => p.FundID == Fund && p.StrategyNo == 9103);
+			foreach (var tradeNo in new[] { flow.UnitA.TradeNo, flow.UnitBBuy.TradeNo, flow.UnitBSell.TradeNo, flow.UnitC.TradeNo })
+			{
+				var record = StrategyManager.GetFinanceTradeRecords(Fund, 9103, flow.ID, new PageInfo(1), 0, 0).First();
+				var price = MarketManager.GetMarketData(record.StockCode, record.Market, 3, false).NDealPrice;
+				var quantity = StockHelper.GetCeilQuantity(record.MatchAmount / price);
+				var result = TradeHelper.OrderStock("1", record.Market, record.StockCode, record.BsFlag, price, quantity, record.CreditType, Fund, 9103, tradeNo, true, 0, "supply");
+				Assert.True(result.IsSuccess, record.ExecuteUnit + ": " + result.Error);
+				Assert.Equal(quantity, MarketServerTests.Next(deals).List.Where(p => p.MatchType == MatchType.CJ).Sum(p => p.MatchQuantity));
+				Assert.True(StockApi.RestoreFinanceTrade(Fund, 9103, tradeNo, 1, flow.ID, 0, "1", record.MatchAmount, quantity, price * quantity, 0, 0, 60, 0, 0, 'f').IsSuccess);
+			}
+			Assert.Equal("已完成", StrategyManager.GetFinanceTradeOrder(Fund, 9103).First().StatusText);
+		}
 	}
 }
