@@ -850,7 +850,7 @@ namespace Quant.UnifiedApi
 
         private delegate int DelegateGetStockMarketL2Data([In] int handle, [In] [MarshalAs(UnmanagedType.LPStr)] string chMarket, [In] [MarshalAs(UnmanagedType.LPStr)] string chCode, [In] [Out] IntPtr marketData);
 
-        private delegate int DelegateGetTdaUser([In] int h, [In] uint uDataID, [In] [Out] ref uint[] uUserID, [In] uint uBufSize, [In] [Out] ref uint puRetUsers);
+        private delegate int DelegateGetTdaUser([In] int h, [In] uint uDataID, [In] [Out] [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 4)] ref uint[] uUserID, [In] uint uBufSize, [In] [Out] ref uint puRetUsers);
 
         /// <summary>
         /// A bool return is read as a 4-byte BOOL, where any non-zero value means true.
