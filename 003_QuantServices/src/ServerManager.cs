@@ -103,7 +103,8 @@ namespace Quant.Services
 			}
 			else
 			{
-				GlobalCache.MdApi.Disconnect();
+				// 重连：释放旧的会话（连接一并断开）再建新的；只断开时会话不释放
+				GlobalCache.MdApi.Destroy();
 			}
 			var server = SelectBestServer(ProfileSetting.MarketServers, true, 1000);
 			if (server != null && GlobalCache.MdApi.Create("", GlobalCache.ReceiveData, IntPtr.Zero, GlobalCache.ErrorMsg, IntPtr.Zero, false, true))

@@ -312,6 +312,15 @@ namespace Quant.UnifiedApi
             _api.Disconnect();
         }
 
+        /// <summary>
+        /// 释放会话，再次连接前须重新 Create
+        /// </summary>
+        public void Destroy()
+        {
+            IsConnected = false;
+            _api.Destroy();
+        }
+
         #endregion
 
         #region 配置
