@@ -16,6 +16,7 @@ namespace Quant.Common.Models
 		/// <summary>已终止</summary>
 		public const string StatusStopped = "4";
 
+		private int _id;
 		private decimal _amount;
 		private string _status;
 		private string _statusText;
@@ -37,7 +38,11 @@ namespace Quant.Common.Models
 		/// <summary>
 		/// 流程ID，0 为未启动
 		/// </summary>
-		public int ID { get; set; }
+		public int ID
+		{
+			get { return _id; }
+			set { Set(ref _id, value); }
+		}
 
 		/// <summary>
 		/// 各单元的交易号
