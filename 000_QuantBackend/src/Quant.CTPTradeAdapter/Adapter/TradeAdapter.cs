@@ -218,10 +218,10 @@ namespace Quant.CTPTradeAdapter.Adapter
 				BrokerID = _brokerID, InvestorID = _userID, InstrumentID = param.InstrumentID, ExchangeID = param.ExchangeID, OrderSysID = key, OrderRef = param.OrderRef
 			}, id), (list, error) =>
 			{
-				DataCallback<OrderInfo> pending;
-				if (_cancels.TryRemove(key, out pending))
+				// 只答本次撤单：同一报单再次撤单时，前一次的应答不取走后一次的回调
+				if (_cancels.TryRemove(new KeyValuePair<string, DataCallback<OrderInfo>>(key, callback)))
 				{
-					Reply(pending, error ?? "撤单未被受理", new OrderInfo { InstrumentID = param.InstrumentID, ExchangeID = param.ExchangeID, OrderSysID = param.OrderSysID, OrderRef = param.OrderRef });
+					Reply(callback, error ?? "撤单未被受理", new OrderInfo { InstrumentID = param.InstrumentID, ExchangeID = param.ExchangeID, OrderSysID = param.OrderSysID, OrderRef = param.OrderRef });
 				}
 			});
 		}
