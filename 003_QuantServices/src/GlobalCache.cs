@@ -31,7 +31,7 @@ namespace Quant.Services
 		/// </summary>
 		public static string MacAddress { get; } = NetworkInterface.GetAllNetworkInterfaces()
 			.Where(p => p.OperationalStatus == OperationalStatus.Up && p.NetworkInterfaceType != NetworkInterfaceType.Loopback)
-			.Select(p => p.GetPhysicalAddress().ToString()).FirstOrDefault() ?? string.Empty;
+			.Select(p => p.GetPhysicalAddress().ToString()).DefaultIfEmpty(string.Empty).First();
 
 		/// <summary>
 		/// 本机IPv4地址，取不到时为127.0.0.1
@@ -43,7 +43,7 @@ namespace Quant.Services
 				try
 				{
 					return Dns.GetHostAddresses(Dns.GetHostName()).Where(p => p.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(p))
-						.Select(p => p.ToString()).FirstOrDefault() ?? "127.0.0.1";
+						.Select(p => p.ToString()).DefaultIfEmpty("127.0.0.1").First();
 				}
 				catch (SocketException)
 				{

@@ -41,7 +41,7 @@ namespace Quant.Services
 				{
 					details = ParseObject(details.ToString());
 				}
-				return new MessageReader(details ?? outer, outer, null);
+				return new MessageReader(details == null ? outer : details, outer, null);
 			}
 			Dictionary<string, string> pairs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			foreach (string part in message.Split(';'))
@@ -61,9 +61,9 @@ namespace Quant.Services
 		public List<MessageReader> GetItems()
 		{
 			List<MessageReader> items = new List<MessageReader>();
-			if (_details is JArray array)
+			if (_details is JArray)
 			{
-				foreach (JObject item in array.Children<JObject>())
+				foreach (JObject item in _details.Children<JObject>())
 				{
 					items.Add(new MessageReader(item, _outer, null));
 				}
@@ -100,7 +100,8 @@ namespace Quant.Services
 			{
 				return null;
 			}
-			return token is JValue jValue ? Convert.ToString(jValue.Value, CultureInfo.InvariantCulture) : token.ToString(Formatting.None);
+			JValue jValue = token as JValue;
+			return jValue != null ? Convert.ToString(jValue.Value, CultureInfo.InvariantCulture) : token.ToString(Formatting.None);
 		}
 
 		public int GetInt(string key, int defaultValue = 0)
@@ -126,8 +127,13 @@ namespace Quant.Services
 
 		private JToken Find(string key)
 		{
-			JToken token = (_details as JObject)?.GetValue(key, StringComparison.OrdinalIgnoreCase);
-			return token ?? _outer?.GetValue(key, StringComparison.OrdinalIgnoreCase);
+			JObject details = _details as JObject;
+			JToken token = details == null ? null : details.GetValue(key, StringComparison.OrdinalIgnoreCase);
+			if (token == null && _outer != null)
+			{
+				token = _outer.GetValue(key, StringComparison.OrdinalIgnoreCase);
+			}
+			return token;
 		}
 
 		private static JToken ParseObject(string text)

@@ -63,7 +63,7 @@ namespace Quant.Services
 					text = "行权";
 					break;
 				default:
-					text = business ?? string.Empty;
+					text = business == null ? string.Empty : business;
 					break;
 			}
 			return isWithdraw ? text + "撤单" : text;

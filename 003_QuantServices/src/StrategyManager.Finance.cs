@@ -33,7 +33,7 @@ namespace Quant.Services
 				Status = row["status"].ToString(),
 				StatusText = row["statustext"].ToString(),
 				Progress = DataConvert.ToDecimal(row["progress"]),
-				TradeNoList = Serializer.ParseJson<List<int>>(row["tradenolist"].ToString()) ?? new List<int>(),
+				TradeNoList = Serializer.ParseJson<List<int>>(row["tradenolist"].ToString()),
 				UnitA = ReadFinanceUnit(row, "a"),
 				UnitBBuy = ReadFinanceUnit(row, "b1"),
 				UnitBSell = ReadFinanceUnit(row, "b2"),
@@ -61,7 +61,7 @@ namespace Quant.Services
 					parameter += string.Format(",{0}market:{1},{0}stkcode:{2}", u, unit.SelectedStock.MarketID, unit.SelectedStock.StockCode);
 				}
 				parameter += string.Format(CultureInfo.InvariantCulture, ",{0}credittype:{1},{0}pricelevel:{2},{0}amount:{3}", u,
-					unit.TradeTypeSource?.SelectedValue, unit.PriceSource?.SelectedValue, unit.Amount);
+					unit.TradeTypeSource == null ? null : unit.TradeTypeSource.SelectedValue, unit.PriceSource == null ? null : unit.PriceSource.SelectedValue, unit.Amount);
 			}
 			return StockApi.DoTrade("830920", parameter);
 		}

@@ -35,11 +35,12 @@ namespace Quant.Services
 			string creditType, string fundID = "", int strategyNo = 0, int tradeNo = 0, bool isPublish = true, int priceType = 0, string remark = "")
 		{
 			GenericResult<StockOrder> result = new GenericResult<StockOrder>();
+			StockInfoItem stock = StockDictionary.GetStockByCode(stockCode, marketID);
 			StockOrder order = new StockOrder
 			{
 				FundID = string.IsNullOrEmpty(fundID) ? AccountManager.Account.FundID : fundID, StrategyNo = strategyNo, TradeNo = tradeNo, Ordersno = "0",
 				InOrdersno = Interlocked.Increment(ref _inOrdersno).ToString(), Market = marketID, StockCode = stockCode,
-				StockName = StockDictionary.GetStockByCode(stockCode, marketID)?.StockName ?? stockCode, BsFlag = bsFlag,
+				StockName = stock != null && stock.StockName != null ? stock.StockName : stockCode, BsFlag = bsFlag,
 				CreditType = string.IsNullOrEmpty(creditType) ? "0" : creditType, OrderPrice = price, OrderQuantity = quantity, CreatedOn = StockHelper.Now
 			};
 			result.Result = order;
@@ -52,7 +53,7 @@ namespace Quant.Services
 				else
 				{
 					DataResult data = StockApi.DoTrade("330301", string.Format("fundid:{0},market:{1},stkcode:{2},bsflag:{3},credittype:{4},price:{5},qty:{6},pricetype:{7},strategyno:{8},tradeno:{9},inordersno:{10},remark:{11}",
-						order.FundID, marketID, stockCode, bsFlag, order.CreditType, price, quantity, priceType, strategyNo, tradeNo, order.InOrdersno, (remark ?? "").Replace(",", " ").Replace(":", " ")));
+						order.FundID, marketID, stockCode, bsFlag, order.CreditType, price, quantity, priceType, strategyNo, tradeNo, order.InOrdersno, (remark == null ? "" : remark).Replace(",", " ").Replace(":", " ")));
 					DataTable table = data.IsSuccess ? StockApi.GetDataTableFromResult(data.Result) : null;
 					if (table != null && table.Rows.Count > 0)
 					{
@@ -105,7 +106,7 @@ namespace Quant.Services
 				{
 					decimal quantity = Math.Min(total, MaxOrderQuantity);
 					total -= quantity;
-					GenericResult<StockOrder> order = OrderStock(p.TradeType ?? AccountManager.Account.CreditFlag, p.MarketID, p.StockCode, p.BsFlag, price, quantity, p.CreditType,
+					GenericResult<StockOrder> order = OrderStock(p.TradeType != null ? p.TradeType : AccountManager.Account.CreditFlag, p.MarketID, p.StockCode, p.BsFlag, price, quantity, p.CreditType,
 						string.IsNullOrEmpty(p.FundID) ? fundID : p.FundID, strategyNo, tradeNo, true, priceType);
 					if (order.IsSuccess)
 					{
@@ -113,7 +114,7 @@ namespace Quant.Services
 					}
 					else
 					{
-						result.Errors.Add(string.Format("{0}：{1}", p.StockName ?? p.StockCode, order.Error));
+						result.Errors.Add(string.Format("{0}：{1}", p.StockName != null ? p.StockName : p.StockCode, order.Error));
 					}
 				}
 			}
@@ -149,7 +150,7 @@ namespace Quant.Services
 				}
 				if (error != null)
 				{
-					result.Errors.Add(string.Format("{0}（{1}）：{2}", order.StockName ?? order.StockCode, order.Ordersno, error));
+					result.Errors.Add(string.Format("{0}（{1}）：{2}", order.StockName != null ? order.StockName : order.StockCode, order.Ordersno, error));
 				}
 			}
 			return result;

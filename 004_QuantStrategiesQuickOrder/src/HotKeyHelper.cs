@@ -110,7 +110,10 @@ namespace Quant.Strategies.QuickOrder
         {
             if (msg == NativeMethods.WM_HOTKEY)
             {
-                HotKeyPressed?.Invoke(wParam.ToInt32());
+                if (HotKeyPressed != null)
+                {
+                    HotKeyPressed(wParam.ToInt32());
+                }
                 handled = true;
             }
             return IntPtr.Zero;

@@ -106,7 +106,11 @@ namespace Quant.Common
 				{
 					if (File.Exists(path))
 					{
-						_values = JObject.Parse(File.ReadAllText(path))["CustomSetting"] as JObject ?? new JObject();
+						JObject values = JObject.Parse(File.ReadAllText(path))["CustomSetting"] as JObject;
+						if (values != null)
+						{
+							_values = values;
+						}
 					}
 				}
 				catch (Exception ex)

@@ -13,9 +13,12 @@ namespace Quant.Core
 
 		public LibraryWrapper(string libraryName, string[] dependencies = null)
 		{
-			foreach (var dependency in dependencies ?? new string[0])
+			if (dependencies != null)
 			{
-				NativeLibrary.Load(Path.Combine(AppContext.BaseDirectory, dependency));
+				foreach (var dependency in dependencies)
+				{
+					NativeLibrary.Load(Path.Combine(AppContext.BaseDirectory, dependency));
+				}
 			}
 			_handle = NativeLibrary.Load(Path.Combine(AppContext.BaseDirectory, libraryName));
 		}

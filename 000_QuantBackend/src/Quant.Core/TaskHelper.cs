@@ -19,7 +19,10 @@ namespace Quant.Core
 		/// </summary>
 		public static Task Run(Action action, ref CancellationTokenSource cts)
 		{
-			cts?.Cancel();
+			if (cts != null)
+			{
+				cts.Cancel();
+			}
 			cts = new CancellationTokenSource();
 			return Task.Run(() => Execute(action), cts.Token);
 		}

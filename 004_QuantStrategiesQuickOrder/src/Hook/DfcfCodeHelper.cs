@@ -21,7 +21,7 @@ namespace Quant.Strategies.QuickOrder.Hook
                 return string.Empty;
             }
             var texts = mode == 1 ? new[] { NativeMethods.GetText(window) } : NativeMethods.GetChildTexts(window);
-            return texts.Select(p => _code.Match(p)).Where(p => p.Success).Select(p => p.Value).FirstOrDefault() ?? string.Empty;
+            return texts.Select(p => _code.Match(p)).Where(p => p.Success).Select(p => p.Value).DefaultIfEmpty(string.Empty).First();
         }
     }
 }

@@ -83,7 +83,10 @@ namespace Quant.Strategies.QuickOrder.Views
                     command = byAmount ? _viewModel.FundSellAmountStockCommand : _viewModel.FundSellQuantityStockCommand;
                     break;
             }
-            command?.Execute(null);
+            if (command != null)
+            {
+                command.Execute(null);
+            }
         }
     }
 }

@@ -14,7 +14,7 @@ namespace Quant.Framework
 		/// </summary>
 		public static void Invoke(Action action)
 		{
-			var dispatcher = Application.Current?.Dispatcher;
+			var dispatcher = Application.Current == null ? null : Application.Current.Dispatcher;
 			if (dispatcher == null || dispatcher.CheckAccess())
 			{
 				action();

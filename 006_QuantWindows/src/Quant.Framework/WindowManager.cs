@@ -119,7 +119,7 @@ namespace Quant.Framework
 			{
 				return null;
 			}
-			return app.Windows.OfType<Window>().FirstOrDefault(p => p.IsActive) ?? app.MainWindow;
+			return app.Windows.OfType<Window>().Where(p => p.IsActive).DefaultIfEmpty(app.MainWindow).First();
 		}
 	}
 }

@@ -36,7 +36,10 @@ namespace Quant.Common.Models
 				}
 				Set(ref _selectedIndex, index);
 				RaisePropertyChanged("SelectedValue");
-				SelectedIndexChanged?.Invoke(this, new SelectedIndexChangedEventArgs());
+				if (SelectedIndexChanged != null)
+				{
+					SelectedIndexChanged(this, new SelectedIndexChangedEventArgs());
+				}
 			}
 		}
 

@@ -10,7 +10,7 @@ namespace Quant.Core.Utils
 	{
 		public static string StringToHex(string text, Encoding encoding)
 		{
-			return Convert.ToHexString(encoding.GetBytes(text ?? string.Empty));
+			return Convert.ToHexString(encoding.GetBytes(text == null ? string.Empty : text));
 		}
 
 		/// <summary>
@@ -18,7 +18,7 @@ namespace Quant.Core.Utils
 		/// </summary>
 		public static string HexToString(string hex, Encoding encoding)
 		{
-			return encoding.GetString(Convert.FromHexString(hex ?? string.Empty));
+			return encoding.GetString(Convert.FromHexString(hex == null ? string.Empty : hex));
 		}
 	}
 }

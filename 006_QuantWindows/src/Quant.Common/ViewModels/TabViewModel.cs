@@ -47,7 +47,7 @@ namespace Quant.Common.ViewModels
 		/// </summary>
 		protected TabViewModel()
 		{
-			TabModel = _opening ?? new TabModel { Name = "", Arguments = "" };
+			TabModel = _opening != null ? _opening : new TabModel { Name = "", Arguments = "" };
 		}
 
 		/// <summary>
