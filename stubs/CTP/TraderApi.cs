@@ -8,9 +8,9 @@
 using System;
 using System.IO;
 using System.Net.Sockets;
-using System.Text.Json;
 using System.Threading;
 using CTP.Transport;
+using Newtonsoft.Json;
 
 namespace CTP
 {
@@ -18,8 +18,6 @@ namespace CTP
 
 	public class TraderApi
 	{
-		private static readonly JsonSerializerOptions _json = new JsonSerializerOptions { IncludeFields = true };
-
 		private readonly object _lock = new object();
 		private string _host;
 		private int _port;
@@ -107,7 +105,7 @@ namespace CTP
 				}
 				try
 				{
-					Wire.WriteFrame(_stream, new WireWriter().Str(op).I32(requestId).Str(JsonSerializer.Serialize(field, field.GetType(), _json)));
+					Wire.WriteFrame(_stream, new WireWriter().Str(op).I32(requestId).Str(JsonConvert.SerializeObject(field)));
 					return 0;
 				}
 				catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
@@ -207,7 +205,7 @@ namespace CTP
 		// An answer without a record (an error, or a query that found nothing) carries an empty field.
 		private static T Parse<T>(string json) where T : class
 		{
-			return json.Length == 0 ? null : JsonSerializer.Deserialize<T>(json, _json);
+			return json.Length == 0 ? null : JsonConvert.DeserializeObject<T>(json);
 		}
 	}
 }

@@ -5,8 +5,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
-using System.Text.Json;
 using CTP;
+using Newtonsoft.Json;
 
 namespace Quant.Stubs
 {
@@ -19,8 +19,6 @@ namespace Quant.Stubs
 			public int Id;
 			public string BrokerID, InvestorID, Authenticated;
 		}
-
-		private static readonly JsonSerializerOptions _json = new JsonSerializerOptions { IncludeFields = true };
 
 		private readonly FuturesState _state;
 		private readonly object _lock = new object();
@@ -165,7 +163,7 @@ namespace Quant.Stubs
 
 		private static T Parse<T>(string json) where T : new()
 		{
-			return json.Length == 0 ? new T() : JsonSerializer.Deserialize<T>(json, _json);
+			return json.Length == 0 ? new T() : JsonConvert.DeserializeObject<T>(json);
 		}
 
 		private static OrderField Order(FuturesOrder o)
@@ -208,7 +206,7 @@ namespace Quant.Stubs
 
 		private static void Send(Session session, string op, int requestId, bool isLast, int errorId, string errorMsg, object field)
 		{
-			string json = field == null ? "" : JsonSerializer.Serialize(field, field.GetType(), _json);
+			string json = field == null ? "" : JsonConvert.SerializeObject(field);
 			lock (session.WriteLock)
 			{
 				try
