@@ -1,4 +1,4 @@
-// Stand-in for the program's outside servers (market feed, history feed, trade gateway) in one loopback process.
+// Stand-in for the program's outside servers (market feed, history feed, trade gateway, CTP futures front) in one loopback process.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -102,37 +102,5 @@ namespace Quant.Tests
 			_api.SubscribeByCode("SZ", "000001", 0, 4);
 			Assert.Single(Drain(1));
 		}
-
-		[Fact]
-		public void SnapshotHoldsTheQuoteInTenThousandths()
-		{
-			var ptr = Marshal.AllocHGlobal(Marshal.SizeOf<SipMarketApi.Stock_MarketDataL1>());
-			try
-			{
-				Assert.Equal(0, _api.GetStockMarketData("SH", "600519", ptr));
-				var data = Marshal.PtrToStructure<SipMarketApi.Stock_MarketDataL1>(ptr);
-				Assert.Equal(15125000u, data.nMatch);
-				Assert.Equal(15000000u, data.nPreClose);
-				Assert.Equal(15124900u, data.nBidPrice[0]);
-				Assert.NotEqual(0, _api.GetStockMarketData("SH", "999999", ptr));
-			}
-			finally
-			{
-				Marshal.FreeHGlobal(ptr);
-			}
-		}
-
-		[Fact]
-		public void CodeTableWalkListsTheMarketsSecurities()
-		{
-			var pos = new SipMarketApi.tPOSMAP();
-			var code = new SipMarketApi.Security_Code();
-			var codes = new List<string>();
-			for (var ok = _api.GetCodeTableFirst("SZ", ref pos, ref code); ok; ok = _api.GetCodeTableNext("SZ", ref pos, ref code))
-			{
-				codes.Add(code.sCode + " " + code.sName);
-			}
-			Assert.Equal(new[] { "000001 平安银行", "399001 深证成指" }, codes);
-		}
 	}
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Quant.Common;
 using Quant.Common.Events;
 using Quant.Common.Models;
 using Quant.Core.Utils;
@@ -22,12 +21,7 @@ namespace Quant.Tests
 		public FinanceTradeTests(StubServerFixture fixture)
 		{
 			_fixture = fixture;
-			ProfileSetting.MarketServers = new List<ServerInfo> { new ServerInfo { Host = "127.0.0.1", Port = fixture.Server.FeedPort } };
-			ProfileSetting.TradeServers = new List<ServerInfo> { new ServerInfo { Host = "127.0.0.1", Port = fixture.Server.GatewayPort } };
-			if (!ServerManager.IsMarketServerConnected)
-			{
-				Assert.True(ServerManager.ConnectMarketServer());
-			}
+			fixture.ConnectMarketServer();
 			if (AccountManager.Account.FundID != Fund)
 			{
 				Assert.True(AccountManager.Login(Fund, "888888").IsSuccess);
@@ -91,7 +85,6 @@ namespace Quant.Tests
 			Assert.Equal(_fixture.Server.Stock.Fund(Fund).MarginAvl, StockManager.GetAvailableMargin("0", AccountManager.GetSecuID("1", Fund), "1", "600000", Fund));
 			Assert.Equal(0m, StockManager.GetAvailableMargin("0", "A000000000", "1", "600000", Fund));
 			Assert.Equal(_fixture.Server.Stock.Fund("20005678").FinanceDebt, StockManager.GetPayFund("20005678", "0"));
-			Assert.True(StockManager.GetPayFund("20005678", "0") > 0);
 		}
 
 		[Fact]

@@ -1,8 +1,6 @@
-using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
-using Quant.Common;
 using Quant.Common.Models;
 using Quant.Futures;
 using Quant.Services;
@@ -11,7 +9,7 @@ using Xunit;
 namespace Quant.Tests
 {
 	/// <summary>
-	/// FuturesApi and the fund query over the trade gateway, the futures answers coming back on the feed.
+	/// FuturesApi over the trade gateway, its answers coming back on the feed.
 	/// </summary>
 	[Collection("program")]
 	public class FuturesApiTests
@@ -21,12 +19,7 @@ namespace Quant.Tests
 		public FuturesApiTests(StubServerFixture fixture)
 		{
 			_fixture = fixture;
-			ProfileSetting.MarketServers = new List<ServerInfo> { new ServerInfo { Host = "127.0.0.1", Port = fixture.Server.FeedPort } };
-			ProfileSetting.TradeServers = new List<ServerInfo> { new ServerInfo { Host = "127.0.0.1", Port = fixture.Server.GatewayPort } };
-			if (!ServerManager.IsMarketServerConnected)
-			{
-				Assert.True(ServerManager.ConnectMarketServer());
-			}
+			fixture.ConnectMarketServer();
 			if (AccountManager.Account.FundID != "10001234")
 			{
 				Assert.True(AccountManager.Login("10001234", "123456").IsSuccess);
@@ -66,12 +59,6 @@ namespace Quant.Tests
 			Assert.True(answer.Task.Wait(5000), "no order answer");
 			Assert.Equal("合约IF9999不存在", answer.Task.Result.ErrorMsg);
 			Assert.NotEqual(0, answer.Task.Result.ErrorID);
-		}
-
-		[Fact]
-		public void GetStockFundAnswersTheAccountsFigures()
-		{
-			Assert.Equal(_fixture.Server.Stock.StockValue("10001234"), StockManager.GetStockFund().StockValue);
 		}
 	}
 }

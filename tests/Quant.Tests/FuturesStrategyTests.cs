@@ -27,13 +27,8 @@ namespace Quant.Tests
 		public FuturesStrategyTests(StubServerFixture fixture)
 		{
 			_fixture = fixture;
-			ProfileSetting.MarketServers = new List<ServerInfo> { new ServerInfo { Host = "127.0.0.1", Port = fixture.Server.FeedPort } };
-			ProfileSetting.TradeServers = new List<ServerInfo> { new ServerInfo { Host = "127.0.0.1", Port = fixture.Server.GatewayPort } };
 			ProfileSetting.FuturesServers = new List<ServerInfo> { new ServerInfo { Host = "127.0.0.1", Port = fixture.Server.FuturesPort, OrgID = "9999" } };
-			if (!ServerManager.IsMarketServerConnected)
-			{
-				Assert.True(ServerManager.ConnectMarketServer());
-			}
+			fixture.ConnectMarketServer();
 			var login = FuturesManager.TryFuturesServer(ProfileSetting.FuturesUser, ProfileSetting.FuturesSecret);
 			Assert.True(login.IsSuccess, login.Error);
 		}

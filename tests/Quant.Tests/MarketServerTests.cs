@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Threading;
 using Microsoft.Practices.Prism.Events;
-using Quant.Common;
 using Quant.Common.Events;
 using Quant.Common.Models;
 using Quant.Framework;
@@ -29,11 +27,7 @@ namespace Quant.Tests
 		public MarketServerTests(StubServerFixture fixture)
 		{
 			_fixture = fixture;
-			ProfileSetting.MarketServers = new List<ServerInfo> { new ServerInfo { Host = "127.0.0.1", Port = fixture.Server.FeedPort } };
-			if (!ServerManager.IsMarketServerConnected)
-			{
-				Assert.True(ServerManager.ConnectMarketServer());
-			}
+			fixture.ConnectMarketServer();
 		}
 
 		/// <summary>

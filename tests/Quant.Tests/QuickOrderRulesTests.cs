@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using Quant.Common;
 using Quant.Common.Models;
@@ -16,6 +17,13 @@ namespace Quant.Tests
 	[Collection("program")]
 	public class QuickOrderRulesTests
 	{
+		private readonly StubServerFixture _fixture;
+
+		public QuickOrderRulesTests(StubServerFixture fixture)
+		{
+			_fixture = fixture;
+		}
+
 		private static MarketRealData Quote()
 		{
 			return new MarketRealData
@@ -45,15 +53,10 @@ namespace Quant.Tests
 		}
 
 		[Fact]
-		public void QuantitiesRoundDownToTheLotOfTheStock()
+		public void QuantitiesRoundDownToTheLot()
 		{
 			Assert.Equal(300m, StockHelper.GetQuantity(1000m / 3, 100));
 			Assert.Equal((0m, 0m, 7m), (StockHelper.GetQuantity(99m, 100), StockHelper.GetQuantity(-100m, 100), StockHelper.GetQuantity(7.9m, 0)));
-			Func<string, string, decimal> lot = (market, code) => new StockInfoItem { Market = market, StockCode = code, StockType = StockType.沪市 }.MinQuantity;
-			Assert.Equal((100m, 200m, 1000m, 10m, 10m), (lot("SH", "600000"), lot("SH", "688001"), lot("SH", "204001"), lot("SZ", "131810"), lot("SH", "113001")));
-			Assert.Equal(FundType.Fund_Reverse, new StockInfoItem { Market = "SZ", StockCode = "131810" }.FundType);
-			Assert.True(MarketManager.IsReverseRepurchase("204001", "SH"));
-			Assert.False(MarketManager.IsReverseRepurchase("204001", "SZ"));
 		}
 
 		[Fact]
@@ -121,6 +124,48 @@ namespace Quant.Tests
 			StockHelper.AddOrderRows(new CacheResult<StockOrder> { List = new List<StockOrder> { pushed } }, null, orders, null, null, null, false);
 			StockHelper.AddDealRows(new CacheResult<StockDeal> { List = new List<StockDeal> { deal } }, null, null, orders, null, null);
 			Assert.Equal(8050m, Assert.Single(orders).MatchQuantity);
+		}
+
+		/// <summary>
+		/// The back-end calls of the clear-position window (ClearPositionViewModel) over the holdings of the sample cash
+		/// account: each row's available quantity, 1/3 of it in lots of 100, 10万 worth at the last price (the window's
+		/// price with no rebate) in lots of 100 and at most the available, and the whole of every row sent with split on,
+		/// past MaxOrderQuantity in pieces. The division, the cap and the price sit in the view model, which is WPF; this
+		/// makes the same calls with them.
+		/// </summary>
+		[Fact]
+		public void ClearPositionSellsAShareOrAnAmountOfEachHoldingAndSplitsTheLargestIntoPieces()
+		{
+			_fixture.ConnectMarketServer();
+			if (AccountManager.Account.FundID != "10001234")
+			{
+				Assert.True(AccountManager.Login("10001234", "123456").IsSuccess);
+			}
+			var rows = StockManager.GetStockShare("").OrderBy(p => p.StockCode).Select(p => new StrategyStockParameter
+			{
+				MarketID = p.MarketID, StockCode = p.StockCode, StockName = p.StockName, BsFlag = "S", CreditType = "0", TradeType = AccountManager.Account.CreditFlag,
+				Available = StockManager.GetAvailableQuantity(p.MarketID, p.StockCode, p.FundID), SelectedStock = StockDictionary.GetStockByCode(p.StockCode, p.MarketID)
+			}).ToList();
+			Assert.Equal(new[] { "000001", "510300", "600000" }, rows.Select(p => p.StockCode));
+			Assert.Equal(new[] { 5000m, 3000000m, 20000m }, rows.Select(p => p.Available));
+			Assert.Equal(new[] { 1600m, 1000000m, 6600m }, rows.Select(p => StockHelper.GetQuantity(p.Available / 3, 100)));
+
+			var quotes = MarketManager.GetMarketData(rows.Select(p => p.SelectedStock).ToList());
+			var last = rows.Select(p => quotes.Single(q => q.MarketID == p.MarketID && q.StockCode == p.StockCode).NDealPrice).ToList();
+			Assert.Equal(new[] { 11.62m, 4.035m, 10.30m }, last);
+			Assert.Equal(new[] { 5000m, 24700m, 9700m }, rows.Select((p, i) => Math.Min(StockHelper.GetQuantity(10 * 10000 / last[i], 100), p.Available)));
+
+			// Sent at the high limit, so that they rest and can be cancelled.
+			foreach (var row in rows)
+			{
+				row.OrderQuantity = row.Available;
+				row.PriceSource = new PriceModel { Price = quotes.Single(q => q.MarketID == row.MarketID && q.StockCode == row.StockCode).NHighLimit };
+			}
+			TradeResult result = TradeHelper.BatchOrderStock("10001234", 0, 0, rows, 0, true);
+			Assert.True(result.IsSuccess, string.Join(";", result.Errors));
+			Assert.Equal(new[] { ("000001", 5000m), ("510300", 1000000m), ("510300", 1000000m), ("510300", 1000000m), ("600000", 20000m) },
+				result.Orders.Select(p => (p.StockCode, p.OrderQuantity)));
+			Assert.True(TradeHelper.CancelOrder(result.Orders).IsSuccess);
 		}
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using Quant.Common;
 using Quant.Common.Events;
 using Quant.Common.Models;
 using Quant.Services;
@@ -23,12 +22,7 @@ namespace Quant.Tests
 		public StockTradingTests(StubServerFixture fixture)
 		{
 			_fixture = fixture;
-			ProfileSetting.MarketServers = new List<ServerInfo> { new ServerInfo { Host = "127.0.0.1", Port = fixture.Server.FeedPort } };
-			ProfileSetting.TradeServers = new List<ServerInfo> { new ServerInfo { Host = "127.0.0.1", Port = fixture.Server.GatewayPort } };
-			if (!ServerManager.IsMarketServerConnected)
-			{
-				Assert.True(ServerManager.ConnectMarketServer());
-			}
+			fixture.ConnectMarketServer();
 			if (AccountManager.Account.FundID != Cash)
 			{
 				Assert.True(AccountManager.Login(Cash, "123456").IsSuccess);

@@ -18,7 +18,7 @@ namespace Quant.Tests
 		public TradeMessageTests(StubServerFixture fixture)
 		{
 			_fixture = fixture;
-			new MarketServerTests(fixture);
+			fixture.ConnectMarketServer();
 		}
 
 		private void Push(int serviceId, string message)
