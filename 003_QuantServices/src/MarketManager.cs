@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Numerics;
 using System.Runtime.InteropServices;
 using Quant.Common.Models;
 using Quant.Common.Utils;
@@ -41,14 +42,14 @@ namespace Quant.Services
 			return stock != null ? stock.PriceDigits : 2;
 		}
 
-		private static decimal GetPrice(long value, int digits)
+		private static decimal GetPrice<T>(T value, int digits) where T : INumberBase<T>
 		{
-			return Math.Round(value / 10000m, digits, MidpointRounding.AwayFromZero);
+			return Math.Round(decimal.CreateTruncating(value) / 10000m, digits, MidpointRounding.AwayFromZero);
 		}
 
-		private static List<TickPriceInfo> GetLevels(uint[] prices, uint[] volumes, int digits, decimal unit)
+		private static List<TickPriceInfo> GetLevels<TPrice, TVolume>(TPrice[] prices, TVolume[] volumes, int digits, decimal unit) where TPrice : INumberBase<TPrice> where TVolume : INumberBase<TVolume>
 		{
-			return prices.Select((p, i) => new TickPriceInfo { Index = i + 1, Price = GetPrice(p, digits), Volume = (long)(volumes[i] / unit) }).ToList();
+			return prices.Select((p, i) => new TickPriceInfo { Index = i + 1, Price = GetPrice(p, digits), Volume = (long)(decimal.CreateTruncating(volumes[i]) / unit) }).ToList();
 		}
 
 		public static StockKData GetStockKData(Stock_KData data)
@@ -67,139 +68,70 @@ namespace Quant.Services
 
 		public static MarketRealData GetMarketData(Stock_MarketDataL1 data, int digits, string market, decimal unit)
 		{
-			return GetMarketData(data.nTime, new[] { data.nPreClose, data.nOpen, data.nHigh, data.nLow, data.nMatch, data.nHighLimited, data.nLowLimited },
-				data.iVolume, data.iTurnover, data.nBidPrice, data.nBidVol, data.nAskPrice, data.nAskVol, digits, market, unit);
+			return GetMarketData(new[] { data.nPreClose, data.nMatch, data.nHighLimited, data.nLowLimited },
+				data.iVolume, data.nBidPrice, data.nBidVol, data.nAskPrice, data.nAskVol, digits, market, unit);
 		}
 
 		public static MarketRealData GetMarketData(Stock_MarketDataL2 data, int digits, string market, decimal unit)
 		{
-			return GetMarketData(data.nTime, new[] { data.nPreClose, data.nOpen, data.nHigh, data.nLow, data.nMatch, data.nHighLimited, data.nLowLimited },
-				data.iVolume, data.iTurnover, data.nBidPrice, data.nBidVol, data.nAskPrice, data.nAskVol, digits, market, unit);
+			return GetMarketData(new[] { data.nPreClose, data.nMatch, data.nHighLimited, data.nLowLimited },
+				data.iVolume, data.nBidPrice, data.nBidVol, data.nAskPrice, data.nAskVol, digits, market, unit);
 		}
 
 		public static MarketRealData GetFuturesMarketData(Futures_MarketData data, int digits)
 		{
-			return GetMarketData(data.nTime, new[] { data.nPreClose, data.nOpen, data.nHigh, data.nLow, data.nMatch, data.nHighLimited, data.nLowLimited },
-				data.iVolume, data.iTurnover, data.nBidPrice, data.nBidVol, data.nAskPrice, data.nAskVol, digits, null, decimal.One);
+			return GetMarketData(new[] { data.nPreClose, data.nMatch, data.nHighLimited, data.nLowLimited },
+				data.iVolume, data.nBidPrice, data.nBidVol, data.nAskPrice, data.nAskVol, digits, null, decimal.One);
+		}
+
+		public static MarketRealData GetHKMarketData(Stock_HKMarketData data, int digits, string market, decimal unit)
+		{
+			return GetMarketData(new[] { data.iPrelosePrice, data.iLastPrice, 0, 0 },
+				data.ulSharesTraded, data.iPrice_b, data.uQuantity_b, data.iPrice_s, data.uQuantity_s, digits, market, unit);
 		}
 
 		/// <summary>
-		/// prices：昨收、开、高、低、最新、涨停、跌停
+		/// prices：昨收、最新、涨停、跌停
 		/// </summary>
-		private static MarketRealData GetMarketData(int time, uint[] prices, long volume, long turnover, uint[] bidPrices, uint[] bidVolumes, uint[] askPrices, uint[] askVolumes, int digits, string market, decimal unit)
+		private static MarketRealData GetMarketData<TPrice, TVolume>(TPrice[] prices, decimal volume, TPrice[] bidPrices, TVolume[] bidVolumes, TPrice[] askPrices, TVolume[] askVolumes, int digits, string market, decimal unit)
+			where TPrice : INumberBase<TPrice> where TVolume : INumberBase<TVolume>
 		{
 			return new MarketRealData
 			{
 				Market = market,
-				Time = time,
 				NPreClose = GetPrice(prices[0], digits),
-				NOpen = GetPrice(prices[1], digits),
-				NHigh = GetPrice(prices[2], digits),
-				NLow = GetPrice(prices[3], digits),
-				NDealPrice = GetPrice(prices[4], digits),
-				NHighLimit = GetPrice(prices[5], digits),
-				NLowLimit = GetPrice(prices[6], digits),
+				NDealPrice = GetPrice(prices[1], digits),
+				NHighLimit = GetPrice(prices[2], digits),
+				NLowLimit = GetPrice(prices[3], digits),
 				IVolume = volume / unit,
-				IValTotal = turnover,
 				BuyList = GetLevels(bidPrices, bidVolumes, digits, unit),
 				SellList = GetLevels(askPrices, askVolumes, digits, unit)
 			};
 		}
 
-		public static MarketRealData GetHKMarketData(Stock_HKMarketData data, int digits, string market, decimal unit)
-		{
-			return new MarketRealData
-			{
-				Market = market,
-				NPreClose = GetPrice(data.iPrelosePrice, digits),
-				NOpen = GetPrice(data.iPrice, digits),
-				NHigh = GetPrice(data.iHighPrice, digits),
-				NLow = GetPrice(data.iLowPrice, digits),
-				NDealPrice = GetPrice(data.iLastPrice, digits),
-				IVolume = data.ulSharesTraded / unit,
-				IValTotal = data.lTurnover,
-				BuyList = data.iPrice_b.Select((p, i) => new TickPriceInfo { Index = i + 1, Price = GetPrice(p, digits), Volume = (long)(data.uQuantity_b[i] / unit) }).ToList(),
-				SellList = data.iPrice_s.Select((p, i) => new TickPriceInfo { Index = i + 1, Price = GetPrice(p, digits), Volume = (long)(data.uQuantity_s[i] / unit) }).ToList()
-			};
-		}
-
 		public static StockStepTrade GetStockStepTrade(SH_StockStepTrade data, int digits)
 		{
-			return new StockStepTrade
-			{
-				Time = data.nTradeTime,
-				Price = GetPrice(data.nTradePrice, digits),
-				Quantity = data.iTradeQty,
-				Amount = data.iTradeMoney,
-				BsFlag = data.cTradeBSflag.ToString()
-			};
+			return new StockStepTrade { Price = GetPrice(data.nTradePrice, digits) };
 		}
 
 		public static StockStepTrade GetStockStepTrade(SZ_StockStepTrade data, int digits)
 		{
-			return new StockStepTrade
-			{
-				Time = data.i64TransactTime,
-				Price = GetPrice(data.i64LastPx, digits),
-				Quantity = data.i64LastQty,
-				Amount = GetPrice(data.i64LastPx, digits) * data.i64LastQty,
-				BsFlag = data.cExecType.ToString()
-			};
+			return new StockStepTrade { Price = GetPrice(data.i64LastPx, digits) };
 		}
 
 		public static StockIndexData GetIndexData(Stock_IndexData data)
 		{
-			return new StockIndexData
-			{
-				Time = data.nTime,
-				PreCloseIndex = GetPrice(data.nPreCloseIndex, 2),
-				OpenIndex = GetPrice(data.nOpenIndex, 2),
-				HighIndex = GetPrice(data.nHighIndex, 2),
-				LowIndex = GetPrice(data.nLowIndex, 2),
-				LastIndex = GetPrice(data.nLastIndex, 2),
-				TotalVolume = data.iTotalVolume,
-				Turnover = data.iTurnover
-			};
+			return new StockIndexData { LastIndex = GetPrice(data.nLastIndex, 2) };
 		}
 
 		public static OptionMarketData GetOptionMarketData(SHOP_MarketData data, int digits)
 		{
-			return new OptionMarketData
-			{
-				Time = data.DataTimeStamp,
-				PreSettlePrice = GetPrice(data.PreSettlPrice, digits),
-				OpenPrice = GetPrice(data.OpenPx, digits),
-				HighPrice = GetPrice(data.HighPx, digits),
-				LowPrice = GetPrice(data.LowPx, digits),
-				LastPrice = GetPrice(data.LastPx, digits),
-				TotalVolume = data.TotalVolumeTrade,
-				TotalAmount = data.TotalValueTrade,
-				OpenInterest = data.TotalLongPosition,
-				TradingPhaseCode = data.TradingPhaseCode,
-				BuyList = data.BidPx.Select((p, i) => new TickPriceInfo { Index = i + 1, Price = GetPrice(p, digits), Volume = data.BidSize[i] }).ToList(),
-				SellList = data.OfferPx.Select((p, i) => new TickPriceInfo { Index = i + 1, Price = GetPrice(p, digits), Volume = data.OfferSize[i] }).ToList()
-			};
+			return new OptionMarketData();
 		}
 
 		public static OptionMarketData GetSZOptionMarketData(SZOP_MarketData data, int digits)
 		{
-			return new OptionMarketData
-			{
-				Time = data.nTime,
-				PreClosePrice = GetPrice(data.i64PrevClosePx, digits),
-				OpenPrice = GetPrice(data.i64OpenPrice, digits),
-				HighPrice = GetPrice(data.i64HighPrice, digits),
-				LowPrice = GetPrice(data.i64LowPrice, digits),
-				LastPrice = GetPrice(data.i64LastPrice, digits),
-				HighLimit = GetPrice(data.i64PriceUpperLimit, digits),
-				LowLimit = GetPrice(data.i64PriceLowerLimit, digits),
-				TotalVolume = data.i64TotalVolumeTrade,
-				TotalAmount = data.i64TotalValueTrade,
-				OpenInterest = data.i64ContractPosition,
-				TradingPhaseCode = data.sTradingPhaseCode,
-				BuyList = GetLevels(data.i64BidPrice, data.i64BidQty, digits, decimal.One),
-				SellList = GetLevels(data.i64OfferPrice, data.i64OfferQty, digits, decimal.One)
-			};
+			return new OptionMarketData();
 		}
 
 		/// <summary>

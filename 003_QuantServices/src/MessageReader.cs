@@ -75,19 +75,6 @@ namespace Quant.Services
 			return items;
 		}
 
-		/// <summary>
-		/// 嵌套的对象（可为转义的JSON字符串），没有时为 null
-		/// </summary>
-		public MessageReader GetObject(string key)
-		{
-			JToken token = Find(key);
-			if (token != null && token.Type == JTokenType.String)
-			{
-				token = ParseObject(token.ToString());
-			}
-			return token is JObject ? new MessageReader(token, null, null) : null;
-		}
-
 		public string GetString(string key)
 		{
 			string value;

@@ -20,13 +20,10 @@ namespace Quant.Services
 		private const int ResultCapacity = 256 * 1024;
 
 		/// <summary>
-		/// 最近一次调用的错误
+		/// 期货接口报告的错误：文字不留存，没有人读
 		/// </summary>
-		public static string LastError { get; private set; }
-
 		public static void Error(string text)
 		{
-			LastError = text;
 		}
 
 		/// <summary>

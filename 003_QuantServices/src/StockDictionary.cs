@@ -18,11 +18,6 @@ namespace Quant.Services
 		/// </summary>
 		private static readonly string[] _markets = { "SH", "SZ", "CFFEX", "CZCE", "DCE", "SHFE", "SHOP", "HK", "SZOP" };
 
-		public static int Count
-		{
-			get { return _stocks.Count; }
-		}
-
 		/// <summary>
 		/// 从行情服务器逐个市场读取代码表
 		/// </summary>

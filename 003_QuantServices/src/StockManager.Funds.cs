@@ -11,7 +11,7 @@ namespace Quant.Services
 	public static partial class StockManager
 	{
 		/// <summary>
-		/// 资金；信用账户另有可用保证金、可用授信和负债。查不到时为 null
+		/// 资金；信用账户另有可用保证金。查不到时为 null
 		/// </summary>
 		public static StockFund GetStockFund(string fundID = "")
 		{
@@ -23,16 +23,9 @@ namespace Quant.Services
 			return new StockFund
 			{
 				FundID = row["fundid"].ToString(),
-				MoneyType = row["moneytype"].ToString(),
-				FundBalance = DataConvert.ToDecimal(row["fundbal"]),
 				Fundavl = DataConvert.ToDecimal(row["fundavl"]),
-				FrozenFund = DataConvert.ToDecimal(row["frozen"]),
 				StockValue = DataConvert.ToDecimal(row["stockvalue"]),
-				TotalAsset = DataConvert.ToDecimal(row["totalasset"]),
-				AvailableMargin = DataConvert.ToDecimal(row["marginavl"]),
-				AvailableCredit = DataConvert.ToDecimal(row["creditavl"]),
-				FinanceDebt = DataConvert.ToDecimal(row["financedebt"]),
-				ShortDebt = DataConvert.ToDecimal(row["shortdebt"])
+				AvailableMargin = DataConvert.ToDecimal(row["marginavl"])
 			};
 		}
 

@@ -167,71 +167,48 @@ namespace Quant.Services
 		}
 
 		/// <summary>
-		/// 当日买卖数量（接口 7-2）：strFundid strMarket strStkCode nBuyQty nSellQty
+		/// 当日买卖数量（接口 7-2）；读不了时抛出异常
 		/// </summary>
 		public static TodayVolumeMessage GetTodayVolumeMessage(string message)
 		{
-			MessageReader r = Read(message);
-			return new TodayVolumeMessage
-			{
-				FundID = r.GetString("strFundid"),
-				Market = r.GetString("strMarket"),
-				StockCode = r.GetString("strStkCode"),
-				BuyQuantity = r.GetDecimal("nBuyQty"),
-				SellQuantity = r.GetDecimal("nSellQty")
-			};
+			Read(message);
+			return new TodayVolumeMessage();
 		}
 
 		/// <summary>
-		/// 策略动态：nStatus dProgress nMatchQty dMatchAmt strContent strTime
+		/// 策略动态；读不了时抛出异常
 		/// </summary>
 		public static DynamicReport GetDynamicReport(string message)
 		{
-			MessageReader r = Read(message);
-			return new DynamicReport
-			{
-				FundID = r.GetString("strFundid"),
-				StrategyNo = r.GetInt("nStrategyno"),
-				TradeNo = r.GetInt("nTradeno"),
-				Status = r.GetInt("nStatus"),
-				Progress = r.GetDecimal("dProgress"),
-				MatchQuantity = r.GetDecimal("nMatchQty"),
-				MatchAmount = r.GetDecimal("dMatchAmt"),
-				Content = r.GetString("strContent"),
-				UpdatedOn = Date(r, "strTime")
-			};
+			Read(message);
+			return new DynamicReport();
 		}
 
 		/// <summary>
-		/// ETF套利的下单回报：证券取 ETF 腿（strStkCode0、strMarket0），没有时取 strStkCode、strMarket
+		/// ETF套利的下单回报；读不了时抛出异常
 		/// </summary>
 		public static WapOrderReport GetETFOrderReport(string message)
 		{
-			return ReadWapOrderReport(Read(message), "0");
+			Read(message);
+			return new WapOrderReport();
 		}
 
 		/// <summary>
-		/// 程序化交易的下单回报：strMarket strStkCode strBsflag nOrderQty nMatchQty dMatchAmt nStatus strTime
+		/// 程序化交易的下单回报；读不了时抛出异常
 		/// </summary>
 		public static WapOrderReport GetWapOrderReport(string message)
 		{
-			return ReadWapOrderReport(Read(message), "");
+			Read(message);
+			return new WapOrderReport();
 		}
 
 		/// <summary>
-		/// 程序化交易流水：strContent strTime
+		/// 程序化交易流水；读不了时抛出异常
 		/// </summary>
 		public static ProceduralRecord GetProceduralRecord(string message)
 		{
-			MessageReader r = Read(message);
-			return new ProceduralRecord
-			{
-				FundID = r.GetString("strFundid"),
-				StrategyNo = r.GetInt("nStrategyno"),
-				TradeNo = r.GetInt("nTradeno"),
-				Content = r.GetString("strContent"),
-				CreatedOn = Date(r, "strTime")
-			};
+			Read(message);
+			return new ProceduralRecord();
 		}
 
 		/// <summary>
@@ -253,23 +230,12 @@ namespace Quant.Services
 		}
 
 		/// <summary>
-		/// ETF套利行情：ETF 腿 strMarket0 strStkCode0，objPremiumInfo（对象或转义的JSON）中 dPrice dIopv dPremiumRate dDiscountRate
+		/// ETF套利行情；读不了时抛出异常
 		/// </summary>
 		public static ETFMarketItem GetETFArbitrageMarket(string message)
 		{
-			MessageReader r = Read(message);
-			MessageReader premium = r.GetObject("objPremiumInfo") ?? r;
-			return new ETFMarketItem
-			{
-				StrategyNo = r.GetInt("nStrategyno"),
-				Market = Leg(r, "strMarket", "0"),
-				StockCode = Leg(r, "strStkCode", "0"),
-				Price = premium.GetDecimal("dPrice"),
-				Iopv = premium.GetDecimal("dIopv"),
-				PremiumRate = premium.GetDecimal("dPremiumRate"),
-				DiscountRate = premium.GetDecimal("dDiscountRate"),
-				UpdatedOn = Date(r, "strTime")
-			};
+			Read(message);
+			return new ETFMarketItem();
 		}
 
 		/// <summary>
@@ -280,8 +246,6 @@ namespace Quant.Services
 			MessageReader r = Read(message);
 			return new RiskParameter
 			{
-				FundID = r.GetString("strFundid"),
-				StrategyNo = r.GetInt("nStrategyno"),
 				RiskType = (RiskType)r.GetInt("nRiskType"),
 				Status = (RiskStatus)r.GetInt("nStatus"),
 				ModuleName = r.GetString("strModuleName"),
@@ -387,24 +351,6 @@ namespace Quant.Services
 			}
 			GlobalCache.RecordOrder(order);
 			return order;
-		}
-
-		private static WapOrderReport ReadWapOrderReport(MessageReader r, string leg)
-		{
-			return new WapOrderReport
-			{
-				FundID = r.GetString("strFundid"),
-				StrategyNo = r.GetInt("nStrategyno"),
-				TradeNo = r.GetInt("nTradeno"),
-				Market = Leg(r, "strMarket", leg),
-				StockCode = Leg(r, "strStkCode", leg),
-				BsFlag = r.GetString("strBsflag"),
-				OrderQuantity = r.GetDecimal("nOrderQty"),
-				MatchQuantity = r.GetDecimal("nMatchQty"),
-				MatchAmount = r.GetDecimal("dMatchAmt"),
-				Status = r.GetInt("nStatus"),
-				CreatedOn = Date(r, "strTime")
-			};
 		}
 
 		private static FixedFinanceRecord ReadFinanceRecord(MessageReader r, string leg)

@@ -50,7 +50,7 @@ namespace Quant.Stubs
 	public class FuturesTrade
 	{
 		public string TradeID, OrderSysID, OrderLocalID, OrderRef, InvestorID, InstrumentID, ExchangeID;
-		public int SessionID, Volume, TradeDate, TradeTime;
+		public int Volume, TradeDate, TradeTime;
 		public bool IsBuy, IsOpen;
 		public decimal Price;
 
@@ -84,7 +84,7 @@ namespace Quant.Stubs
 		public string InvestorID, InstrumentID, ExchangeID;
 		public bool IsLong;
 		public int Volume;
-		public decimal OpenCost, Margin, AveragePrice;
+		public decimal OpenCost, Margin;
 	}
 
 	/// <summary>
@@ -239,7 +239,7 @@ namespace Quant.Stubs
 				return new FuturesPosition
 				{
 					InvestorID = investorId, InstrumentID = first.InstrumentID, ExchangeID = first.ExchangeID, IsLong = first.IsLong, Volume = volume,
-					OpenCost = cost, Margin = g.Sum(d => d.Margin), AveragePrice = cost / volume / Instrument(first.InstrumentID).Multiplier
+					OpenCost = cost, Margin = g.Sum(d => d.Margin)
 				};
 			}).ToList();
 		}
@@ -337,7 +337,7 @@ namespace Quant.Stubs
 			FuturesTrade trade = new FuturesTrade
 			{
 				TradeID = (200000 + ++_lastTrade).ToString(), OrderSysID = order.OrderSysID, OrderLocalID = order.OrderLocalID, OrderRef = order.OrderRef, InvestorID = order.InvestorID,
-				SessionID = order.SessionID, InstrumentID = order.InstrumentID, ExchangeID = order.ExchangeID, IsBuy = order.IsBuy, IsOpen = order.IsOpen, Price = order.Price,
+				InstrumentID = order.InstrumentID, ExchangeID = order.ExchangeID, IsBuy = order.IsBuy, IsOpen = order.IsOpen, Price = order.Price,
 				Volume = order.Volume, TradeDate = MarketData.Today, TradeTime = MarketData.Now / 1000
 			};
 			if (order.IsOpen)

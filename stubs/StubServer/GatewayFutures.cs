@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Runtime.InteropServices;
 using static Quant.UnifiedApi.GlobalApi;
 using static Quant.Stubs.GatewayService;
 
@@ -123,7 +122,7 @@ namespace Quant.Stubs
 			string investor = Investor(Fund(p));
 			Answer(Int(p, "targetid"), target =>
 			{
-				List<object> records = _server.Futures.Positions(investor).Select(x => (object)new CThostFtdcInvestorPositionField
+				List<CThostFtdcInvestorPositionField> records = _server.Futures.Positions(investor).Select(x => new CThostFtdcInvestorPositionField
 				{
 					InstrumentID = x.InstrumentID, ExchangeID = x.ExchangeID, InvestorID = investor, PosiDirection = x.IsLong ? '2' : '3', Position = x.Volume,
 					PositionCost = (double)x.OpenCost, UseMargin = (double)x.Margin
@@ -272,27 +271,10 @@ namespace Quant.Stubs
 			}
 		}
 
-		private void Push(int target, int type, object record, bool isLast)
+		private void Push<T>(int target, int type, T record, bool isLast) where T : struct
 		{
 			CThostFtdcMessageHead head = new CThostFtdcMessageHead { TargetID = target, MessageType = type, IsLast = isLast ? 1 : 0 };
-			_server.PushToAll(0, "", "", 3, Bytes(head).Concat(Bytes(record)).ToArray());
+			_server.PushToAll(0, "", "", 3, Wire.Bytes(head).Concat(Wire.Bytes(record)).ToArray());
 		}
-
-		private static byte[] Bytes(object value)
-		{
-			byte[] bytes = new byte[Marshal.SizeOf(value)];
-			IntPtr ptr = Marshal.AllocHGlobal(bytes.Length);
-			try
-			{
-				Marshal.StructureToPtr(value, ptr, false);
-				Marshal.Copy(ptr, bytes, 0, bytes.Length);
-			}
-			finally
-			{
-				Marshal.FreeHGlobal(ptr);
-			}
-			return bytes;
-		}
-
 	}
 }

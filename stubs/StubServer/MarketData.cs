@@ -63,7 +63,7 @@ namespace Quant.Stubs
 	public class Account
 	{
 		public string FundId, Password, OrgId, CustId, Name, Type, FuturesInvestor;
-		public decimal FundAvl, StockValue;
+		public decimal FundAvl;
 	}
 
 	public class MarketData
@@ -119,7 +119,7 @@ namespace Quant.Stubs
 			}
 			foreach (var r in ReadCsv(dir, "accounts.csv"))
 			{
-				Accounts.Add(new Account { FundId = r("fundid"), Password = r("password"), OrgId = r("orgid"), CustId = r("custid"), Name = r("name"), Type = r("type"), FundAvl = Dec(r("fundavl")), StockValue = Dec(r("stockvalue")), FuturesInvestor = r("futuresinvestor") });
+				Accounts.Add(new Account { FundId = r("fundid"), Password = r("password"), OrgId = r("orgid"), CustId = r("custid"), Name = r("name"), Type = r("type"), FundAvl = Dec(r("fundavl")), FuturesInvestor = r("futuresinvestor") });
 			}
 		}
 

@@ -7,8 +7,6 @@ namespace Quant.Common.Models
 	/// </summary>
 	public class FixedFinanceOrder : NotifyEntity
 	{
-		/// <summary>执行中</summary>
-		public const string StatusRunning = "1";
 		/// <summary>暂停，等待补单</summary>
 		public const string StatusPaused = "2";
 		/// <summary>已完成</summary>

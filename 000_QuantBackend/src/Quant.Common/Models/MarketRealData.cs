@@ -16,18 +16,7 @@ namespace Quant.Common.Models
 
 		public string StockName { get; set; }
 
-		/// <summary>
-		/// 时间(HHmmssSSS)
-		/// </summary>
-		public int Time { get; set; }
-
 		public decimal NPreClose { get; set; }
-
-		public decimal NOpen { get; set; }
-
-		public decimal NHigh { get; set; }
-
-		public decimal NLow { get; set; }
 
 		/// <summary>
 		/// 最新价
@@ -42,11 +31,6 @@ namespace Quant.Common.Models
 		/// 成交量（按单位换算后）
 		/// </summary>
 		public decimal IVolume { get; set; }
-
-		/// <summary>
-		/// 成交金额
-		/// </summary>
-		public decimal IValTotal { get; set; }
 
 		/// <summary>
 		/// 买档，买一在前
@@ -94,18 +78,7 @@ namespace Quant.Common.Models
 
 		public string StockCode { get; set; }
 
-		public long Time { get; set; }
-
 		public decimal Price { get; set; }
-
-		public long Quantity { get; set; }
-
-		public decimal Amount { get; set; }
-
-		/// <summary>
-		/// 买卖方向或成交类别
-		/// </summary>
-		public string BsFlag { get; set; }
 	}
 
 	/// <summary>
@@ -119,21 +92,7 @@ namespace Quant.Common.Models
 
 		public string StockName { get; set; }
 
-		public int Time { get; set; }
-
-		public decimal PreCloseIndex { get; set; }
-
-		public decimal OpenIndex { get; set; }
-
-		public decimal HighIndex { get; set; }
-
-		public decimal LowIndex { get; set; }
-
 		public decimal LastIndex { get; set; }
-
-		public long TotalVolume { get; set; }
-
-		public decimal Turnover { get; set; }
 	}
 
 	/// <summary>
@@ -142,36 +101,6 @@ namespace Quant.Common.Models
 	public class OptionMarketData
 	{
 		public string SecurityID { get; set; }
-
-		public int Time { get; set; }
-
-		public decimal PreSettlePrice { get; set; }
-
-		public decimal PreClosePrice { get; set; }
-
-		public decimal OpenPrice { get; set; }
-
-		public decimal HighPrice { get; set; }
-
-		public decimal LowPrice { get; set; }
-
-		public decimal LastPrice { get; set; }
-
-		public decimal HighLimit { get; set; }
-
-		public decimal LowLimit { get; set; }
-
-		public long TotalVolume { get; set; }
-
-		public decimal TotalAmount { get; set; }
-
-		public long OpenInterest { get; set; }
-
-		public string TradingPhaseCode { get; set; }
-
-		public List<TickPriceInfo> BuyList { get; set; } = new List<TickPriceInfo>();
-
-		public List<TickPriceInfo> SellList { get; set; } = new List<TickPriceInfo>();
 	}
 
 	/// <summary>

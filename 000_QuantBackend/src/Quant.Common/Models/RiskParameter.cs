@@ -5,10 +5,6 @@ namespace Quant.Common.Models
 	/// </summary>
 	public class RiskParameter : BaseEntity
 	{
-		public string FundID { get; set; }
-
-		public int StrategyNo { get; set; }
-
 		public RiskType RiskType { get; set; }
 
 		public RiskStatus Status { get; set; }

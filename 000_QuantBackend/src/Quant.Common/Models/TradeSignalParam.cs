@@ -8,10 +8,6 @@ namespace Quant.Common.Models
 	/// </summary>
 	public class TradeSignalParam : BaseEntity
 	{
-		public string FundID { get; set; }
-
-		public int StrategyNo { get; set; }
-
 		[JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
 		public List<BasketInfo> BasketInfos { get; set; } = new List<BasketInfo>();
 	}
