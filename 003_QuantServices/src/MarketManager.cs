@@ -30,7 +30,7 @@ namespace Quant.Services
 
 		public static string GetMarketID(string market)
 		{
-			return _markets.FirstOrDefault(p => p.Value == market).Key ?? string.Empty;
+			return _markets.Where(p => p.Value == market).Select(p => p.Key).DefaultIfEmpty(string.Empty).First();
 		}
 
 		/// <summary>
@@ -185,7 +185,8 @@ namespace Quant.Services
 			var indexData = GetIndexData(data.Value);
 			indexData.Market = market;
 			indexData.StockCode = code;
-			indexData.StockName = StockDictionary.GetStockItem(market + "." + code)?.StockName;
+			var stock = StockDictionary.GetStockItem(market + "." + code);
+			indexData.StockName = stock == null ? null : stock.StockName;
 			return indexData;
 		}
 
@@ -201,7 +202,8 @@ namespace Quant.Services
 			marketData.MarketID = marketID;
 			marketData.Market = exchangeID;
 			marketData.StockCode = instrumentID;
-			marketData.StockName = StockDictionary.GetStockByCode(instrumentID, marketID)?.StockName;
+			var stock = StockDictionary.GetStockByCode(instrumentID, marketID);
+			marketData.StockName = stock == null ? null : stock.StockName;
 			return marketData;
 		}
 	}

@@ -75,17 +75,20 @@ namespace Quant.Services
 			return items;
 		}
 
-		public string GetString(string key)
+		/// <summary>
+		/// 没有或为 null 时为 defaultValue
+		/// </summary>
+		public string GetString(string key, string defaultValue = null)
 		{
 			string value;
 			if (_pairs != null)
 			{
-				return _pairs.TryGetValue(key, out value) ? value : null;
+				return _pairs.TryGetValue(key, out value) ? value : defaultValue;
 			}
 			JToken token = Find(key);
 			if (token == null || token.Type == JTokenType.Null)
 			{
-				return null;
+				return defaultValue;
 			}
 			JValue jValue = token as JValue;
 			return jValue != null ? Convert.ToString(jValue.Value, CultureInfo.InvariantCulture) : token.ToString(Formatting.None);

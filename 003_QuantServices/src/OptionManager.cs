@@ -12,7 +12,10 @@ namespace Quant.Services
 		public static OptionOrder GetOptionOrderMessage(string message)
 		{
 			OptionOrder order = ReadOrder(MessageReader.Parse(message));
-			order.OptionName = order.OptionName ?? order.OptionCode;
+			if (order.OptionName == null)
+			{
+				order.OptionName = order.OptionCode;
+			}
 			return order;
 		}
 
@@ -22,7 +25,10 @@ namespace Quant.Services
 		public static OptionDeal GetOptionDealMessage(string message)
 		{
 			OptionDeal deal = ReadDeal(MessageReader.Parse(message));
-			deal.OptionName = deal.OptionName ?? deal.OptionCode;
+			if (deal.OptionName == null)
+			{
+				deal.OptionName = deal.OptionCode;
+			}
 			return deal;
 		}
 
@@ -39,16 +45,28 @@ namespace Quant.Services
 				OptionDeal deal = ReadDeal(reader);
 				if (deal.TradeNo >= 0)
 				{
-					deal.OptionCode = deal.OptionCode ?? code;
-					deal.OptionName = deal.OptionName ?? name ?? deal.OptionCode;
+					if (deal.OptionCode == null)
+					{
+						deal.OptionCode = code;
+					}
+					if (deal.OptionName == null)
+					{
+						deal.OptionName = name != null ? name : deal.OptionCode;
+					}
 					SipMessager.AddOptionDeal(deal);
 				}
 			}
 			else if (interfaceNo == "1" || interfaceNo == "2")
 			{
 				OptionOrder order = ReadOrder(reader);
-				order.OptionCode = order.OptionCode ?? code;
-				order.OptionName = order.OptionName ?? name ?? order.OptionCode;
+				if (order.OptionCode == null)
+				{
+					order.OptionCode = code;
+				}
+				if (order.OptionName == null)
+				{
+					order.OptionName = name != null ? name : order.OptionCode;
+				}
 				SipMessager.AddOptionOrder(order);
 			}
 		}

@@ -20,10 +20,13 @@ namespace Quant.Services
 		private const int ResultCapacity = 256 * 1024;
 
 		/// <summary>
-		/// 期货接口报告的错误：文字不留存，没有人读
+		/// 最近一次调用的错误
 		/// </summary>
+		public static string LastError { get; private set; }
+
 		public static void Error(string text)
 		{
+			LastError = text;
 		}
 
 		/// <summary>
@@ -93,8 +96,8 @@ namespace Quant.Services
 			DataTable table = new DataTable();
 			try
 			{
-				JArray rows = JsonConvert.DeserializeObject<JArray>(text ?? "", new JsonSerializerSettings { FloatParseHandling = FloatParseHandling.Decimal }) ?? new JArray();
-				foreach (JObject row in rows)
+				JArray rows = JsonConvert.DeserializeObject<JArray>(text == null ? "" : text, new JsonSerializerSettings { FloatParseHandling = FloatParseHandling.Decimal });
+				foreach (JObject row in rows == null ? new JArray() : rows)
 				{
 					foreach (JProperty property in row.Properties())
 					{

@@ -61,7 +61,7 @@ namespace Quant.Services
 				List<MessageReader> items = reader == null ? new List<MessageReader>() : reader.GetItems();
 				if (reader != null && reader.GetInt("nErrorCode") != 0)
 				{
-					result.Error = reader.GetString("strErrMsg") ?? "批量委托失败";
+					result.Error = reader.GetString("strErrMsg", "批量委托失败");
 				}
 				else if (items.Count == 0)
 				{
@@ -101,9 +101,9 @@ namespace Quant.Services
 						MatchType = (MatchType)r.GetInt("nMatchType"),
 						Market = r.GetString("strMarket"),
 						StockCode = r.GetString("strStkCode"),
-						StockName = r.GetString("strStkName") ?? r.GetString("strStkCode"),
+						StockName = r.GetString("strStkName", r.GetString("strStkCode")),
 						BsFlag = r.GetString("strBsflag"),
-						CreditType = r.GetString("strCreditType") ?? "0",
+						CreditType = r.GetString("strCreditType", "0"),
 						OrderPrice = r.GetDecimal("dOrderPrice"),
 						MatchPrice = r.GetDecimal("dMatchPrice"),
 						MatchQuantity = r.GetDecimal("nMatchQty"),
@@ -331,13 +331,13 @@ namespace Quant.Services
 				StrategyNo = r.GetInt("nStrategyno"),
 				TradeNo = r.GetInt("nTradeno"),
 				BatchNo = r.GetString("strBatchno"),
-				Ordersno = r.GetString("strOrdersno") ?? "0",
+				Ordersno = r.GetString("strOrdersno", "0"),
 				InOrdersno = r.GetString("strInOrdersno"),
 				Market = r.GetString("strMarket"),
 				StockCode = r.GetString("strStkCode"),
-				StockName = r.GetString("strStkName") ?? r.GetString("strStkCode"),
+				StockName = r.GetString("strStkName", r.GetString("strStkCode")),
 				BsFlag = r.GetString("strBsflag"),
-				CreditType = r.GetString("strCreditType") ?? "0",
+				CreditType = r.GetString("strCreditType", "0"),
 				OrderPrice = r.GetDecimal("dOrderPrice"),
 				OrderQuantity = r.GetDecimal("nOrderQty"),
 				IsTrash = r.GetInt("nMsgType") == 2,
@@ -364,8 +364,8 @@ namespace Quant.Services
 				Market = Leg(r, "strMarket", leg),
 				StockCode = Leg(r, "strStkCode", leg),
 				BsFlag = r.GetString("strBsflag"),
-				CreditType = r.GetString("strCreditType") ?? "0",
-				MatchTypeText = StockHelper.GetTradeType(r.GetString("strBsflag"), "", r.GetString("strCreditType") ?? "0"),
+				CreditType = r.GetString("strCreditType", "0"),
+				MatchTypeText = StockHelper.GetTradeType(r.GetString("strBsflag"), "", r.GetString("strCreditType", "0")),
 				MatchAmount = r.GetString("dMatchAmt" + leg) != null ? r.GetDecimal("dMatchAmt" + leg) : r.GetDecimal("dMatchAmt"),
 				Content = r.GetString("strContent"),
 				CreatedOn = Date(r, "strTime")
@@ -387,7 +387,7 @@ namespace Quant.Services
 
 		private static string Leg(MessageReader r, string key, string leg)
 		{
-			return r.GetString(key + leg) ?? r.GetString(key);
+			return r.GetString(key + leg, r.GetString(key));
 		}
 
 		private static DateTime Date(MessageReader r, string key)

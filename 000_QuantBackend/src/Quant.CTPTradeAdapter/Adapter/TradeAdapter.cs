@@ -42,7 +42,7 @@ namespace Quant.CTPTradeAdapter.Adapter
 		/// </summary>
 		public TradeAdapter(string dataDir)
 		{
-			_flowPath = Path.Combine(dataDir ?? string.Empty, "ctp");
+			_flowPath = Path.Combine(dataDir == null ? string.Empty : dataDir, "ctp");
 		}
 
 		public bool IsConnected()
@@ -134,7 +134,7 @@ namespace Quant.CTPTradeAdapter.Adapter
 					_sessionID = list.Count > 0 ? list[0].SessionID : 0;
 					_logined = true;
 				}
-				Reply(callback, error, list.FirstOrDefault()?.TradingDay);
+				Reply(callback, error, list.Select(p => p.TradingDay).FirstOrDefault());
 			});
 		}
 
@@ -170,7 +170,7 @@ namespace Quant.CTPTradeAdapter.Adapter
 		public void SettlementInfoConfirm(DataCallback callback)
 		{
 			Request<SettlementInfoConfirmField>((api, id) => api.ReqSettlementInfoConfirm(new SettlementInfoConfirmField { BrokerID = _brokerID, InvestorID = _userID }, id),
-				(list, error) => Reply(callback, error, list.FirstOrDefault()?.ConfirmDate));
+				(list, error) => Reply(callback, error, list.Select(p => p.ConfirmDate).FirstOrDefault()));
 		}
 
 		/// <summary>
@@ -178,7 +178,7 @@ namespace Quant.CTPTradeAdapter.Adapter
 		/// </summary>
 		public void QuerySettlementInfoConfirm(DataCallback callback)
 		{
-			Request<SettlementInfoConfirmField>((api, id) => api.ReqQrySettlementInfoConfirm(Query(null), id), (list, error) => Reply(callback, error, list.FirstOrDefault()?.ConfirmDate));
+			Request<SettlementInfoConfirmField>((api, id) => api.ReqQrySettlementInfoConfirm(Query(null), id), (list, error) => Reply(callback, error, list.Select(p => p.ConfirmDate).FirstOrDefault()));
 		}
 
 		/// <summary>
@@ -186,7 +186,7 @@ namespace Quant.CTPTradeAdapter.Adapter
 		/// </summary>
 		public void InsertOrder(DataCallback<OrderInfo> callback, string instrumentID, OpenCloseFlag offsetFlag, DirectionType direction, double price, int volume, string orderRef = "")
 		{
-			var reference = Interlocked.Increment(ref _orderRef) + (orderRef ?? string.Empty);
+			var reference = Interlocked.Increment(ref _orderRef) + (orderRef == null ? string.Empty : orderRef);
 			var order = new OrderField
 			{
 				InstrumentID = instrumentID, OrderRef = reference, Direction = direction == DirectionType.Buy ? Direction.Buy : Direction.Sell,
@@ -201,7 +201,7 @@ namespace Quant.CTPTradeAdapter.Adapter
 				DataCallback<OrderInfo> pending;
 				if (_inserts.TryRemove(reference, out pending))
 				{
-					Reply(pending, error ?? "报单未被受理", ToOrder(order));
+					Reply(pending, error != null ? error : "报单未被受理", ToOrder(order));
 				}
 			});
 		}
@@ -211,7 +211,7 @@ namespace Quant.CTPTradeAdapter.Adapter
 		/// </summary>
 		public void CancelOrder(DataCallback<OrderInfo> callback, CancelOrderParameter param)
 		{
-			var key = (param.OrderSysID ?? string.Empty).Trim();
+			var key = (param.OrderSysID == null ? string.Empty : param.OrderSysID).Trim();
 			_cancels[key] = callback;
 			Request<InputOrderActionField>((api, id) => api.ReqOrderAction(new InputOrderActionField
 			{
@@ -221,7 +221,7 @@ namespace Quant.CTPTradeAdapter.Adapter
 				// 只答本次撤单：同一报单再次撤单时，前一次的应答不取走后一次的回调
 				if (_cancels.TryRemove(new KeyValuePair<string, DataCallback<OrderInfo>>(key, callback)))
 				{
-					Reply(callback, error ?? "撤单未被受理", new OrderInfo { InstrumentID = param.InstrumentID, ExchangeID = param.ExchangeID, OrderSysID = param.OrderSysID, OrderRef = param.OrderRef });
+					Reply(callback, error != null ? error : "撤单未被受理", new OrderInfo { InstrumentID = param.InstrumentID, ExchangeID = param.ExchangeID, OrderSysID = param.OrderSysID, OrderRef = param.OrderRef });
 				}
 			});
 		}
@@ -274,9 +274,9 @@ namespace Quant.CTPTradeAdapter.Adapter
 			var id = Interlocked.Increment(ref _requestID);
 			_requests[id] = (record, error, last) =>
 			{
-				if (record is T item)
+				if (record is T)
 				{
-					records.Add(item);
+					records.Add((T)record);
 				}
 				if (last)
 				{
@@ -303,11 +303,11 @@ namespace Quant.CTPTradeAdapter.Adapter
 		private void OrderReturned(OrderField field)
 		{
 			DataCallback<OrderInfo> pending;
-			if (field.SessionID == _sessionID && _inserts.TryRemove(field.OrderRef ?? string.Empty, out pending))
+			if (field.SessionID == _sessionID && _inserts.TryRemove(field.OrderRef == null ? string.Empty : field.OrderRef, out pending))
 			{
 				Reply(pending, null, ToOrder(field));
 			}
-			if (field.Status == OrderStatus.Canceled && _cancels.TryRemove(field.OrderSysID ?? string.Empty, out pending))
+			if (field.Status == OrderStatus.Canceled && _cancels.TryRemove(field.OrderSysID == null ? string.Empty : field.OrderSysID, out pending))
 			{
 				Reply(pending, null, ToOrder(field));
 			}
@@ -324,7 +324,10 @@ namespace Quant.CTPTradeAdapter.Adapter
 				_connectCallback = null;
 			}
 			_connected = _logined = false;
-			api?.Release();
+			if (api != null)
+			{
+				api.Release();
+			}
 			FailRequests(Disconnected);
 		}
 

@@ -82,7 +82,7 @@ namespace Quant.Common.Models
 
 		private string Code
 		{
-			get { return StockCode ?? string.Empty; }
+			get { return StockCode == null ? string.Empty : StockCode; }
 		}
 
 		/// <summary>
