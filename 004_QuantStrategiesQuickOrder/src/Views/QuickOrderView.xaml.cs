@@ -63,44 +63,18 @@ namespace Quant.Strategies.QuickOrder.Views
             this.stockHeaderPopup.IsOpen = true;
         }  
 
-        private void OrderPreviousPage(object sender, RoutedEventArgs e)
+        private void PreviousPage(object sender, RoutedEventArgs e)
         {
-            var vm = DataContext as QuickOrderViewModel;
-            if (vm != null)
-            {
-                GoToPage(vm.OrderPager, -1);
-            }
+            GoToPage(((FrameworkElement)sender).Tag as PageInfo, -1);
         }
 
-        private void OrderNextPage(object sender, RoutedEventArgs e)
+        private void NextPage(object sender, RoutedEventArgs e)
         {
-            var vm = DataContext as QuickOrderViewModel;
-            if (vm != null)
-            {
-                GoToPage(vm.OrderPager, 1);
-            }
-        }
-
-        private void DealPreviousPage(object sender, RoutedEventArgs e)
-        {
-            var vm = DataContext as QuickOrderViewModel;
-            if (vm != null)
-            {
-                GoToPage(vm.DealPager, -1);
-            }
-        }
-
-        private void DealNextPage(object sender, RoutedEventArgs e)
-        {
-            var vm = DataContext as QuickOrderViewModel;
-            if (vm != null)
-            {
-                GoToPage(vm.DealPager, 1);
-            }
+            GoToPage(((FrameworkElement)sender).Tag as PageInfo, 1);
         }
 
         /// <summary>
-        /// 翻页：GoTo 把页码限在第一页和最后一页之间，再交给分页的回调（BindOrder、BindDeal）重新查询
+        /// 翻页（按钮的 Tag 为 OrderPager 或 DealPager）：GoTo 把页码限在第一页和最后一页之间，再交给分页的回调（BindOrder、BindDeal）重新查询
         /// </summary>
         private static void GoToPage(PageInfo pager, int step)
         {
