@@ -171,8 +171,7 @@ namespace Quant.Services
 		/// </summary>
 		public static TodayVolumeMessage GetTodayVolumeMessage(string message)
 		{
-			Read(message);
-			return new TodayVolumeMessage();
+			return ReadChecked<TodayVolumeMessage>(message);
 		}
 
 		/// <summary>
@@ -180,8 +179,7 @@ namespace Quant.Services
 		/// </summary>
 		public static DynamicReport GetDynamicReport(string message)
 		{
-			Read(message);
-			return new DynamicReport();
+			return ReadChecked<DynamicReport>(message);
 		}
 
 		/// <summary>
@@ -189,8 +187,7 @@ namespace Quant.Services
 		/// </summary>
 		public static WapOrderReport GetETFOrderReport(string message)
 		{
-			Read(message);
-			return new WapOrderReport();
+			return ReadChecked<WapOrderReport>(message);
 		}
 
 		/// <summary>
@@ -198,8 +195,7 @@ namespace Quant.Services
 		/// </summary>
 		public static WapOrderReport GetWapOrderReport(string message)
 		{
-			Read(message);
-			return new WapOrderReport();
+			return ReadChecked<WapOrderReport>(message);
 		}
 
 		/// <summary>
@@ -207,8 +203,7 @@ namespace Quant.Services
 		/// </summary>
 		public static ProceduralRecord GetProceduralRecord(string message)
 		{
-			Read(message);
-			return new ProceduralRecord();
+			return ReadChecked<ProceduralRecord>(message);
 		}
 
 		/// <summary>
@@ -234,8 +229,7 @@ namespace Quant.Services
 		/// </summary>
 		public static ETFMarketItem GetETFArbitrageMarket(string message)
 		{
-			Read(message);
-			return new ETFMarketItem();
+			return ReadChecked<ETFMarketItem>(message);
 		}
 
 		/// <summary>
@@ -383,6 +377,15 @@ namespace Quant.Services
 				throw new FormatException("无法解析消息");
 			}
 			return reader;
+		}
+
+		/// <summary>
+		/// 只检查消息读得了（读不了时抛出异常）；返回的对象没有成员要读
+		/// </summary>
+		private static T ReadChecked<T>(string message) where T : new()
+		{
+			Read(message);
+			return new T();
 		}
 
 		private static string Leg(MessageReader r, string key, string leg)
