@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Input;
 using System.Windows.Interop;
+using Quant.Common;
 using Quant.Strategies.QuickOrder.Hook;
 
 namespace Quant.Strategies.QuickOrder
@@ -45,6 +46,23 @@ namespace Quant.Strategies.QuickOrder
                 return (key - Key.D0).ToString();
             }
             return key.ToString();
+        }
+
+        /// <summary>
+        /// 启用热键时注册设置中保存的各热键；被占用的不生效
+        /// </summary>
+        public static void RegisterSavedHotKeys()
+        {
+            if (CustomSetting.IsHotKeysEnabled)
+            {
+                RegisterHotKey(11, CustomSetting.BuyHotKey);
+                RegisterHotKey(12, CustomSetting.SellHotKey);
+                RegisterHotKey(13, CustomSetting.FundBuyHotKey);
+                RegisterHotKey(14, CustomSetting.FundSellHotKey);
+                RegisterHotKey(15, CustomSetting.MarginBuyHotKey);
+                RegisterHotKey(16, CustomSetting.MarginSellHotKey);
+                RegisterHotKey(21, CustomSetting.HighLimitBuyKey);
+            }
         }
 
         /// <summary>

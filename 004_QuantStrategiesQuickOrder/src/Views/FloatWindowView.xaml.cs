@@ -30,24 +30,8 @@ namespace Quant.Strategies.QuickOrder.Views
             };
             MouseLeftButtonDown += (s, e) => DragMove();
             HotKeyHelper.HotKeyPressed += OnHotKey;
-            RegisterHotKeys();
-        }
-
-        /// <summary>
-        /// 设置中保存的热键在浮动窗口建好时生效（以后由设置面板改）；被占用的不生效
-        /// </summary>
-        private static void RegisterHotKeys()
-        {
-            if (CustomSetting.IsHotKeysEnabled)
-            {
-                HotKeyHelper.RegisterHotKey(11, CustomSetting.BuyHotKey);
-                HotKeyHelper.RegisterHotKey(12, CustomSetting.SellHotKey);
-                HotKeyHelper.RegisterHotKey(13, CustomSetting.FundBuyHotKey);
-                HotKeyHelper.RegisterHotKey(14, CustomSetting.FundSellHotKey);
-                HotKeyHelper.RegisterHotKey(15, CustomSetting.MarginBuyHotKey);
-                HotKeyHelper.RegisterHotKey(16, CustomSetting.MarginSellHotKey);
-                HotKeyHelper.RegisterHotKey(21, CustomSetting.HighLimitBuyKey);
-            }
+            // 设置中保存的热键在浮动窗口建好时生效（以后由设置面板改）
+            HotKeyHelper.RegisterSavedHotKeys();
         }
 
         protected override void OnClosing(CancelEventArgs e)

@@ -258,16 +258,7 @@ namespace Quant.Strategies.QuickOrder.Views
             // a successful save.
             if (!_isSaved)
             {
-                if (CustomSetting.IsHotKeysEnabled)
-                {
-                    HotKeyHelper.RegisterHotKey(11, CustomSetting.BuyHotKey);
-                    HotKeyHelper.RegisterHotKey(12, CustomSetting.SellHotKey);
-                    HotKeyHelper.RegisterHotKey(13, CustomSetting.FundBuyHotKey);
-                    HotKeyHelper.RegisterHotKey(14, CustomSetting.FundSellHotKey);
-                    HotKeyHelper.RegisterHotKey(15, CustomSetting.MarginBuyHotKey);
-                    HotKeyHelper.RegisterHotKey(16, CustomSetting.MarginSellHotKey);
-                    HotKeyHelper.RegisterHotKey(21, CustomSetting.HighLimitBuyKey);
-                }
+                HotKeyHelper.RegisterSavedHotKeys();
             }
         }
 
