@@ -111,12 +111,26 @@ namespace Quant.Services
 
 		public static StockStepTrade GetStockStepTrade(SH_StockStepTrade data, int digits)
 		{
-			return new StockStepTrade { Price = GetPrice(data.nTradePrice, digits) };
+			return new StockStepTrade
+			{
+				Time = data.nTradeTime,
+				Price = GetPrice(data.nTradePrice, digits),
+				Quantity = data.iTradeQty,
+				Amount = data.iTradeMoney,
+				BsFlag = data.cTradeBSflag.ToString()
+			};
 		}
 
 		public static StockStepTrade GetStockStepTrade(SZ_StockStepTrade data, int digits)
 		{
-			return new StockStepTrade { Price = GetPrice(data.i64LastPx, digits) };
+			return new StockStepTrade
+			{
+				Time = data.i64TransactTime,
+				Price = GetPrice(data.i64LastPx, digits),
+				Quantity = data.i64LastQty,
+				Amount = GetPrice(data.i64LastPx, digits) * data.i64LastQty,
+				BsFlag = data.cExecType.ToString()
+			};
 		}
 
 		public static StockIndexData GetIndexData(Stock_IndexData data)
@@ -126,12 +140,42 @@ namespace Quant.Services
 
 		public static OptionMarketData GetOptionMarketData(SHOP_MarketData data, int digits)
 		{
-			return new OptionMarketData();
+			return new OptionMarketData
+			{
+				Time = data.DataTimeStamp,
+				PreSettlePrice = GetPrice(data.PreSettlPrice, digits),
+				OpenPrice = GetPrice(data.OpenPx, digits),
+				HighPrice = GetPrice(data.HighPx, digits),
+				LowPrice = GetPrice(data.LowPx, digits),
+				LastPrice = GetPrice(data.LastPx, digits),
+				TotalVolume = data.TotalVolumeTrade,
+				TotalAmount = data.TotalValueTrade,
+				OpenInterest = data.TotalLongPosition,
+				TradingPhaseCode = data.TradingPhaseCode,
+				BuyList = GetLevels(data.BidPx, data.BidSize, digits, decimal.One),
+				SellList = GetLevels(data.OfferPx, data.OfferSize, digits, decimal.One)
+			};
 		}
 
 		public static OptionMarketData GetSZOptionMarketData(SZOP_MarketData data, int digits)
 		{
-			return new OptionMarketData();
+			return new OptionMarketData
+			{
+				Time = data.nTime,
+				PreClosePrice = GetPrice(data.i64PrevClosePx, digits),
+				OpenPrice = GetPrice(data.i64OpenPrice, digits),
+				HighPrice = GetPrice(data.i64HighPrice, digits),
+				LowPrice = GetPrice(data.i64LowPrice, digits),
+				LastPrice = GetPrice(data.i64LastPrice, digits),
+				HighLimit = GetPrice(data.i64PriceUpperLimit, digits),
+				LowLimit = GetPrice(data.i64PriceLowerLimit, digits),
+				TotalVolume = data.i64TotalVolumeTrade,
+				TotalAmount = data.i64TotalValueTrade,
+				OpenInterest = data.i64ContractPosition,
+				TradingPhaseCode = data.sTradingPhaseCode,
+				BuyList = GetLevels(data.i64BidPrice, data.i64BidQty, digits, decimal.One),
+				SellList = GetLevels(data.i64OfferPrice, data.i64OfferQty, digits, decimal.One)
+			};
 		}
 
 		/// <summary>

@@ -76,6 +76,19 @@ namespace Quant.Services
 		}
 
 		/// <summary>
+		/// 嵌套的对象（可为转义的JSON字符串），没有时为 null
+		/// </summary>
+		public MessageReader GetObject(string key)
+		{
+			JToken token = Find(key);
+			if (token != null && token.Type == JTokenType.String)
+			{
+				token = ParseObject(token.ToString());
+			}
+			return token is JObject ? new MessageReader(token, null, null) : null;
+		}
+
+		/// <summary>
 		/// 没有或为 null 时为 defaultValue
 		/// </summary>
 		public string GetString(string key, string defaultValue = null)

@@ -167,43 +167,71 @@ namespace Quant.Services
 		}
 
 		/// <summary>
-		/// 当日买卖数量（接口 7-2）；读不了时抛出异常
+		/// 当日买卖数量（接口 7-2）：strFundid strMarket strStkCode nBuyQty nSellQty
 		/// </summary>
 		public static TodayVolumeMessage GetTodayVolumeMessage(string message)
 		{
-			return ReadChecked<TodayVolumeMessage>(message);
+			MessageReader r = Read(message);
+			return new TodayVolumeMessage
+			{
+				FundID = r.GetString("strFundid"),
+				Market = r.GetString("strMarket"),
+				StockCode = r.GetString("strStkCode"),
+				BuyQuantity = r.GetDecimal("nBuyQty"),
+				SellQuantity = r.GetDecimal("nSellQty")
+			};
 		}
 
 		/// <summary>
-		/// 策略动态；读不了时抛出异常
+		/// 策略动态：nStatus dProgress nMatchQty dMatchAmt strContent strTime
 		/// </summary>
 		public static DynamicReport GetDynamicReport(string message)
 		{
-			return ReadChecked<DynamicReport>(message);
+			MessageReader r = Read(message);
+			return new DynamicReport
+			{
+				FundID = r.GetString("strFundid"),
+				StrategyNo = r.GetInt("nStrategyno"),
+				TradeNo = r.GetInt("nTradeno"),
+				Status = r.GetInt("nStatus"),
+				Progress = r.GetDecimal("dProgress"),
+				MatchQuantity = r.GetDecimal("nMatchQty"),
+				MatchAmount = r.GetDecimal("dMatchAmt"),
+				Content = r.GetString("strContent"),
+				UpdatedOn = Date(r, "strTime")
+			};
 		}
 
 		/// <summary>
-		/// ETF套利的下单回报；读不了时抛出异常
+		/// ETF套利的下单回报：证券取 ETF 腿（strStkCode0、strMarket0），没有时取 strStkCode、strMarket
 		/// </summary>
 		public static WapOrderReport GetETFOrderReport(string message)
 		{
-			return ReadChecked<WapOrderReport>(message);
+			return ReadWapOrderReport(Read(message), "0");
 		}
 
 		/// <summary>
-		/// 程序化交易的下单回报；读不了时抛出异常
+		/// 程序化交易的下单回报：strMarket strStkCode strBsflag nOrderQty nMatchQty dMatchAmt nStatus strTime
 		/// </summary>
 		public static WapOrderReport GetWapOrderReport(string message)
 		{
-			return ReadChecked<WapOrderReport>(message);
+			return ReadWapOrderReport(Read(message), "");
 		}
 
 		/// <summary>
-		/// 程序化交易流水；读不了时抛出异常
+		/// 程序化交易流水：strContent strTime
 		/// </summary>
 		public static ProceduralRecord GetProceduralRecord(string message)
 		{
-			return ReadChecked<ProceduralRecord>(message);
+			MessageReader r = Read(message);
+			return new ProceduralRecord
+			{
+				FundID = r.GetString("strFundid"),
+				StrategyNo = r.GetInt("nStrategyno"),
+				TradeNo = r.GetInt("nTradeno"),
+				Content = r.GetString("strContent"),
+				CreatedOn = Date(r, "strTime")
+			};
 		}
 
 		/// <summary>
@@ -225,11 +253,27 @@ namespace Quant.Services
 		}
 
 		/// <summary>
-		/// ETF套利行情；读不了时抛出异常
+		/// ETF套利行情：ETF 腿 strMarket0 strStkCode0，objPremiumInfo（对象或转义的JSON）中 dPrice dIopv dPremiumRate dDiscountRate
 		/// </summary>
 		public static ETFMarketItem GetETFArbitrageMarket(string message)
 		{
-			return ReadChecked<ETFMarketItem>(message);
+			MessageReader r = Read(message);
+			MessageReader premium = r.GetObject("objPremiumInfo");
+			if (premium == null)
+			{
+				premium = r;
+			}
+			return new ETFMarketItem
+			{
+				StrategyNo = r.GetInt("nStrategyno"),
+				Market = Leg(r, "strMarket", "0"),
+				StockCode = Leg(r, "strStkCode", "0"),
+				Price = premium.GetDecimal("dPrice"),
+				Iopv = premium.GetDecimal("dIopv"),
+				PremiumRate = premium.GetDecimal("dPremiumRate"),
+				DiscountRate = premium.GetDecimal("dDiscountRate"),
+				UpdatedOn = Date(r, "strTime")
+			};
 		}
 
 		/// <summary>
@@ -347,6 +391,24 @@ namespace Quant.Services
 			return order;
 		}
 
+		private static WapOrderReport ReadWapOrderReport(MessageReader r, string leg)
+		{
+			return new WapOrderReport
+			{
+				FundID = r.GetString("strFundid"),
+				StrategyNo = r.GetInt("nStrategyno"),
+				TradeNo = r.GetInt("nTradeno"),
+				Market = Leg(r, "strMarket", leg),
+				StockCode = Leg(r, "strStkCode", leg),
+				BsFlag = r.GetString("strBsflag"),
+				OrderQuantity = r.GetDecimal("nOrderQty"),
+				MatchQuantity = r.GetDecimal("nMatchQty"),
+				MatchAmount = r.GetDecimal("dMatchAmt"),
+				Status = r.GetInt("nStatus"),
+				CreatedOn = Date(r, "strTime")
+			};
+		}
+
 		private static FixedFinanceRecord ReadFinanceRecord(MessageReader r, string leg)
 		{
 			return new FixedFinanceRecord
@@ -377,15 +439,6 @@ namespace Quant.Services
 				throw new FormatException("无法解析消息");
 			}
 			return reader;
-		}
-
-		/// <summary>
-		/// 只检查消息读得了（读不了时抛出异常）；返回的对象没有成员要读
-		/// </summary>
-		private static T ReadChecked<T>(string message) where T : new()
-		{
-			Read(message);
-			return new T();
 		}
 
 		private static string Leg(MessageReader r, string key, string leg)

@@ -84,10 +84,14 @@ namespace Quant.Tests
 		{
 			Login();
 			var trades = MarketServerTests.Collect<TradeReturnEvent, TradeInfo>(p => p.InstrumentID == "rb2701");
+			var before = FuturesManager.SyncQueryPosition("rb2701");
 			var order = Insert("rb2701", OpenCloseFlag.Open, DirectionType.Buy, 3216, 2);
 
 			var trade = MarketServerTests.Next(trades);
 			Assert.Equal((order.OrderSysID, DirectionType.Buy, OpenCloseFlag.Open, 3216m, 2), (trade.OrderSysID, trade.Direction, trade.OpenCloseFlag, trade.TradePrice, trade.TradeQuantity));
+			var longs = (ObservableCollection<PositionInfo>)FuturesManager.SyncQueryPosition("rb2701").Result;
+			var held = ((ObservableCollection<PositionInfo>)before.Result).Where(p => p.Direction == DirectionType.Buy).Sum(p => p.Position);
+			Assert.Equal(held + 2, longs.Single(p => p.Direction == DirectionType.Buy).Position);
 		}
 
 		[Fact]

@@ -94,14 +94,14 @@ namespace Quant.Tests
 			// service 1: step trades, the last tick of ticks.csv less the one before it
 			GlobalCache.MdApi.SubscribeByCode("SH", "600000", 0, 1);
 			var sh = Next(trades);
-			Assert.Equal(("600000", 10.30m), (sh.StockCode, sh.Price));
+			Assert.Equal(("600000", 10.30m, 10000000L, 103000000m, "B"), (sh.StockCode, sh.Price, sh.Quantity, sh.Amount, sh.BsFlag));
 			GlobalCache.MdApi.SubscribeByCode("SZ", "000001", 0, 1);
 			var sz = Next(trades);
-			Assert.Equal(("000001", 11.62m), (sz.StockCode, sz.Price));
+			Assert.Equal(("000001", 11.62m, 50000L, 581000m), (sz.StockCode, sz.Price, sz.Quantity, sz.Amount));
 
 			GlobalCache.MdApi.SubscribeByCode("SHOP", "10009001", 0, 4);
 			var option = Next(options);
-			Assert.Equal("10009001", option.SecurityID);
+			Assert.Equal(("10009001", 0.09m, 0.0852m, 0.0899m, 120000L), (option.SecurityID, option.LastPrice, option.PreSettlePrice, option.BuyList[0].Price, option.OpenInterest));
 			GlobalCache.MdApi.SubscribeByCode("HK", "00700", 0, 4);
 			var quote = Next(hk);
 			Assert.Equal(("00700", 385.6m, 380m, 15600000m, 385.4m), (quote.StockCode, quote.NDealPrice, quote.NPreClose, quote.IVolume, quote.BuyList[0].Price));

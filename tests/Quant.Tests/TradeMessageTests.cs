@@ -65,11 +65,12 @@ namespace Quant.Tests
 		[Fact]
 		public void AnAlgorithmicMessageIsReadAsJsonAndAsKeyValuePairs()
 		{
-			var reports = MarketServerTests.Collect<SequenceDynamicReportEvent, DynamicReport>();
+			var reports = MarketServerTests.Collect<SequenceDynamicReportEvent, DynamicReport>(p => p.StrategyNo == 9);
 			Push(2, "{\"strategytype\":\"Sequence\",\"nInterfaceNo\":101,\"strFundid\":\"30001\",\"nStrategyno\":9,\"dProgress\":45.5}");
-			MarketServerTests.Next(reports);
+			var report = MarketServerTests.Next(reports);
+			Assert.Equal(("30001", 45.5m), (report.FundID, report.Progress));
 			Push(2, "strategytype=Sequence;nInterfaceNo=101;strFundid=30001;nStrategyno=9;dProgress=50");
-			MarketServerTests.Next(reports);
+			Assert.Equal(50m, MarketServerTests.Next(reports).Progress);
 		}
 	}
 }

@@ -228,7 +228,10 @@ namespace Quant.CTPTradeAdapter.Adapter
 
 		public void QueryAccount(DataCallback<AccountInfo> callback)
 		{
-			Request<TradingAccountField>((api, id) => api.ReqQryTradingAccount(Query(null), id), (list, error) => Reply(callback, error, list.Select(p => new AccountInfo { FundID = p.AccountID }).FirstOrDefault()));
+			Request<TradingAccountField>((api, id) => api.ReqQryTradingAccount(Query(null), id), (list, error) => Reply(callback, error, list.Select(p => new AccountInfo
+			{
+				FundID = p.AccountID, Balance = (decimal)p.Balance, Available = (decimal)p.Available, CurrMargin = (decimal)p.CurrMargin, CloseProfit = (decimal)p.CloseProfit
+			}).FirstOrDefault()));
 		}
 
 		public void QueryOrder(DataListCallback<OrderInfo> callback)
@@ -243,12 +246,20 @@ namespace Quant.CTPTradeAdapter.Adapter
 
 		public void QueryPosition(DataListCallback<PositionInfo> callback, string instrument)
 		{
-			Request<InvestorPositionField>((api, id) => api.ReqQryInvestorPosition(Query(instrument), id), (list, error) => ReplyList(callback, error, list.Select(p => new PositionInfo())));
+			Request<InvestorPositionField>((api, id) => api.ReqQryInvestorPosition(Query(instrument), id), (list, error) => ReplyList(callback, error, list.Select(p => new PositionInfo
+			{
+				InstrumentID = p.InstrumentID, Direction = p.PosiDirection == PosiDirection.Long ? DirectionType.Buy : DirectionType.Sell, Position = p.Position,
+				OpenCost = (decimal)p.OpenCost, UseMargin = (decimal)p.UseMargin
+			})));
 		}
 
 		public void QueryInvestorPositionDetail(DataListCallback<PositionDetailInfo> callback, string instrument)
 		{
-			Request<InvestorPositionDetailField>((api, id) => api.ReqQryInvestorPositionDetail(Query(instrument), id), (list, error) => ReplyList(callback, error, list.Select(p => new PositionDetailInfo())));
+			Request<InvestorPositionDetailField>((api, id) => api.ReqQryInvestorPositionDetail(Query(instrument), id), (list, error) => ReplyList(callback, error, list.Select(p => new PositionDetailInfo
+			{
+				InstrumentID = p.InstrumentID, TradeID = p.TradeID, Direction = p.Direction == Direction.Buy ? DirectionType.Buy : DirectionType.Sell, OpenDate = p.OpenDate,
+				OpenPrice = (decimal)p.OpenPrice, Volume = p.Volume, Margin = (decimal)p.Margin
+			})));
 		}
 
 		public void QueryInstrument(DataListCallback<InstrumentInfo> callback, string instrument)
@@ -350,7 +361,7 @@ namespace Quant.CTPTradeAdapter.Adapter
 			{
 				InstrumentID = field.InstrumentID, ExchangeID = field.ExchangeID, OrderSysID = field.OrderSysID, OrderLocalID = field.OrderLocalID, OrderRef = field.OrderRef,
 				Direction = buy ? DirectionType.Buy : DirectionType.Sell, DirectionText = buy ? "买" : "卖", CombOffsetFlag = field.Offset == OffsetFlag.Open ? "开仓" : "平仓",
-				OrderPrice = (decimal)field.LimitPrice, OrderQuantity = field.Volume, OrderStatus = field.StatusMsg
+				OrderPrice = (decimal)field.LimitPrice, OrderQuantity = field.Volume, TradedQuantity = field.VolumeTraded, OrderStatus = field.StatusMsg
 			};
 		}
 
@@ -358,7 +369,7 @@ namespace Quant.CTPTradeAdapter.Adapter
 		{
 			return new TradeInfo
 			{
-				InstrumentID = field.InstrumentID, OrderSysID = field.OrderSysID, TradeID = field.TradeID,
+				InstrumentID = field.InstrumentID, ExchangeID = field.ExchangeID, OrderSysID = field.OrderSysID, TradeID = field.TradeID,
 				Direction = field.Direction == Direction.Buy ? DirectionType.Buy : DirectionType.Sell, OpenCloseFlag = field.Offset == OffsetFlag.Open ? OpenCloseFlag.Open : OpenCloseFlag.Close,
 				TradePrice = (decimal)field.Price, TradeQuantity = field.Volume
 			};

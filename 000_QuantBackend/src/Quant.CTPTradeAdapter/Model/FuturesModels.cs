@@ -36,6 +36,8 @@ namespace Quant.CTPTradeAdapter.Model
 
 		public int OrderQuantity { get; set; }
 
+		public int TradedQuantity { get; set; }
+
 		/// <summary>
 		/// 未成交、全部成交、已撤单
 		/// </summary>
@@ -48,6 +50,8 @@ namespace Quant.CTPTradeAdapter.Model
 	public class TradeInfo : BaseEntity
 	{
 		public string InstrumentID { get; set; }
+
+		public string ExchangeID { get; set; }
 
 		public string OrderSysID { get; set; }
 
@@ -63,17 +67,39 @@ namespace Quant.CTPTradeAdapter.Model
 	}
 
 	/// <summary>
-	/// 期货持仓（按合约和多空方向合计）：字段没有人读
+	/// 期货持仓（按合约和多空方向合计），Direction 为 Buy 即多头
 	/// </summary>
 	public class PositionInfo : BaseEntity
 	{
+		public string InstrumentID { get; set; }
+
+		public DirectionType Direction { get; set; }
+
+		public int Position { get; set; }
+
+		public decimal OpenCost { get; set; }
+
+		public decimal UseMargin { get; set; }
 	}
 
 	/// <summary>
-	/// 期货持仓明细（每笔开仓成交剩下的部分）：字段没有人读
+	/// 期货持仓明细（每笔开仓成交剩下的部分）
 	/// </summary>
 	public class PositionDetailInfo : BaseEntity
 	{
+		public string InstrumentID { get; set; }
+
+		public string TradeID { get; set; }
+
+		public DirectionType Direction { get; set; }
+
+		public string OpenDate { get; set; }
+
+		public decimal OpenPrice { get; set; }
+
+		public int Volume { get; set; }
+
+		public decimal Margin { get; set; }
 	}
 
 	/// <summary>

@@ -1,9 +1,26 @@
+using System;
+
 namespace Quant.Common.Models
 {
 	/// <summary>
-	/// ETF套利行情：溢价、折价：事件只报有这条消息，消息的字段没有人读
+	/// ETF套利行情：溢价、折价
 	/// </summary>
 	public class ETFMarketItem : BaseEntity
 	{
+		public int StrategyNo { get; set; }
+
+		public string Market { get; set; }
+
+		public string StockCode { get; set; }
+
+		public decimal Price { get; set; }
+
+		public decimal Iopv { get; set; }
+
+		public decimal PremiumRate { get; set; }
+
+		public decimal DiscountRate { get; set; }
+
+		public DateTime UpdatedOn { get; set; }
 	}
 }

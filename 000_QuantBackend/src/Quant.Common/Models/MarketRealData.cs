@@ -78,7 +78,18 @@ namespace Quant.Common.Models
 
 		public string StockCode { get; set; }
 
+		public long Time { get; set; }
+
 		public decimal Price { get; set; }
+
+		public long Quantity { get; set; }
+
+		public decimal Amount { get; set; }
+
+		/// <summary>
+		/// 买卖方向或成交类别
+		/// </summary>
+		public string BsFlag { get; set; }
 	}
 
 	/// <summary>
@@ -101,6 +112,36 @@ namespace Quant.Common.Models
 	public class OptionMarketData
 	{
 		public string SecurityID { get; set; }
+
+		public int Time { get; set; }
+
+		public decimal PreSettlePrice { get; set; }
+
+		public decimal PreClosePrice { get; set; }
+
+		public decimal OpenPrice { get; set; }
+
+		public decimal HighPrice { get; set; }
+
+		public decimal LowPrice { get; set; }
+
+		public decimal LastPrice { get; set; }
+
+		public decimal HighLimit { get; set; }
+
+		public decimal LowLimit { get; set; }
+
+		public long TotalVolume { get; set; }
+
+		public decimal TotalAmount { get; set; }
+
+		public long OpenInterest { get; set; }
+
+		public string TradingPhaseCode { get; set; }
+
+		public List<TickPriceInfo> BuyList { get; set; } = new List<TickPriceInfo>();
+
+		public List<TickPriceInfo> SellList { get; set; } = new List<TickPriceInfo>();
 	}
 
 	/// <summary>

@@ -1,9 +1,20 @@
+using System;
+
 namespace Quant.Common.Models
 {
 	/// <summary>
-	/// 程序化交易的执行流水：事件只报有这条消息，消息的字段没有人读
+	/// 程序化交易的执行流水
 	/// </summary>
 	public class ProceduralRecord : BaseEntity
 	{
+		public string FundID { get; set; }
+
+		public int StrategyNo { get; set; }
+
+		public int TradeNo { get; set; }
+
+		public string Content { get; set; }
+
+		public DateTime CreatedOn { get; set; }
 	}
 }
