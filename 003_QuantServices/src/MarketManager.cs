@@ -123,12 +123,13 @@ namespace Quant.Services
 
 		public static StockStepTrade GetStockStepTrade(SZ_StockStepTrade data, int digits)
 		{
+			decimal price = GetPrice(data.i64LastPx, digits);
 			return new StockStepTrade
 			{
 				Time = data.i64TransactTime,
-				Price = GetPrice(data.i64LastPx, digits),
+				Price = price,
 				Quantity = data.i64LastQty,
-				Amount = GetPrice(data.i64LastPx, digits) * data.i64LastQty,
+				Amount = price * data.i64LastQty,
 				BsFlag = data.cExecType.ToString()
 			};
 		}
