@@ -663,10 +663,10 @@ namespace Quant.Services
 			// Every deal is also kept in a flat list so that an order arriving later can find it
 			// by fund and order number. The list is emptied by the timer once no deal has been
 			// added for more than 100 seconds.
-			_dealList.Add(deal);
-			_addedDate = DateTime.Now;
 			lock (_lock)
 			{
+				_dealList.Add(deal);
+				_addedDate = DateTime.Now;
 				CacheResult<StockDeal> cache;
 				if (_dictDeals.ContainsKey(key))
 				{
@@ -714,23 +714,23 @@ namespace Quant.Services
 			}
 			string key = string.Format("{0}_{1}_{2}", order.FundID, order.StrategyNo, order.TradeNo);
 			OptionDeal deal;
-			// Option deals are looked up directly by fund ID plus order ID, not by scanning a list
-			// as stock deals are.
-			if (_dealOptionList.TryGetValue(order.FundID + order.OrderID, out deal))
-			{
-				StrategyManager.UpdateStrategyOrder(order, deal);
-				deal.IsMatched = true;
-				if (_dictOptionDeals.ContainsKey(key))
-				{
-					OptionDeal cachedDeal = _dictOptionDeals[key].List.FirstOrDefault(p => p.OrderID == order.OrderID);
-					if (cachedDeal != null)
-					{
-						cachedDeal.IsMatched = true;
-					}
-				}
-			}
 			lock (_lock)
 			{
+				// Option deals are looked up directly by fund ID plus order ID, not by scanning a list
+				// as stock deals are.
+				if (_dealOptionList.TryGetValue(order.FundID + order.OrderID, out deal))
+				{
+					StrategyManager.UpdateStrategyOrder(order, deal);
+					deal.IsMatched = true;
+					if (_dictOptionDeals.ContainsKey(key))
+					{
+						OptionDeal cachedDeal = _dictOptionDeals[key].List.FirstOrDefault(p => p.OrderID == order.OrderID);
+						if (cachedDeal != null)
+						{
+							cachedDeal.IsMatched = true;
+						}
+					}
+				}
 				CacheResult<OptionOrder> cache;
 				if (_dictOptionOrders.ContainsKey(key))
 				{
@@ -758,10 +758,10 @@ namespace Quant.Services
 			// The key is the fund ID joined straight onto the order ID. TryAdd keeps the first
 			// deal under a key, so a later deal for the same order does not replace it here,
 			// although it is still put in the per-strategy cache below.
-			_dealOptionList.TryAdd(deal.FundID + deal.OrderID, deal);
-			_addedDate = DateTime.Now;
 			lock (_lock)
 			{
+				_dealOptionList.TryAdd(deal.FundID + deal.OrderID, deal);
+				_addedDate = DateTime.Now;
 				CacheResult<OptionDeal> cache;
 				if (_dictOptionDeals.ContainsKey(key))
 				{
@@ -893,15 +893,18 @@ namespace Quant.Services
 			// The matching lists are only emptied after more than 100 seconds without a new deal.
 			// For example, with the last deal at 10:00:00, the first tick after 10:01:40 clears
 			// them. An order that arrives after that can no longer be paired with an earlier deal.
-			if ((DateTime.Now - _addedDate).TotalSeconds > 100d)
+			lock (_lock)
 			{
-				if (_dealList.Count > 0)
+				if ((DateTime.Now - _addedDate).TotalSeconds > 100d)
 				{
-					_dealList.Clear();
-				}
-				if (_dealOptionList.Count > 0)
-				{
-					_dealOptionList.Clear();
+					if (_dealList.Count > 0)
+					{
+						_dealList.Clear();
+					}
+					if (_dealOptionList.Count > 0)
+					{
+						_dealOptionList.Clear();
+					}
 				}
 			}
 		}
