@@ -182,6 +182,7 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 			ServiceProvider.GetEvent<StrategyDealsAddedEvent>().Unsubscribe(UpdateDeal);
 			ServiceProvider.GetEvent<FixedFinanceRecordAddedEvent>().Unsubscribe(AddRecord);
 			ServiceProvider.GetEvent<StrategyTabClosedEvent>().Unsubscribe(TabClosed);
+			SaveSupplyList();
 			StopSaveTimer();
 		}
 
@@ -263,15 +264,17 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 			{
 				return;
 			}
+			// Only today's entries are kept. When the list is empty, the stored setting is
+			// deleted instead of saved as an empty list. The list is copied here, on the thread
+			// that changes it, and the flag is cleared before the save, so a change made while
+			// saving is saved on the next tick. A failed save is not retried until the next change.
+			var orders = _supplyOrders.Where(p => p.Date == StockHelper.Now.ToString("yyyy-MM-dd")).ToList();
+			_isSupplyOrdersChanged = false;
 			//保存个性化设置
 			TaskHelper.Run(() =>
 			{
 				try
 				{
-					// Only today's entries are kept. When the list is empty, the stored setting is
-					// deleted instead of saved as an empty list.
-					var orders = _supplyOrders.Where(p => p.Date == StockHelper.Now.ToString("yyyy-MM-dd")).ToList();
-
 					var str = string.Empty;
 					if (orders.Count > 0)
 					{
@@ -289,9 +292,6 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 				{
 					LogHelper.Error("保存个性化设置异常", ex);
 				}
-				// The flag is cleared even when saving fails, so a failed save is not retried
-				// until the next change.
-				_isSupplyOrdersChanged = false;
 			});
 		}
 
@@ -729,9 +729,8 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 					supplyTotal = Math.Max(StockHelper.GetCeilQuantity(supplyTotal - f.Match), 0);
 				}
 			}
-			// Both conditions must be zero to stop here. A positive matched amount still goes on,
-			// even when the remaining quantity rounds to zero.
-			if (supplyTotal == 0 && matchAmount == 0)
+			// Nothing is left to order when nothing was matched or no shares remain.
+			if (supplyTotal == 0 || matchAmount == 0)
 			{
 				WindowManager.ShowMessage("该流程无需补单");
 				return;
@@ -856,7 +855,7 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 										//删除缓存中的委托，避免后续价格变化导致流程继续执行
 										for (int i = orders.Count - 1; i >= 0; i--)
 										{
-											if (orders[i].TradeNoList != null && orders[i].TradeNoList.Contains(orders[i].TradeNo))
+											if (order.TradeNoList != null && order.TradeNoList.Contains(orders[i].TradeNo))
 											{
 												orders.RemoveAt(i);
 											}
