@@ -13,6 +13,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -217,7 +218,7 @@ namespace Quant.Strategies.QuickOrder.ViewModels
 
             string tradeside = StockHelper.GetTradeType(bsflag, credittype);
 
-            TaskHelper.Run(() =>
+            _loadTask = TaskHelper.Run(() =>
             {
                 var list = new ObservableCollection<StrategyStockParameter>();
                 ObservableCollection<StockAsset> assets2 = null;
@@ -352,6 +353,7 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                             if (item.PriceSource == null)
                             {
                                 item.PriceSource = new PriceModel();
+                                item.PriceSource.MarketData = marketData;
                                 if (marketData != null)
                                 {
                                     // The price is set below the latest deal price by QuickRebate
@@ -363,15 +365,11 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                             }
                             else if (marketData != null)
                             {
-                                // MarketData is stored on the old PriceModel, and then that model
-                                // is replaced by a fresh one. The new model carries only Price.
+                                // The row keeps its PriceModel and gets the fresh market data. Once
+                                // a price option is picked with OnPriceSelectedIndexChanged, the
+                                // price follows that option; until then it is the rebate price.
                                 item.PriceSource.MarketData = marketData;
-
-                                // A new PriceModel is created on every tick, so any price picked
-                                // with OnPriceSelectedIndexChanged is overwritten within about a
-                                // second.
-                                item.PriceSource = new PriceModel();
-                                item.PriceSource.Price = Math.Max(marketData.NLowLimit, Math.Round(marketData.NDealPrice * (1 - CustomSetting.QuickRebate / 100), item.SelectedStock.PriceDigits));
+                                item.PriceSource.Price = _isPriceSelected ? StockHelper.GetValidPrice(marketData, item.PriceSource.PriceIndex) : Math.Max(marketData.NLowLimit, Math.Round(marketData.NDealPrice * (1 - CustomSetting.QuickRebate / 100), item.SelectedStock.PriceDigits));
                             }
                         }
                     }
@@ -379,8 +377,14 @@ namespace Quant.Strategies.QuickOrder.ViewModels
             }
         }
 
+        private bool _isPriceSelected;
         private void OnPriceSelectedIndexChanged(object sender, SelectedIndexChangedEventArgs e)
         {
+            if (Parameters == null)
+            {
+                return;
+            }
+            _isPriceSelected = true;
             var index = DataConvert.ToInt32(PriceSource.SelectedValue);
             foreach (var item in Parameters)
             {
@@ -395,7 +399,7 @@ namespace Quant.Strategies.QuickOrder.ViewModels
         }
         private void OnPercentSelectedIndexChanged(object sender, SelectedIndexChangedEventArgs e)
         {
-            if (PercentSource == null)
+            if (PercentSource == null || Parameters == null)
             {
                 return;
             }
@@ -428,7 +432,7 @@ namespace Quant.Strategies.QuickOrder.ViewModels
             // validation, so the order uses fresh numbers.
             SellByAmount();
 
-            if (Parameters.Count(item => item.OrderQuantity > 0) <= 0)
+            if (Parameters == null || Parameters.Count(item => item.OrderQuantity > 0) <= 0)
             {
                 WindowManager.ShowMessage("交易股数不能为零");
                 return;
@@ -460,24 +464,32 @@ namespace Quant.Strategies.QuickOrder.ViewModels
 
         private void SellByAmount()
         {
-            if (IsSellbyAmountChecked)
+            if (IsSellbyAmountChecked && Parameters != null)
             {
                 foreach (var item in Parameters)
                 {
                     // StockSellAmount is in units of 10,000. For example, 5 at a price of 12.50
                     // gives 50000 / 12.5 = 4000 shares, rounded to a lot of 100 and capped at
-                    // Available. A row with no PriceSource, or a price of 0, fails here.
-                    var qty = StockHelper.GetQuantity(StockSellAmount * 10000 / item.PriceSource.Price, 100);
-                    item.OrderQuantity = Math.Min(qty, item.Available);
+                    // Available. A row with no PriceSource, or a price of 0, is skipped; it is not
+                    // ordered either.
+                    if (item.PriceSource != null && item.PriceSource.Price > 0)
+                    {
+                        var qty = StockHelper.GetQuantity(StockSellAmount * 10000 / item.PriceSource.Price, 100);
+                        item.OrderQuantity = Math.Min(qty, item.Available);
+                    }
                 }
             }
         }
 
         private bool _isClosed;
+        private Task _loadTask;
         private void AddDealRows(CacheResult<StockDeal> cache)
         {
             TaskHelper.Run(() =>
             {
+                // A batch that arrives while the rows are loading waits for them, so its fills
+                // are not lost.
+                _loadTask.Wait();
                 foreach (var stockDeal in cache.List)
                 {
                     // Available is re-read from StockManager rather than reduced by the filled

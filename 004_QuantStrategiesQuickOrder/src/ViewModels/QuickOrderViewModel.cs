@@ -513,8 +513,8 @@ namespace Quant.Strategies.QuickOrder.ViewModels
 
         private void HandDfcfStockCode()
         {
-            // Capture 1 is tried first. If it gives no match, the result of capture 2 is published
-            // even when it is null.
+            // Capture 1 is tried first. If it gives no match, capture 2 is tried; a stock that
+            // neither yields is not published.
             var stock = StockDictionary.GetStockByCode(DfcfCodeHelper.GetStockNameCaptureWindow(1), "");
 
             if (stock != null)
@@ -524,7 +524,10 @@ namespace Quant.Strategies.QuickOrder.ViewModels
             else
             {
                 stock = StockDictionary.GetStockByCode(DfcfCodeHelper.GetStockNameCaptureWindow(2), "");
-                ServiceProvider.GetEvent<UserKeyBoardEvent>().Publish(stock);
+                if (stock != null)
+                {
+                    ServiceProvider.GetEvent<UserKeyBoardEvent>().Publish(stock);
+                }
             }
 
         }
@@ -645,6 +648,7 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                     // The same fee rate is applied whatever the market of the stock.
                     var rate = CustomSetting.CommonSHTradeRate + CustomSetting.SHStockOtherRate + CustomSetting.SHTransferRate + CustomSetting.StampTax;
 
+                    OrderQuantity = 0;
                     if (_fund != null)
                     {
                         // Type 2 (cash buy): spend at most the available funds divided by (1 + fee
@@ -671,8 +675,8 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                     }
 
                     // The buy quantity is passed through GetQuantity with the stock's minimum lot.
-                    // For type 2 or 3 with no fund or no StockSum, the previous OrderQuantity is
-                    // used.
+                    // For type 2 or 3 with no fund or no StockSum, it stays 0 and DoOrder refuses
+                    // the order.
                     OrderQuantity = StockHelper.GetQuantity(OrderQuantity, (int)SelectedStock.MinQuantity);
                     // The split prompt times out after 10 seconds.
                     if (OrderQuantity > MaxQuantity)
@@ -767,6 +771,8 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                 {
                     var rate = CustomSetting.CommonSHTradeRate + CustomSetting.SHStockOtherRate + CustomSetting.SHTransferRate + CustomSetting.StampTax;
 
+                    // With no fund or no StockSum the quantity stays 0 and DoOrder refuses the order.
+                    OrderQuantity = 0;
                     if (_fund != null)
                     {
                         // For cash and financed buys the requested shares are capped at
@@ -786,22 +792,6 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                                 OrderQuantity = StockHelper.GetQuantity(Math.Min(tuple.Item1, StockSum.FinancingBuy), (int)SelectedStock.MinQuantity);
                             }
                         }
-                    }
-                }
-
-                // This prompt can also appear for sells, because it checks OrderQuantity before
-                // the sell branch sets it.
-                if (OrderQuantity > MaxQuantity)
-                {
-
-                    if (WindowManager.Confirm("委托数量超过100万,是否拆单", delayClose: 10))
-                    {
-                        IsAutoDisassemble = true;
-                    }
-                    else
-                    {
-
-                        IsAutoDisassemble = false;
                     }
                 }
 
@@ -829,6 +819,21 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                             else
                                 OrderQuantity = StockHelper.GetQuantity(OrderQuantity, (int)SelectedStock.MinQuantity);
                         }
+                    }
+                }
+
+                // The prompt checks the final quantity, for buys and sells alike.
+                if (OrderQuantity > MaxQuantity)
+                {
+
+                    if (WindowManager.Confirm("委托数量超过100万,是否拆单", delayClose: 10))
+                    {
+                        IsAutoDisassemble = true;
+                    }
+                    else
+                    {
+
+                        IsAutoDisassemble = false;
                     }
                 }
             }
@@ -1292,7 +1297,9 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                     return;
                 }
             }
-            // The order runs on a background task that shares _orderCTS with BindOrder.
+            // The order runs on a background task that shares _orderCTS with BindOrder. Every chunk
+            // goes to the stock selected now, even if the selection changes while sending.
+            var orderStock = SelectedStock;
             TaskHelper.Run(() =>
             {
                 try
@@ -1316,7 +1323,7 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                         //是信用账户才进行信用、普通卖出查询
                         if (flag == "S" && creditType == "0" && AccountManager.IsCreditAccount(""))
                         {
-                            var selldata = StockApi.QueryFundSell(AccountManager.GetSecuID(SelectedStock.MarketID), _account.FundID, SelectedStock.MarketID, SelectedStock.StockCode, flag, price, quantity);
+                            var selldata = StockApi.QueryFundSell(AccountManager.GetSecuID(orderStock.MarketID), _account.FundID, orderStock.MarketID, orderStock.StockCode, flag, price, quantity);
                             if (selldata.IsSuccess)
                             {
                                 credit = selldata.Result.ToString();
@@ -1324,7 +1331,7 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                         }
                         // Each chunk is placed on its own. A failed chunk is recorded in errors
                         // and does not stop the remaining chunks.
-                        tuple = TradeHelper.OrderStock(_account.CreditFlag, SelectedStock.MarketID, SelectedStock.StockCode, flag, price, quantity, creditType);
+                        tuple = TradeHelper.OrderStock(_account.CreditFlag, orderStock.MarketID, orderStock.StockCode, flag, price, quantity, creditType);
 
                         if (!tuple.IsSuccess)
                         {
@@ -1334,11 +1341,14 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                         {
                             if (flag == "B")
                             {
-                                _fund.Fundavl = Math.Max(_fund.Fundavl - (price * quantity), 0);
+                                if (_fund != null)
+                                {
+                                    _fund.Fundavl = Math.Max(_fund.Fundavl - (price * quantity), 0);
+                                }
                             }
                             else
                             {
-                                var stock = StockSource.FirstOrDefault(p => p.MarketID == SelectedStock.MarketID && p.StockCode == SelectedStock.StockCode);
+                                var stock = StockSource.FirstOrDefault(p => p.MarketID == orderStock.MarketID && p.StockCode == orderStock.StockCode);
                                 if (stock != null)
                                 {
                                     stock.AvailableQuantity = Math.Max(stock.AvailableQuantity - quantity, 0);
@@ -1381,6 +1391,7 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                 catch (Exception ex)
                 {
                     LogHelper.Error("快捷委托异常", ex);
+                    WindowManager.ShowMessage("委托发生异常：" + ex.Message);
                 }
             }, ref _orderCTS);
         }
@@ -1460,9 +1471,8 @@ namespace Quant.Strategies.QuickOrder.ViewModels
 
         private void AddDealRows(CacheResult<StockDeal> cache)
         {
-            // The loop runs only when the batch holds at least one cancel or amend report. Fill
-            // reports in a batch without such a report do not raise held quantities.
-            var deals = cache.List.Where(p => p.MatchType == MatchType.Cancelt || p.MatchType == MatchType.Amending || p.MatchType == MatchType.Partcanceled).ToList();
+            // The loop runs when the batch holds at least one cancel, amend or fill report.
+            var deals = cache.List.Where(p => p.MatchType == MatchType.Cancelt || p.MatchType == MatchType.Amending || p.MatchType == MatchType.Partcanceled || p.MatchType == MatchType.Success).ToList();
             if (deals.Count > 0)
             {
                 for (int i = 0; i < cache.List.Count; i++)
@@ -1473,11 +1483,11 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                     // to available quantity.
                     if (deal.MatchType == MatchType.Cancelt || deal.MatchType == MatchType.Amending || deal.MatchType == MatchType.Partcanceled)
                     {
-                        if (deal.BsFlag == "B" && deal.CreditType=="0")
+                        if (deal.BsFlag == "B" && deal.CreditType=="0" && _fund != null)
                         {
                             _fund.Fundavl += (deal.OrderPrice * deal.MatchQuantity);
                         }
-                        else if (deal.BsFlag == "S" && deal.CreditType == "0")
+                        else if (deal.BsFlag == "S" && deal.CreditType == "0" && StockSource != null)
                         {
                             var stock = StockSource.FirstOrDefault(p => p.MarketID == deal.Market && p.StockCode == deal.StockCode);
                             if (stock != null)
@@ -1488,7 +1498,7 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                     }
                     else if (deal.MatchType == MatchType.Success)
                     {
-                        if (deal.BsFlag == "B" && deal.CreditType != "2")
+                        if (deal.BsFlag == "B" && deal.CreditType != "2" && StockSource != null)
                         {
                             var stock = StockSource.FirstOrDefault(p => p.MarketID == deal.Market && p.StockCode == deal.StockCode);
                             if (stock != null)

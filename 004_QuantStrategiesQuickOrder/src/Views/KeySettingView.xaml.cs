@@ -175,8 +175,8 @@ namespace Quant.Strategies.QuickOrder.Views
             var bRes = true;
             var sError = string.Empty;
 
-            // Ids 11, 12, 13, 16 and 21 are the action ids this panel edits; 14 and 15 are left to
-            // RegisterHotKeys.
+            // Ids 11, 12, 13, 16 and 21 are the action ids this panel edits; 14 and 15 keep their
+            // stored keys and are registered again after a successful save.
             var keyDict = new Dictionary<int, string>();
             keyDict.Add(11, buyKey.Text);
             keyDict.Add(12, sellKey.Text);
@@ -227,6 +227,11 @@ namespace Quant.Strategies.QuickOrder.Views
                 CustomSetting.FundBuyHotKey = fundBuyKey.Text;
                 CustomSetting.MarginSellHotKey = marginSellKey.Text;
                 CustomSetting.HighLimitBuyKey = highLimitBuyKey.Text;
+                if (isEnabled)
+                {
+                    HotKeyHelper.RegisterHotKey(14, CustomSetting.FundSellHotKey);
+                    HotKeyHelper.RegisterHotKey(15, CustomSetting.MarginBuyHotKey);
+                }
 
                 _isSaved = true;
                 // Closing raises WindowClosed; _isSaved must already be true so RegisterHotKeys
