@@ -39,32 +39,37 @@ namespace Quant.UnifiedApi
         /// </summary>
         int GetSubscribeCount(string market, string stockCode,byte mode, int serviceID,bool isLevel2=false)
         {
-            var count = 0;
-            // Mode is not part of the key. Two subscribes that differ only in mode share one
-            // entry.
-            var item = _subscribeList.FirstOrDefault(p => p.Market == market && p.StockCode == stockCode && p.ServiceID == serviceID && p.IsLevel2 == isLevel2);
-            if (item != null)
+            // The lookup, the add and the increment are one step under the list's lock, so two
+            // threads subscribing the same key never both see 0.
+            lock (_subscribeList)
             {
-                count = item.Count;
-            }
-            else
-            {
-                // A new entry starts at count 0 and is added before the increment, so it is
-                // already in the list when this method returns 0.
-                item = new SubscribeInfo()
+                var count = 0;
+                // Mode is not part of the key. Two subscribes that differ only in mode share one
+                // entry.
+                var item = _subscribeList.FirstOrDefault(p => p.Market == market && p.StockCode == stockCode && p.ServiceID == serviceID && p.IsLevel2 == isLevel2);
+                if (item != null)
                 {
-                    Market = market,
-                    StockCode = stockCode,
-                    ServiceID = serviceID,
-                    IsLevel2 = isLevel2
-                };
-                _subscribeList.Add(item);
+                    count = item.Count;
+                }
+                else
+                {
+                    // A new entry starts at count 0 and is added before the increment, so it is
+                    // already in the list when this method returns 0.
+                    item = new SubscribeInfo()
+                    {
+                        Market = market,
+                        StockCode = stockCode,
+                        ServiceID = serviceID,
+                        IsLevel2 = isLevel2
+                    };
+                    _subscribeList.Add(item);
+                }
+                item.Count = count + 1;
+                // The most recent caller's mode overwrites the stored one, and that stored mode is
+                // what SubscribeStockList uses when it replays after a reconnect.
+                item.Mode = mode;
+                return count;
             }
-            item.Count = count + 1;
-            // The most recent caller's mode overwrites the stored one, and that stored mode is
-            // what SubscribeStockList uses when it replays after a reconnect.
-            item.Mode = mode;
-            return count;
         }
 
         /// <summary>
@@ -75,22 +80,25 @@ namespace Quant.UnifiedApi
         /// </summary>
         int GetUnsubscribeCount(string market, string stockCode,  int serviceID, bool isLevel2 = false)
         {
-            var count = 0;
-            var item = _subscribeList.FirstOrDefault(p => p.Market == market && p.StockCode == stockCode && p.ServiceID == serviceID && p.IsLevel2 == isLevel2);
-            if (item != null)
+            lock (_subscribeList)
             {
-                count = item.Count;
-                // An entry held at 0 is never decremented below zero.
-                if (count > 0)
+                var count = 0;
+                var item = _subscribeList.FirstOrDefault(p => p.Market == market && p.StockCode == stockCode && p.ServiceID == serviceID && p.IsLevel2 == isLevel2);
+                if (item != null)
                 {
-                    item.Count = count - 1;
-                    if (item.Count <= 0)
+                    count = item.Count;
+                    // An entry held at 0 is never decremented below zero.
+                    if (count > 0)
                     {
-                        _subscribeList.Remove(item);
+                        item.Count = count - 1;
+                        if (item.Count <= 0)
+                        {
+                            _subscribeList.Remove(item);
+                        }
                     }
                 }
+                return count;
             }
-            return count;
         }
 
         /// <summary>
@@ -103,11 +111,10 @@ namespace Quant.UnifiedApi
             // Abstract-ID and market-wide subscriptions are not tracked here.
             if (_subscribeList.Count > 0)
             {
-                // Count is re-read on every pass. The list is neither copied nor locked as a whole
-                // during the loop.
-                for (var i = 0; i < _subscribeList.Count; i++)
+                // The loop runs over a copy of the list taken when it starts, so another thread's
+                // unsubscribe cannot shrink it under the loop.
+                foreach (var subscribeInfo in _subscribeList)
                 {
-                    var subscribeInfo = _subscribeList[i];
                     // isInit = true skips GetSubscribeCount, so replaying leaves the reference
                     // counts unchanged and always reaches the feed.
                     SubscribeByCode(subscribeInfo.Market, subscribeInfo.StockCode, subscribeInfo.Mode, subscribeInfo.ServiceID, subscribeInfo.IsLevel2, true);
@@ -187,8 +194,14 @@ namespace Quant.UnifiedApi
             //若订阅次数>0，则不再请求
             if ((!isInit?GetSubscribeCount(market, stockCode, mode, serviceID, isLevel2):0) > 0) { return 0; }
             // This is reached only when the key had no earlier subscriber, or during a replay.
-            // Later subscribers to the same key return 0 without contacting the feed.
-            return _api.SubscribeByCode(market, stockCode, mode, serviceID);
+            // Later subscribers to the same key return 0 without contacting the feed. A failed
+            // first request gives its reference back, so the next subscribe asks the feed again.
+            var result = _api.SubscribeByCode(market, stockCode, mode, serviceID);
+            if (result != 0 && !isInit)
+            {
+                GetUnsubscribeCount(market, stockCode, serviceID, isLevel2);
+            }
+            return result;
         }
 
         /// <summary>
@@ -258,8 +271,17 @@ namespace Quant.UnifiedApi
                 // the serviceID is passed already resolved and the level-2 flag is false.
                 GetSubscribeCount(market, codes[i], mode, serviceID, false);
             }
-            // An empty codes array still sends a request, with an empty code string.
-            return _api.SubscribeByGroup(market, string.Join(_separator, codes), mode, serviceID);
+            // An empty codes array still sends a request, with an empty code string. A failed
+            // request gives the references back, as SubscribeByCode does.
+            var result = _api.SubscribeByGroup(market, string.Join(_separator, codes), mode, serviceID);
+            if (result != 0)
+            {
+                for (var i = 0; i < codes.Length; i++)
+                {
+                    GetUnsubscribeCount(market, codes[i], serviceID, false);
+                }
+            }
+            return result;
         }
 
         /// <summary>
@@ -271,13 +293,18 @@ namespace Quant.UnifiedApi
         /// <returns></returns>
         public int UnsubscribeByGroup(string market, string[] codes, int serviceID)
         {
+            var released = new List<string>();
             for (var i = 0; i < codes.Length; i++)
             {
-                // Each code loses one reference, but the feed unsubscribe below is always sent,
-                // even for codes that other subscribers still hold.
-                GetUnsubscribeCount(market, codes[i], serviceID, false);
+                // Each code loses one reference; as in UnsubscribeByCode, only the codes that no
+                // other subscriber still holds go to the feed.
+                if (GetUnsubscribeCount(market, codes[i], serviceID, false) <= 1)
+                {
+                    released.Add(codes[i]);
+                }
             }
-            return _api.UnsubscribeByGroup(market, string.Join(_separator, codes), serviceID);
+            if (released.Count == 0) { return 0; }
+            return _api.UnsubscribeByGroup(market, string.Join(_separator, released), serviceID);
         }
 
         /// <summary>

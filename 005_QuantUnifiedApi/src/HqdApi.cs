@@ -422,7 +422,7 @@ namespace Quant.UnifiedApi
 			/// <summary>
 			/// 注意： 对于 HQD_ReqMarketData_CB， 这个包只能当成这些返回的，T_MdaRec里面的原始数据，不能更改
 			///</summary>
-			public byte[]   pData;
+			public IntPtr   pData;
 		}
 		/// <summary>
 		/// 行情请求的数据结构
@@ -433,7 +433,7 @@ namespace Quant.UnifiedApi
 			/// <summary>
 			/// 股票代码|分隔
 			///</summary>
-			string   smask;
+			public string   smask;
 			/// <summary>
 			/// 起始日期 YYMMDD
 			///</summary>
@@ -736,7 +736,7 @@ namespace Quant.UnifiedApi
 		/// <returns>返回成功为0。非0为错误码对照HQD.h中的定义 HQDE_OK, HQDE_FAIL...</returns>
 		[DllImport ("hqdapid.dll",EntryPoint="HQD_ReqNextMarketData")]
 		public static extern int
-			HQD_ReqNextMarketData(IntPtr pcls,ref T_Mda_Req preq,ref string sOut,ref uint puOutSize,ref bool pEnd);
+			HQD_ReqNextMarketData(IntPtr pcls,ref T_Mda_Req preq,ref IntPtr sOut,ref uint puOutSize,ref bool pEnd);
 		/// <summary>
 		/// 不依赖于HQD_StartReqMarketData() 然后调用HQD_ReqNextMarketData()的读取方式，而是由回调提供需要的读取数据
 		///</summary>
@@ -768,7 +768,7 @@ namespace Quant.UnifiedApi
 		/// <returns>返回成功为0。非0为错误码对照HQD.h中的定义 HQDE_OK, HQDE_FAIL...</returns>
 		[DllImport ("hqdapid.dll",EntryPoint="HQD_ReadMdaCodeTab")]
 		public static extern int
-			HQD_ReadMdaCodeTab(IntPtr pcls,uint uyear,uint umon,uint uday,ref string sbuf,ref uint puoutsize);
+			HQD_ReadMdaCodeTab(IntPtr pcls,uint uyear,uint umon,uint uday,ref IntPtr sbuf,ref uint puoutsize);
 		#endregion
 		#endregion
 	}

@@ -95,8 +95,8 @@ namespace Quant.UnifiedApi
         private SipMarketApi.DelegateGetTdaUser getTdaUser;
         private SipMarketApi.DelegateSetProxyServer setProxyServer;
         /// <summary>
-        /// Zero means no native session. Create sets it, while Destroy and Disconnect reset it to
-        /// zero.
+        /// Zero means no native session. Create sets it, and Destroy resets it to zero; Disconnect
+        /// keeps it.
         /// </summary>
         private int _handle;
         private LibraryWrapper _wrapper;
@@ -281,9 +281,8 @@ namespace Quant.UnifiedApi
             {
                 if (this._handle != 0)
                 {
-                    int handle = this._handle;
-                    this._handle = 0;
-                    return this.disconnect(handle);
+                    // The session stays: it can connect again, and Destroy releases it.
+                    return this.disconnect(this._handle);
                 }
             }
             catch (Exception ex)

@@ -170,7 +170,7 @@ namespace Quant.UnifiedApi
 			int result = 0;
 			try
 			{
-				return encodePassword(s, 100, text);
+				return encodePassword(s, size, text);
 			}
 			catch (Exception ex)
 			{

@@ -102,5 +102,37 @@ namespace Quant.Tests
 			_api.SubscribeByCode("SZ", "000001", 0, 4);
 			Assert.Single(Drain(1));
 		}
+
+		[Fact]
+		public void AGroupUnsubscribeLeavesTheCodesAnotherSubscriberHolds()
+		{
+			_api.SubscribeByCode("SH", "600000", 0, 4);
+			_api.SubscribeByGroup("SH", new[] { "600000", "600519" }, 0, 9);
+			Assert.Equal(3, Drain(3).Count);
+
+			_api.UnsubscribeByGroup("SH", new[] { "600000", "600519" }, 9);
+			_fixture.Server.UpdateQuote("SH", "600000", 10.30m, 35000000, 360000000m);
+			_fixture.Server.UpdateQuote("SH", "600519", 1512.50m, 2500000, 3775000000m);
+			Assert.Equal("600000", Assert.Single(Drain(1)).Code);
+		}
+
+		[Fact]
+		public void AFailedFirstSubscribeDoesNotBlockTheNext()
+		{
+			var api = new ApiService();
+			Assert.True(api.Create("", _onData, IntPtr.Zero, _onError, IntPtr.Zero, false, false));
+			Assert.NotEqual(0, api.SubscribeByCode("SZ", "000001", 0, 4));
+			Assert.Equal(0, api.ConnectByStatic("127.0.0.1", _fixture.Server.FeedPort, "quant", "quant123", "", 0, 0, 5));
+			api.SubscribeByCode("SZ", "000001", 0, 4);
+			Assert.Single(Drain(1));
+			api.Destroy();
+		}
+
+		[Fact]
+		public void ADisconnectedSessionConnectsAgain()
+		{
+			_api.Disconnect();
+			Assert.Equal(0, _api.ConnectByStatic("127.0.0.1", _fixture.Server.FeedPort, "quant", "quant123", "", 0, 0, 5));
+		}
 	}
 }
