@@ -90,6 +90,7 @@ namespace Quant.Futures
 					if (text.Contains("ErrCode=2054"))
 					{
 						num = TradeService.DoTrade(handle, funcid, parameter, stringBuilder, capacity, orgID, accountID);
+						result = num == 0;
 					}
 					if (num != 0 && callback != null)
 					{

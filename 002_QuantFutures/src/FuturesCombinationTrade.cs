@@ -29,6 +29,7 @@ namespace Quant.Futures
 		private int _orderSort = 0;
 		private int _timerSign = 0;
 		private int _dealVolume = 0;
+		private int _tradedVolume = 0;
 		private OrderParameter _positionOrderPara;
 		private OrderParameter _extensionOrderPara;
 		private StockInfoItem _position;
@@ -145,7 +146,7 @@ namespace Quant.Futures
 				{
 					this.TradeOrders = new List<TradeInfo>();
 				}
-				this.TradeOrders.Add(obj);
+				this.TradeOrders = new List<TradeInfo>(this.TradeOrders) { obj };
 			}
 		}
 
@@ -193,11 +194,12 @@ namespace Quant.Futures
 			{
 				orderPara.Quantity = this._eachVolume;
 			}
+			orderPara.Quantity -= this._tradedVolume;
 			orderPara.VolumeCondition = VolumeConditionType.CV;
 			orderPara.OrderRef = "_" + this._strategyNo.ToString();
 			string direction = ConverterHelper.GetInsertOrderDirection(orderPara.Direction, orderPara.OpenCloseFlag);
 			string content = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单方向：{3}，报单数量：{4}，报单价格：{5}，开始报单",
-				this._dealVolume + 1, this._timerSign + 1, orderPara.InstrumentID, direction, orderPara.Quantity, orderPara.Price);
+				this._dealVolume / this._eachVolume + 1, this._timerSign + 1, orderPara.InstrumentID, direction, orderPara.Quantity, orderPara.Price);
 			this.AddStrategyLog(content);
 			FuturesManager.OrderInsert((result) =>
 			{
@@ -221,7 +223,7 @@ namespace Quant.Futures
 				else
 				{
 					Console.Write(result.Error);
-					string content3 = string.Format("第{0}轮第{1}腿，合约代码：{2} 报单失败", this._dealVolume + 1, this._timerSign + 1, result.Result.InstrumentID);
+					string content3 = string.Format("第{0}轮第{1}腿，合约代码：{2} 报单失败", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, orderPara.InstrumentID);
 					this.AddStrategyLog(content3, result.Error, true);
 					this.AddStrategyLog("异常停止", "", true);
 					this.Dispose();
@@ -253,11 +255,12 @@ namespace Quant.Futures
 			{
 				orderPara.Quantity = this._eachVolume;
 			}
+			orderPara.Quantity -= this._tradedVolume;
 			orderPara.VolumeCondition = VolumeConditionType.CV;
 			orderPara.OrderRef = "_" + this._strategyNo.ToString();
 			string direction = ConverterHelper.GetInsertOrderDirection(orderPara.Direction, orderPara.OpenCloseFlag);
 			string content = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单方向：{3}，报单数量：{4}，报单价格：{5}，开始报单",
-				this._dealVolume + 1, this._timerSign + 1, orderPara.InstrumentID, direction, orderPara.Quantity, orderPara.Price);
+				this._dealVolume / this._eachVolume + 1, this._timerSign + 1, orderPara.InstrumentID, direction, orderPara.Quantity, orderPara.Price);
 			this.AddStrategyLog(content);
 			FuturesManager.OrderInsert(result =>
 			{
@@ -278,7 +281,7 @@ namespace Quant.Futures
 				else
 				{
 					Console.WriteLine(result.Error);
-					string content3 = string.Format("第{0}轮第{1}腿，合约代码：{2} 报单失败", this._dealVolume + 1, this._timerSign + 1, result.Result.InstrumentID);
+					string content3 = string.Format("第{0}轮第{1}腿，合约代码：{2} 报单失败", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, orderPara.InstrumentID);
 					this.AddStrategyLog(content3, result.Error, true);
 					this.AddStrategyLog("异常停止", "", true);
 					this.Dispose();
@@ -306,19 +309,21 @@ namespace Quant.Futures
 				this.StopTimer();
 				if (this._timerSign == 0)
 				{
-					string content = string.Format("第{0}轮第{1}腿，合约代码：{2} 成交{3}手", this._dealVolume + 1, this._timerSign + 1, this._returnOrder.InstrumentID, this._returnOrder.OrderQuantity);
+					string content = string.Format("第{0}轮第{1}腿，合约代码：{2} 成交{3}手", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, this._returnOrder.InstrumentID, this._returnOrder.OrderQuantity);
 					this.AddStrategyLog(content);
 					this._cancelCount = 0;
+					this._tradedVolume = 0;
 					this.SecondOrderInsert();
 				}
 				else if (this._timerSign == 1)
 				{
-					string content2 = string.Format("第{0}轮第{1}腿，合约代码：{2} 成交{3}手", this._dealVolume + 1, this._timerSign + 1, this._returnOrder.InstrumentID, this._returnOrder.OrderQuantity);
+					string content2 = string.Format("第{0}轮第{1}腿，合约代码：{2} 成交{3}手", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, this._returnOrder.InstrumentID, this._returnOrder.OrderQuantity);
 					this.AddStrategyLog(content2);
-					this._dealVolume += Convert.ToInt32(this._order.OrderQuantity);
+					this._dealVolume += Convert.ToInt32(this._order.OrderQuantity) + this._tradedVolume;
 					string content3 = string.Format("第{0}轮下单成功", this._dealVolume / this._eachVolume);
 					this.AddStrategyLog(content3);
 					this._cancelCount = 0;
+					this._tradedVolume = 0;
 					this.StartMonitorTimer();
 				}
 			}
@@ -346,6 +351,10 @@ namespace Quant.Futures
 						return;
 					}
 					this._cancelCount++;
+					if (this.TradeOrders != null)
+					{
+						this._tradedVolume += this.TradeOrders.Where(c => c.OrderSysID == this._order.OrderSysID).Sum(c => c.TradeQuantity);
+					}
 					string content6 = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 撤单成功，进行补单", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, this._order.InstrumentID, this._order.OrderSysID);
 					this.AddStrategyLog(content6);
 					if (this._timerSign == 0)
@@ -396,7 +405,12 @@ namespace Quant.Futures
 			if (this._dealVolume < this._goalVolume && this.PositionMarketData != null && this.ExtensionMarketData != null
 				&& StockHelper.PriceDiff(decimal.Round(this.DiffPrice, 2), decimal.Round(this._conditionDiffPrice, 2), this._condition))
 			{
-				this.StopMonitorTimer();
+				Timer timer = System.Threading.Interlocked.Exchange(ref this._monitorTimer, null);
+				if (timer == null)
+				{
+					return;
+				}
+				timer.Stop();
 				string strategyLog = string.Format("开始第{0}轮下单", this._dealVolume / this._eachVolume + 1);
 				this.AddStrategyLog(strategyLog);
 				this._positionOrderPara.Price = StockHelper.GetStockPrice(this.PositionMarketData, Convert.ToInt32(this._positionOrderPara.PriceLevel))

@@ -16,8 +16,8 @@ namespace Quant.Futures
 
         /// <summary>
         /// Returns at once if the dictionary already holds contracts. Otherwise it blocks the
-        /// calling thread, polling once a second until the query callback has loaded the list. The
-        /// wait loop below never times out.
+        /// calling thread, polling once a second until the query callback has loaded the list or
+        /// failed. The wait loop below never times out.
         /// </summary>
         public static void InitFuturesInstruments()
         {
@@ -25,43 +25,50 @@ namespace Quant.Futures
             {
                 return;
             }
+            InitInstrumentsCompleted = false;
             FuturesManager.QueryInstrument(new DataListCallback<InstrumentInfo>(result =>
                 {
-                    if (result.IsSuccess)
+                    try
                     {
-                        foreach (var instrumentInfo in result.Result)
+                        if (result.IsSuccess)
                         {
-                            // Dictionary.Add throws if the same InstrumentID arrives twice, so the
-                            // query must return each contract only once.
-                            FuturesInstrumentsDic.Add(instrumentInfo.InstrumentID,instrumentInfo);
-                            // Only contracts whose name contains "股指" go into the index-futures
-                            // list and the stock-to-futures map.
-                            if (instrumentInfo.InstrumentName.Contains("股指"))
+                            foreach (var instrumentInfo in result.Result)
                             {
-                                if (!FutureIndexInstrumentsList.Contains(instrumentInfo))
+                                // Dictionary.Add throws if the same InstrumentID arrives twice, so the
+                                // query must return each contract only once.
+                                FuturesInstrumentsDic.Add(instrumentInfo.InstrumentID,instrumentInfo);
+                                // Only contracts whose name contains "股指" go into the index-futures
+                                // list and the stock-to-futures map.
+                                if (instrumentInfo.InstrumentName.Contains("股指"))
                                 {
-                                    FutureIndexInstrumentsList.Add(instrumentInfo);
-                                }
-                                // The text before "股指" in the contract name is the underlying
-                                // index name, used to look up its StockInfoItem. Contracts whose
-                                // prefix matches no stock are left out of the map.
-                                var stockInfo = StockDictionary.GetStockByName(instrumentInfo.InstrumentName.Remove(instrumentInfo.InstrumentName.IndexOf("股指")));
-                                if (stockInfo != null)
-                                {
-                                    if (StockFutureIndexDic.ContainsKey(stockInfo))
+                                    if (!FutureIndexInstrumentsList.Contains(instrumentInfo))
                                     {
-                                        StockFutureIndexDic[stockInfo].Add(instrumentInfo);
+                                        FutureIndexInstrumentsList.Add(instrumentInfo);
                                     }
-                                    else
+                                    // The text before "股指" in the contract name is the underlying
+                                    // index name, used to look up its StockInfoItem. Contracts whose
+                                    // prefix matches no stock are left out of the map.
+                                    var stockInfo = StockDictionary.GetStockByName(instrumentInfo.InstrumentName.Remove(instrumentInfo.InstrumentName.IndexOf("股指")));
+                                    if (stockInfo != null)
                                     {
-                                        StockFutureIndexDic.Add(stockInfo, new List<InstrumentInfo>());
-                                        StockFutureIndexDic[stockInfo].Add(instrumentInfo);
+                                        if (StockFutureIndexDic.ContainsKey(stockInfo))
+                                        {
+                                            StockFutureIndexDic[stockInfo].Add(instrumentInfo);
+                                        }
+                                        else
+                                        {
+                                            StockFutureIndexDic.Add(stockInfo, new List<InstrumentInfo>());
+                                            StockFutureIndexDic[stockInfo].Add(instrumentInfo);
+                                        }
                                     }
                                 }
                             }
                         }
-                        // Set only after a successful result; the wait loop below ends only when
-                        // it is set.
+                    }
+                    finally
+                    {
+                        // Set also when the query fails or this callback throws; the wait loop
+                        // below ends only when it is set.
                         InitInstrumentsCompleted = true;
                     }
                 }), null);

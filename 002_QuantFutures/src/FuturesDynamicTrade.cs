@@ -211,7 +211,7 @@ namespace Quant.Futures
                                 }
                                 else
                                 {
-                                    upContent = string.Format("合约代码：{0} 报单失败", result.Result.InstrumentID);
+                                    upContent = string.Format("合约代码：{0} 报单失败", _upOrderParam.InstrumentID);
                                     AddStrategyLog(upContent, result.Error, true);
                                     AddStrategyLog("异常停止，报单失败", "", true);
                                     this.Dispose();
@@ -251,7 +251,7 @@ namespace Quant.Futures
                             }
                             else
                             {
-                                downContent = string.Format("合约代码：{0} 报单失败", result.Result.InstrumentID);
+                                downContent = string.Format("合约代码：{0} 报单失败", _downOrderParam.InstrumentID);
                                 AddStrategyLog(downContent, result.Error, true);
                                 AddStrategyLog("异常停止，报单失败", "", true);
                                 this.Dispose();
@@ -419,7 +419,7 @@ namespace Quant.Futures
                         }
                         else
                         {
-                            content = string.Format("合约代码：{0} 补单失败", result.Result.InstrumentID);
+                            content = string.Format("合约代码：{0} 补单失败", orderParam.InstrumentID);
                             AddStrategyLog(content, result.Error, true);
                             AddStrategyLog("异常停止，补单失败", "", true);
                             this.Dispose();
@@ -428,13 +428,14 @@ namespace Quant.Futures
         }
 
         /// <summary>
-        /// Stops the timer and market-data subscriptions; the event subscriptions made in the
-        /// constructor are left as they are.
+        /// Stops the timer and market-data subscriptions and drops the trade-return subscription;
+        /// the other event subscriptions made in the constructor are left as they are.
         /// </summary>
         public void Dispose()
         {
             this.StopMonitor();
             this.UnSubscribeMarketData();
+            Framework.ServiceProvider.GetEvent<TradeReturnEvent>().Unsubscribe(TradeReturn);
         }
 
         /// <summary>
@@ -445,6 +446,7 @@ namespace Quant.Futures
             AddStrategyLog("手动停止监控", "", false);
             this.StopMonitor();
             this.UnSubscribeMarketData();
+            Framework.ServiceProvider.GetEvent<TradeReturnEvent>().Unsubscribe(TradeReturn);
         }
 
         private void AddStrategyLog(string content, string info = "", bool isError = false)

@@ -79,10 +79,10 @@ namespace Quant.Futures
                             if (connectTcs.Task.Wait(timeout * 1000))
                             {
                                 result = connectTcs.Task.Result;
-                                // Authentication runs only when an auth code is configured.
-                                // Without one, the connect result decides whether login is
-                                // attempted.
-                                if(!string.IsNullOrEmpty(GlobalCache.CTPAuthCode))
+                                // Authentication runs only after a successful connect and when
+                                // an auth code is configured. Without one, the connect result
+                                // decides whether login is attempted.
+                                if(result.IsSuccess && !string.IsNullOrEmpty(GlobalCache.CTPAuthCode))
                                 {
                                     var authTcs = new TaskCompletionSource<DataResult>();
                                     DataCallback authCb = delegate (DataResult arg)
@@ -96,6 +96,7 @@ namespace Quant.Futures
                                     }
                                     else
                                     {
+                                        result.IsSuccess = false;
                                         result.Error = "连接期货交易服务器超时";
                                     }
                                     // A failed authentication drops the connection, so the next
@@ -144,6 +145,8 @@ namespace Quant.Futures
             catch (Exception ex)
             {
                 LogHelper.Error("连接期货交易服务器异常", ex);
+                result.IsSuccess = false;
+                result.Error = "连接期货交易服务器异常";
             }
             if(!string.IsNullOrEmpty(result.Error))
             {

@@ -289,7 +289,7 @@ namespace Quant.Stubs
 				decimal last = _data.QuoteOf(_data.Find(instrument.ExchangeID, instrumentId)).Last;
 				if (last > 0 && (isBuy ? price >= last : price <= last))
 				{
-					events.Add(Fill(order, instrument));
+					events.Add(Fill(order, instrument, order.Volume));
 					events.Add(order.Clone());
 				}
 				result = order.Clone();
@@ -331,14 +331,29 @@ namespace Quant.Stubs
 			return price * volume * i.Multiplier * i.MarginRate;
 		}
 
-		// Fills the whole order at its price: an opening trade adds a lot, a closing one takes the oldest lots of the other side.
-		private FuturesTrade Fill(FuturesOrder order, FuturesInstrument instrument)
+		/// <summary>
+		/// Fills part of a resting order at its price, as a counterparty taking that many lots would.
+		/// </summary>
+		public void FillPart(string orderSysId, int volume)
+		{
+			List<object> events = new List<object>();
+			lock (_lock)
+			{
+				FuturesOrder order = _orders.First(o => o.OrderSysID == orderSysId && o.Status == FuturesOrderStatus.Resting && volume < o.Volume - o.Traded);
+				events.Add(Fill(order, Instrument(order.InstrumentID), volume));
+				events.Add(order.Clone());
+			}
+			Raise(events);
+		}
+
+		// Fills volume lots of the order at its price: an opening trade adds a lot, a closing one takes the oldest lots of the other side.
+		private FuturesTrade Fill(FuturesOrder order, FuturesInstrument instrument, int volume)
 		{
 			FuturesTrade trade = new FuturesTrade
 			{
 				TradeID = (200000 + ++_lastTrade).ToString(), OrderSysID = order.OrderSysID, OrderLocalID = order.OrderLocalID, OrderRef = order.OrderRef, InvestorID = order.InvestorID,
 				InstrumentID = order.InstrumentID, ExchangeID = order.ExchangeID, IsBuy = order.IsBuy, IsOpen = order.IsOpen, Price = order.Price,
-				Volume = order.Volume, TradeDate = MarketData.Today, TradeTime = MarketData.Now / 1000
+				Volume = volume, TradeDate = MarketData.Today, TradeTime = MarketData.Now / 1000
 			};
 			if (order.IsOpen)
 			{
@@ -371,8 +386,8 @@ namespace Quant.Stubs
 				Accounts.First(x => x.InvestorID == order.InvestorID).CloseProfit += profit;
 			}
 			_trades.Add(trade);
-			order.Traded = order.Volume;
-			order.Status = FuturesOrderStatus.Filled;
+			order.Traded += volume;
+			order.Status = order.Traded == order.Volume ? FuturesOrderStatus.Filled : order.Status;
 			return trade.Clone();
 		}
 

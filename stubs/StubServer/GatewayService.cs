@@ -22,6 +22,7 @@ namespace Quant.Stubs
 	public class GatewayService
 	{
 		private readonly MarketData _data;
+		private readonly List<StrongBox<Account>> _sessions = new List<StrongBox<Account>>();
 
 		// Function id -> handler taking the parameters and returning the result rows; a handler fails by throwing TradeError.
 		public readonly Dictionary<string, Func<Dictionary<string, string>, List<Dictionary<string, object>>>> Functions =
@@ -37,7 +38,23 @@ namespace Quant.Stubs
 		{
 			// The account logged in (100001) on this connection, passed on with its later calls.
 			StrongBox<Account> session = new StrongBox<Account>();
+			lock (_sessions)
+			{
+				_sessions.Add(session);
+			}
 			Wire.Serve(client.GetStream(), (op, r) => Handle(op, r, session));
+		}
+
+		/// <summary>
+		/// Ends the logins of the open connections, as a gateway does when their sessions time out: their later
+		/// calls carry no account unless the caller passes one (or logs in again).
+		/// </summary>
+		public void ForgetLogins()
+		{
+			lock (_sessions)
+			{
+				_sessions.ForEach(p => p.Value = null);
+			}
 		}
 
 		private WireWriter Handle(string op, WireReader r, StrongBox<Account> session)

@@ -50,6 +50,24 @@ namespace Quant.Tests
 		}
 
 		[Fact]
+		public void ACallRefusedForNoLoginOnItsConnectionIsSentAgainWithTheAccountAndReportsSuccess()
+		{
+			LoginFutures();
+			_fixture.Server.Gateway.ForgetLogins();
+			try
+			{
+				var answer = new TaskCompletionSource<DataTable>();
+				Assert.True(FuturesApi.QueryFund((result, error) => answer.TrySetResult(result)));
+				Assert.True(answer.Task.Wait(5000), "no fund answer");
+				Assert.Equal("80001234", answer.Task.Result.Rows[0]["AccountID"]);
+			}
+			finally
+			{
+				Assert.True(AccountManager.Login("10001234", "123456").IsSuccess);
+			}
+		}
+
+		[Fact]
 		public void ARefusedOrderReachesTheCallbackAsFuturesError()
 		{
 			LoginFutures();

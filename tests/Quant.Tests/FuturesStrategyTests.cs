@@ -114,6 +114,36 @@ namespace Quant.Tests
 		}
 
 		[Fact]
+		public void ACombinationLegCancelledAfterAPartFillIsPlacedAgainForTheRestOnly()
+		{
+			var logs = MarketServerTests.Collect<StockLogEvent, StockLog>(p => p.StrategyNo == 903);
+			// Two lots a round; the first leg buys 1.00 under the last price, so it rests until the test fills one lot.
+			var position = new OrderParameter { InstrumentID = "rb2701", Direction = DirectionType.Buy, OpenCloseFlag = OpenCloseFlag.Open, PriceLevel = 0, PriceFloat = -100 };
+			var extension = new OrderParameter { InstrumentID = "IF2612", Direction = DirectionType.Sell, OpenCloseFlag = OpenCloseFlag.Open, PriceLevel = 0 };
+			var trade = Create(() => new FuturesCombinationTrade(position, extension, "0", "0", ">", 799.5m, 2, 2, 903));
+			Quote("SHFE", "rb2701", 3220m);
+			Quote("CFFEX", "IF2612", 4020m);
+
+			trade.StartCombinationOrder();
+			Func<string, string> until = start =>
+			{
+				string content;
+				while (!(content = MarketServerTests.Next(logs, 20000).Content).StartsWith(start))
+				{
+				}
+				return content;
+			};
+			until("合约代码：rb2701 报单成功");
+			Func<FuturesOrder> resting = () => _fixture.Server.Futures.Orders(ProfileSetting.FuturesUser).Single(p => p.OrderRef.EndsWith("_903") && p.Status == FuturesOrderStatus.Resting);
+			_fixture.Server.Futures.FillPart(resting().OrderSysID, 1);
+			var again = until("第1轮第1腿，合约代码：rb2701，报单方向");
+			until("合约代码：rb2701 报单成功");
+			trade.StopCombinationOrder();
+			_fixture.Server.Futures.CancelOrder(ProfileSetting.FuturesUser, resting().OrderSysID);
+			Assert.Equal("第1轮第1腿，合约代码：rb2701，报单方向：买入开仓，报单数量：1，报单价格：3219，开始报单", again);
+		}
+
+		[Fact]
 		public void ADynamicTradeAboveItsThresholdSendsItsOrderAndLogsTheFill()
 		{
 			if (AccountManager.Account.FundID != "10001234")

@@ -80,6 +80,27 @@ namespace Quant.Tests
 		}
 
 		[Fact]
+		public void TryFuturesServerFailsAndDisconnectsWhenAuthenticationIsNotAnswered()
+		{
+			FuturesManager.DisconnectFuturesServer();
+			System.Threading.Thread.Sleep(1500);
+			// A front that takes the connection and answers nothing.
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			try
+			{
+				ProfileSetting.FuturesServers = new List<ServerInfo> { new ServerInfo { Host = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port, OrgID = "9999" } };
+				var result = FuturesManager.TryFuturesServer(ProfileSetting.FuturesUser, ProfileSetting.FuturesSecret, 1);
+				Assert.Equal((false, "连接期货交易服务器超时", false), (result.IsSuccess, result.Error, ServerManager.IsFuturesServerConnected));
+			}
+			finally
+			{
+				FuturesManager.DisconnectFuturesServer();
+				listener.Stop();
+			}
+		}
+
+		[Fact]
 		public void AnOrderThatCrossesTheQuoteFillsAndItsTradeIsPublished()
 		{
 			Login();
@@ -124,6 +145,15 @@ namespace Quant.Tests
 			Assert.Equal("IF2612", FuturesDictionary.FutureIndexInstrumentsList.Single().InstrumentID);
 			var index = FuturesDictionary.StockFutureIndexDic.Single();
 			Assert.Equal(("SH", "000300", "IF2612"), (index.Key.Market, index.Key.StockCode, index.Value.Single().InstrumentID));
+		}
+
+		[Fact]
+		public void InitFuturesInstrumentsReturnsWhenTheQueryFails()
+		{
+			FuturesManager.DisconnectFuturesServer();
+			FuturesDictionary.FuturesInstrumentsDic.Clear();
+			Assert.True(Task.Run(FuturesDictionary.InitFuturesInstruments).Wait(5000));
+			Assert.Empty(FuturesDictionary.FuturesInstrumentsDic);
 		}
 	}
 }
