@@ -429,7 +429,8 @@ namespace Quant.Futures
 
         /// <summary>
         /// Stops the timer and market-data subscriptions and drops the trade-return subscription;
-        /// the other event subscriptions made in the constructor are left as they are.
+        /// the other event subscriptions made in the constructor are left as they are. Stop keeps
+        /// the trade-return subscription, so a strategy started again still sees its fills.
         /// </summary>
         public void Dispose()
         {
@@ -446,7 +447,6 @@ namespace Quant.Futures
             AddStrategyLog("手动停止监控", "", false);
             this.StopMonitor();
             this.UnSubscribeMarketData();
-            Framework.ServiceProvider.GetEvent<TradeReturnEvent>().Unsubscribe(TradeReturn);
         }
 
         private void AddStrategyLog(string content, string info = "", bool isError = false)
