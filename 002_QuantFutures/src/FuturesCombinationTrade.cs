@@ -405,12 +405,10 @@ namespace Quant.Futures
 			if (this._dealVolume < this._goalVolume && this.PositionMarketData != null && this.ExtensionMarketData != null
 				&& StockHelper.PriceDiff(decimal.Round(this.DiffPrice, 2), decimal.Round(this._conditionDiffPrice, 2), this._condition))
 			{
-				Timer timer = System.Threading.Interlocked.Exchange(ref this._monitorTimer, null);
-				if (timer == null)
+				if (!this.StopMonitorTimer())
 				{
 					return;
 				}
-				timer.Stop();
 				string strategyLog = string.Format("开始第{0}轮下单", this._dealVolume / this._eachVolume + 1);
 				this.AddStrategyLog(strategyLog);
 				this._positionOrderPara.Price = StockHelper.GetStockPrice(this.PositionMarketData, Convert.ToInt32(this._positionOrderPara.PriceLevel))
@@ -421,13 +419,18 @@ namespace Quant.Futures
 			}
 		}
 
-		private void StopMonitorTimer()
+		/// <summary>
+		/// Takes the monitor timer atomically and stops it; false when another tick took it first.
+		/// </summary>
+		private bool StopMonitorTimer()
 		{
-			if (this._monitorTimer != null)
+			Timer timer = System.Threading.Interlocked.Exchange(ref this._monitorTimer, null);
+			if (timer == null)
 			{
-				this._monitorTimer.Stop();
-				this._monitorTimer = null;
+				return false;
 			}
+			timer.Stop();
+			return true;
 		}
 
 		public void Dispose()

@@ -889,12 +889,9 @@ namespace Quant.Services
 					_dictOptionDeals.Clear();
 					StockManager.PublishDealNotices(deals);
 				}
-			}
-			// The matching lists are only emptied after more than 100 seconds without a new deal.
-			// For example, with the last deal at 10:00:00, the first tick after 10:01:40 clears
-			// them. An order that arrives after that can no longer be paired with an earlier deal.
-			lock (_lock)
-			{
+				// The matching lists are only emptied after more than 100 seconds without a new deal.
+				// For example, with the last deal at 10:00:00, the first tick after 10:01:40 clears
+				// them. An order that arrives after that can no longer be paired with an earlier deal.
 				if ((DateTime.Now - _addedDate).TotalSeconds > 100d)
 				{
 					if (_dealList.Count > 0)
