@@ -37,7 +37,7 @@ namespace Quant.Client
 			}
 			var tabs = new TabControl();
 			tabs.Items.Add(new TabItem { Header = "快速下单", Content = TabViewModel.Open(new TabModel { Name = "QuickOrder" }, () => new QuickOrderView()) });
-			tabs.Items.Add(new TabItem { Header = "融易点", Content = TabViewModel.Open(new TabModel { Name = "FinanceTrade", Param = ProfileSetting.FinanceTradeStrategyNo }, () => new StrategyView()) });
+			tabs.Items.Add(new TabItem { Header = "融易点", Content = TabViewModel.Open(new TabModel { Name = "FinanceTrade", StrategyNo = ProfileSetting.FinanceTradeStrategyNo }, () => new StrategyView()) });
 			MainWindow = new Window { Title = "Quant " + AccountManager.Account.FundID, Width = 1200, Height = 800, Content = tabs };
 			// 主窗口关闭时关闭所有标签页（""），各页退订并停止计时器
 			MainWindow.Closed += (s, a) => ServiceProvider.GetEvent<StrategyTabClosedEvent>().Publish("");

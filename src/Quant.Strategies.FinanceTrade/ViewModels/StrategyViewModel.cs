@@ -152,7 +152,7 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 		public StrategyViewModel(StrategyView view)
 		{
 			_account = AccountManager.GetCurrentAccount(TabModel.Accounts);
-			_strategyNo = TabModel.Param;
+			_strategyNo = TabModel.StrategyNo;
 
 			//命令
 			EstimateCommand = new RelayCommand(Estimate);

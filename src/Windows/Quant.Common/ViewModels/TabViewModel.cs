@@ -23,7 +23,7 @@ namespace Quant.Common.ViewModels
 		/// <summary>
 		/// 策略号
 		/// </summary>
-		public int Param { get; set; }
+		public int StrategyNo { get; set; }
 
 		/// <summary>
 		/// 参数文本，如标的代码列表
