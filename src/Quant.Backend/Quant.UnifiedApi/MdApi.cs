@@ -969,7 +969,7 @@ namespace Quant.UnifiedApi
 				LowLimitedPrice = GetDecimal(tickData.uLowLimited, digits),
 				TotalVolume = tickData.iVolume,
 				TotalAmount = tickData.iTurnover,
-				TradingPhraseCode = tickData.sTradingPhraseCode,
+				TradingPhaseCode = tickData.sTradingPhraseCode,
 				BuyList = new List<TickPriceInfo>(),
 				SellList = new List<TickPriceInfo>()
 			};
@@ -1068,7 +1068,7 @@ namespace Quant.UnifiedApi
 				SettlePrice = GetDecimal(tickData.iSettlPrice, digits),
 				TotalVolume = tickData.iTotalVolumeTrade,
 				TotalAmount = tickData.iTotalValueTrade,
-				TradingPhraseCode = tickData.sTradingPhaseCode,
+				TradingPhaseCode = tickData.sTradingPhaseCode,
 				BuyList = new List<TickPriceInfo>(),
 				SellList = new List<TickPriceInfo>()
 			};

@@ -38,7 +38,7 @@ namespace Quant.Common.Models
 
 		public long TotalAmount { get; set; }
 
-		public string TradingPhraseCode { get; set; }
+		public string TradingPhaseCode { get; set; }
 
 		public List<TickPriceInfo> BuyList { get; set; }
 
