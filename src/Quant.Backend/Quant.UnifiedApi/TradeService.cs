@@ -53,7 +53,7 @@ namespace Quant.UnifiedApi
 			}
 			try
 			{
-				_api = new LibraryWrapper("TradeApi.dll", new string[0]);
+				_api = new LibraryWrapper(DllName);
 				connectGateway = _api.GetUnmanagedFunction<DelegateConnectGateway>("Stock_ConnectGateway");
 				connectServer = _api.GetUnmanagedFunction<DelegateConnectServer>("Stock_ConnectServer");
 				disconnectServer = _api.GetUnmanagedFunction<DelegateDisconnectServer>("Stock_DisconnectServer");
@@ -109,7 +109,7 @@ namespace Quant.UnifiedApi
 		{
 			// A zero handle is never passed to the native disconnect, so disconnecting twice or
 			// before connecting does nothing.
-			if (!(handle == IntPtr.Zero))
+			if (handle != IntPtr.Zero)
 			{
 				try
 				{
@@ -130,9 +130,9 @@ namespace Quant.UnifiedApi
 			{
 				return doTrade(handle, funcID, parameter, retMsg, msgSize, loginOrgid, loginAccount);
 			}
-			catch (AccessViolationException obj)
+			catch (AccessViolationException ex)
 			{
-				LogHelper.Error("DoTrade AccessViolationException", obj);
+				LogHelper.Error("DoTrade AccessViolationException", ex);
 				return -2;
 			}
 			catch (Exception ex)
@@ -150,9 +150,9 @@ namespace Quant.UnifiedApi
 			{
 				return doTradeWithFixedParameter(handle, funcID, fixedParameter, parameter, retMsg, msgSize);
 			}
-			catch (AccessViolationException obj)
+			catch (AccessViolationException ex)
 			{
-				LogHelper.Error("DoTradeWithFixedParameter AccessViolationException", obj);
+				LogHelper.Error("DoTradeWithFixedParameter AccessViolationException", ex);
 				return -2;
 			}
 			catch (Exception ex)
