@@ -164,18 +164,17 @@ namespace Quant.UnifiedApi
 
 		[SecurityCritical]
 		[HandleProcessCorruptedStateExceptions]
-		public static int EncodePassword(StringBuilder s, int size, string text)
+		public static int EncodePassword(StringBuilder encodedPassword, int size, string password)
 		{
 			// On failure this returns 0, not -1.
-			int result = 0;
 			try
 			{
-				return encodePassword(s, size, text);
+				return encodePassword(encodedPassword, size, password);
 			}
 			catch (Exception ex)
 			{
 				LogHelper.Error("EncodePassword exception", ex);
-				return result;
+				return 0;
 			}
 		}
 	}
