@@ -37,7 +37,7 @@ namespace Quant.UnifiedApi
         /// SubscribeByCode that the feed still has to be asked. Three subscribes to the same key
         /// return 0, 1 and 2 and leave Count at 3.
         /// </summary>
-        int GetSubscribeCount(string market, string stockCode,byte mode, int serviceID,bool isLevel2=false)
+        int AddSubscribeCount(string market, string stockCode,byte mode, int serviceID,bool isLevel2=false)
         {
             // The lookup, the add and the increment are one step under the list's lock, so two
             // threads subscribing the same key never both see 0.
@@ -78,7 +78,7 @@ namespace Quant.UnifiedApi
         /// example, with Count 2 a call returns 2 and leaves 1; the next call returns 1 and removes
         /// the entry.
         /// </summary>
-        int GetUnsubscribeCount(string market, string stockCode,  int serviceID, bool isLevel2 = false)
+        int ReleaseSubscribeCount(string market, string stockCode,  int serviceID, bool isLevel2 = false)
         {
             lock (_subscribeList)
             {
@@ -115,7 +115,7 @@ namespace Quant.UnifiedApi
                 // unsubscribe cannot shrink it under the loop.
                 foreach (var subscribeInfo in _subscribeList)
                 {
-                    // isInit = true skips GetSubscribeCount, so replaying leaves the reference
+                    // isInit = true skips AddSubscribeCount, so replaying leaves the reference
                     // counts unchanged and always reaches the feed.
                     SubscribeByCode(subscribeInfo.Market, subscribeInfo.StockCode, subscribeInfo.Mode, subscribeInfo.ServiceID, subscribeInfo.IsLevel2, true);
                 }
@@ -192,14 +192,14 @@ namespace Quant.UnifiedApi
                 serviceID = SipMarketApi.GetMarketServiceID( market,isLevel2);
             }
             //若订阅次数>0，则不再请求
-            if ((!isInit?GetSubscribeCount(market, stockCode, mode, serviceID, isLevel2):0) > 0) { return 0; }
+            if ((!isInit?AddSubscribeCount(market, stockCode, mode, serviceID, isLevel2):0) > 0) { return 0; }
             // This is reached only when the key had no earlier subscriber, or during a replay.
             // Later subscribers to the same key return 0 without contacting the feed. A failed
             // first request gives its reference back, so the next subscribe asks the feed again.
             var result = _api.SubscribeByCode(market, stockCode, mode, serviceID);
             if (result != 0 && !isInit)
             {
-                GetUnsubscribeCount(market, stockCode, serviceID, isLevel2);
+                ReleaseSubscribeCount(market, stockCode, serviceID, isLevel2);
             }
             return result;
         }
@@ -221,7 +221,7 @@ namespace Quant.UnifiedApi
                 serviceID = SipMarketApi.GetMarketServiceID(market, isLevel2);
             }
             //若订阅次数>1，则不再请求
-            if (GetUnsubscribeCount(market, stockCode, serviceID, isLevel2) > 1) { return 0; }
+            if (ReleaseSubscribeCount(market, stockCode, serviceID, isLevel2) > 1) { return 0; }
             // The feed is asked to unsubscribe only when the count before the decrement was 0 or
             // 1, meaning this was the last holder or the key was never counted. With other holders
             // left, the method returns 0 and the feed keeps sending.
@@ -269,7 +269,7 @@ namespace Quant.UnifiedApi
                 // is always sent. serviceID 4 is not resolved here, and isLevel2 is fixed at
                 // false. As a result, group and single-code subscriptions share a key only when
                 // the serviceID is passed already resolved and the level-2 flag is false.
-                GetSubscribeCount(market, codes[i], mode, serviceID, false);
+                AddSubscribeCount(market, codes[i], mode, serviceID, false);
             }
             // An empty codes array still sends a request, with an empty code string. A failed
             // request gives the references back, as SubscribeByCode does.
@@ -278,7 +278,7 @@ namespace Quant.UnifiedApi
             {
                 for (var i = 0; i < codes.Length; i++)
                 {
-                    GetUnsubscribeCount(market, codes[i], serviceID, false);
+                    ReleaseSubscribeCount(market, codes[i], serviceID, false);
                 }
             }
             return result;
@@ -298,7 +298,7 @@ namespace Quant.UnifiedApi
             {
                 // Each code loses one reference; as in UnsubscribeByCode, only the codes that no
                 // other subscriber still holds go to the feed.
-                if (GetUnsubscribeCount(market, codes[i], serviceID, false) <= 1)
+                if (ReleaseSubscribeCount(market, codes[i], serviceID, false) <= 1)
                 {
                     released.Add(codes[i]);
                 }
