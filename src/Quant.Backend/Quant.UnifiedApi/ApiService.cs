@@ -366,7 +366,7 @@ namespace Quant.UnifiedApi
         public bool Create(string slibpath, SipMarketApi.ONRECEIVEDATA funData, IntPtr pParamData, SipMarketApi.ONERRORMSG funError, IntPtr pParamMsg, bool bSnapshot, bool bAutoReRss)
         {
             // A native result of 0 maps to false; any other value maps to true.
-            return _api.Create(slibpath, funData, pParamData, funError, pParamMsg, bSnapshot, bAutoReRss) == 0 ? false : true;
+            return _api.Create(slibpath, funData, pParamData, funError, pParamMsg, bSnapshot, bAutoReRss) != 0;
         }
         #endregion
 
