@@ -187,7 +187,7 @@ namespace Quant.UnifiedApi
             // A serviceID of 4 is resolved to the market's actual service ID before counting. The
             // counting key therefore holds the resolved ID, and it matches the ID that
             // UnsubscribeByCode resolves in the same way.
-            if (serviceID == 4)
+            if (serviceID == SipMarketApi.ID_STOCK_MARKETDATA)
             {
                 serviceID = SipMarketApi.GetMarketServiceID( market,isLevel2);
             }
@@ -214,7 +214,7 @@ namespace Quant.UnifiedApi
         /// <returns></returns>
         public int UnsubscribeByCode(string market, string stockCode, int serviceID, bool isLevel2 = false)
         {
-            if (serviceID == 4)
+            if (serviceID == SipMarketApi.ID_STOCK_MARKETDATA)
             {
                 // This uses the same resolution as SubscribeByCode, so both calls look up the same
                 // counting key.
