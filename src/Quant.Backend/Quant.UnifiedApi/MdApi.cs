@@ -36,7 +36,7 @@ namespace Quant.UnifiedApi
 		private DelegateGetLastSecurityNKdata getLastSecurityNKdata;
 		private DelegateGetSecurityNKdataByTime getSecurityNKdataByTime;
 
-		private DelegategetCodeInfo getCodeInfo;
+		private DelegateGetCodeInfo getCodeInfo;
 
 		/// <summary>
 		/// 是否已经连接至服务器
@@ -68,7 +68,7 @@ namespace Quant.UnifiedApi
 				getLastSecurityNKdata = _wrapper.GetUnmanagedFunction<DelegateGetLastSecurityNKdata>("get_last_security_nkdata");
 				getSecurityNKdataByTime = _wrapper.GetUnmanagedFunction<DelegateGetSecurityNKdataByTime>("get_security_nkdata_bytime");
 
-				getCodeInfo = _wrapper.GetUnmanagedFunction<DelegategetCodeInfo>("get_codeinfo");
+				getCodeInfo = _wrapper.GetUnmanagedFunction<DelegateGetCodeInfo>("get_codeinfo");
 			}
 			catch (Exception ex)
 			{
@@ -952,7 +952,7 @@ namespace Quant.UnifiedApi
 		private delegate int DelegateGetSecurityNKdataByTime(String list, String nums, String bytime, String frequency, String fq, out IntPtr pKdata, out int count);
 
 		[UnmanagedFunctionPointerAttribute(CallingConvention.Cdecl)]
-		private delegate int DelegategetCodeInfo(string code, out IntPtr ptr, string date);
+		private delegate int DelegateGetCodeInfo(string code, out IntPtr ptr, string date);
 
 		private ContractTickData ConvertToTickData(SecurityTickData tickData, int digits = 3)
 		{
