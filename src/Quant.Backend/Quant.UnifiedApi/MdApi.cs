@@ -1123,16 +1123,16 @@ namespace Quant.UnifiedApi
 			return codeList;
 		}
 
-		private int GetDigits(IEnumerable<StockInfoItem> stocks, string code, int num)
+		private int GetDigits(IEnumerable<StockInfoItem> stocks, string code, int defaultDigits)
 		{
-			int digits = num;
+			int digits = defaultDigits;
 			var result = stocks.Where(p => p.StockCode == code);
 			if (result.Count() > 0)
 			{
-				int temp = result.FirstOrDefault().PriceDigits;
-				if (temp > 0)
+				int priceDigits = result.FirstOrDefault().PriceDigits;
+				if (priceDigits > 0)
 				{
-					digits = temp;
+					digits = priceDigits;
 				}
 			}
 			return digits;
