@@ -58,7 +58,7 @@ namespace Quant.UnifiedApi
         /// <summary>
         /// Equals uint.MaxValue, 0xFFFFFFFF.
         /// </summary>
-        public const uint UI_RSS_POSCUR = 4294967295u;
+        public const uint UI_RSS_POSCUR = uint.MaxValue;
 
         private SipMarketApi.DelegateCreate create;
         private SipMarketApi.DelegateDestroy destroy;
