@@ -803,7 +803,7 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 		{
 			if (cache.FundID == _account.FundID && cache.StrategyNo == _strategyNo)
 			{
-				ThreadDispatcher.Invoke((Action)(() =>
+				ThreadDispatcher.Invoke(() =>
 				{
 					var orders = GlobalCache.FinanceTradeOrderList;
 					//更新缓存
@@ -888,7 +888,7 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 							orders.Remove(order);
 						}
 					}
-				}));
+				});
 			}
 		}
 
@@ -898,10 +898,10 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 
 		private void AddRecord(FixedFinanceRecord record)
 		{
-			ThreadDispatcher.Invoke((Action)(() =>
+			ThreadDispatcher.Invoke(() =>
 			{
 				RecordSource.Insert(0, record);
-			}));
+			});
 		}
 
 		#endregion
@@ -953,7 +953,7 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 				var result = StrategyManager.GetFinanceTradeOrder(_account.FundID, _strategyNo);
 				if (result != null)
 				{
-					ThreadDispatcher.Invoke((Action)(() =>
+					ThreadDispatcher.Invoke(() =>
 					{
 						foreach (var item in result)
 						{
@@ -987,7 +987,7 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 								}
 							}
 						}
-					}));
+					});
 				}
 				//绑定流水列表
 				BindRecord();
