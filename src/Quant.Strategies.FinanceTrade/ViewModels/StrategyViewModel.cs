@@ -537,12 +537,12 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 						return;
 					}
 					var minLot = 100; //最小下单股数
-					var minAmmount = 1000000; //最大下单股数
+					var maxQuantity = 1000000; //最大下单股数
 					// The lower bound is one lot of the more expensive stock, and the upper bound
 					// is 1,000,000 shares of the cheaper one. Example: prices of 3 and 5 give a
 					// minimum of 500 and a maximum of 3,000,000.
 					var minMoney = Math.Max(priceA * minLot, priceB * minLot);
-					var maxMoney = Math.Min(priceA * minAmmount, priceB * minAmmount);
+					var maxMoney = Math.Min(priceA * maxQuantity, priceB * maxQuantity);
 					// Only half of the available margin counts toward funding.
 					if (_availableMargin * marginRatio < minMoney)
 					{
