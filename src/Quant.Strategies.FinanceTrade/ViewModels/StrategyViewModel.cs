@@ -714,19 +714,19 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 			// A saved entry with a different Total belongs to an earlier calculation and is
 			// dropped. When the Total matches, only the shares not yet matched are ordered, e.g. a
 			// Total of 20,000 with 8,000 matched leaves 12,000.
-			var f = _supplyOrders.FirstOrDefault(p => p.ID == order.ID);
-			if (f != null)
+			var supply = _supplyOrders.FirstOrDefault(p => p.ID == order.ID);
+			if (supply != null)
 			{
-				if (supplyTotal != f.Total)
+				if (supplyTotal != supply.Total)
 				{
-					_supplyOrders.Remove(f);
+					_supplyOrders.Remove(supply);
 					_isSupplyOrdersChanged = true;
-					f = null;
+					supply = null;
 				}
 				else
 				{
 					//总数相等，更新补单数量
-					supplyTotal = Math.Max(StockHelper.GetCeilQuantity(supplyTotal - f.Match), 0);
+					supplyTotal = Math.Max(StockHelper.GetCeilQuantity(supplyTotal - supply.Match), 0);
 				}
 			}
 			// Nothing is left to order when nothing was matched or no shares remain.
@@ -743,7 +743,7 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 				{
 					var otherTotal = orders.Where(p => p.CancelEnabled).Sum(p => p.OrderQuantity - p.MatchQuantity);
 					//没有补单过，需要先计算
-					if (f == null && supplyTotal > otherTotal)
+					if (supply == null && supplyTotal > otherTotal)
 					{
 						_supplyOrders.Add(new FixedFinanceSupplyOrder
 						{
@@ -776,7 +776,7 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 					GlobalCache.FinanceTradeOrderList.Add(result.Result);
 					// The entry is added only when no earlier entry survived, so a retry keeps the
 					// running Match and Amount that later fills add to it.
-					if (f == null)
+					if (supply == null)
 					{
 						_supplyOrders.Add(new FixedFinanceSupplyOrder
 						{
