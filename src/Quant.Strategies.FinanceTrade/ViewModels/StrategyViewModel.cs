@@ -762,9 +762,8 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 					return;
 				}
 			}
-			var title = "确认补单";
 			if (WindowManager.Confirm(string.Format("执行单元{0}{1}{2}将按成交价委托{3:N0}股，为了流程能继续执行，零股可能会按整手下单",
-				record.ExecuteUnit, record.MatchTypeText, unit.SelectedStock.StockName, supplyTotal), title))
+				record.ExecuteUnit, record.MatchTypeText, unit.SelectedStock.StockName, supplyTotal), "确认补单"))
 			{
 				var result = TradeHelper.OrderStock(_account.CreditFlag, record.Market, record.StockCode, record.BsFlag, sharePrice,
 					supplyTotal, record.CreditType, _account.FundID, _strategyNo, unit.TradeNo, true, 0, "supply");
@@ -824,13 +823,8 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 								order.MatchQuantity += item.MatchQuantity;
 								order.MatchAmount += item.MatchAmount;
 
-								FixedFinanceOrder o = null;
 								//如果流程是暂停状态，有补单的情况下，委托恢复流程
-								if (order.ID == FinanceTradeOrder.ID)
-								{
-									o = FinanceTradeOrder;
-								}
-								if (o != null && o.IsPause)
+								if (order.ID == FinanceTradeOrder.ID && FinanceTradeOrder.IsPause)
 								{
 									//从补单列表中进行统计
 									var supply = _supplyOrders.FirstOrDefault(p => p.ID == order.ID);
