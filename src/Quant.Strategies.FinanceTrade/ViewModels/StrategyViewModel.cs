@@ -537,12 +537,12 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 						return;
 					}
 					var minLot = 100; //最小下单股数
-					var minAmmount = 1000000; //最大下单股数
+					var maxQuantity = 1000000; //最大下单股数
 					// The lower bound is one lot of the more expensive stock, and the upper bound
 					// is 1,000,000 shares of the cheaper one. Example: prices of 3 and 5 give a
 					// minimum of 500 and a maximum of 3,000,000.
 					var minMoney = Math.Max(priceA * minLot, priceB * minLot);
-					var maxMoney = Math.Min(priceA * minAmmount, priceB * minAmmount);
+					var maxMoney = Math.Min(priceA * maxQuantity, priceB * maxQuantity);
 					// Only half of the available margin counts toward funding.
 					if (_availableMargin * marginRatio < minMoney)
 					{
@@ -714,19 +714,19 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 			// A saved entry with a different Total belongs to an earlier calculation and is
 			// dropped. When the Total matches, only the shares not yet matched are ordered, e.g. a
 			// Total of 20,000 with 8,000 matched leaves 12,000.
-			var f = _supplyOrders.FirstOrDefault(p => p.ID == order.ID);
-			if (f != null)
+			var supply = _supplyOrders.FirstOrDefault(p => p.ID == order.ID);
+			if (supply != null)
 			{
-				if (supplyTotal != f.Total)
+				if (supplyTotal != supply.Total)
 				{
-					_supplyOrders.Remove(f);
+					_supplyOrders.Remove(supply);
 					_isSupplyOrdersChanged = true;
-					f = null;
+					supply = null;
 				}
 				else
 				{
 					//总数相等，更新补单数量
-					supplyTotal = Math.Max(StockHelper.GetCeilQuantity(supplyTotal - f.Match), 0);
+					supplyTotal = Math.Max(StockHelper.GetCeilQuantity(supplyTotal - supply.Match), 0);
 				}
 			}
 			// Nothing is left to order when nothing was matched or no shares remain.
@@ -743,7 +743,7 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 				{
 					var otherTotal = orders.Where(p => p.CancelEnabled).Sum(p => p.OrderQuantity - p.MatchQuantity);
 					//没有补单过，需要先计算
-					if (f == null && supplyTotal > otherTotal)
+					if (supply == null && supplyTotal > otherTotal)
 					{
 						_supplyOrders.Add(new FixedFinanceSupplyOrder
 						{
@@ -762,9 +762,8 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 					return;
 				}
 			}
-			var title = "确认补单";
 			if (WindowManager.Confirm(string.Format("执行单元{0}{1}{2}将按成交价委托{3:N0}股，为了流程能继续执行，零股可能会按整手下单",
-				record.ExecuteUnit, record.MatchTypeText, unit.SelectedStock.StockName, supplyTotal), title))
+				record.ExecuteUnit, record.MatchTypeText, unit.SelectedStock.StockName, supplyTotal), "确认补单"))
 			{
 				var result = TradeHelper.OrderStock(_account.CreditFlag, record.Market, record.StockCode, record.BsFlag, sharePrice,
 					supplyTotal, record.CreditType, _account.FundID, _strategyNo, unit.TradeNo, true, 0, "supply");
@@ -776,7 +775,7 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 					GlobalCache.FinanceTradeOrderList.Add(result.Result);
 					// The entry is added only when no earlier entry survived, so a retry keeps the
 					// running Match and Amount that later fills add to it.
-					if (f == null)
+					if (supply == null)
 					{
 						_supplyOrders.Add(new FixedFinanceSupplyOrder
 						{
@@ -803,7 +802,7 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 		{
 			if (cache.FundID == _account.FundID && cache.StrategyNo == _strategyNo)
 			{
-				ThreadDispatcher.Invoke((Action)(() =>
+				ThreadDispatcher.Invoke(() =>
 				{
 					var orders = GlobalCache.FinanceTradeOrderList;
 					//更新缓存
@@ -824,13 +823,8 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 								order.MatchQuantity += item.MatchQuantity;
 								order.MatchAmount += item.MatchAmount;
 
-								FixedFinanceOrder o = null;
 								//如果流程是暂停状态，有补单的情况下，委托恢复流程
-								if (order.ID == FinanceTradeOrder.ID)
-								{
-									o = FinanceTradeOrder;
-								}
-								if (o != null && o.IsPause)
+								if (order.ID == FinanceTradeOrder.ID && FinanceTradeOrder.IsPause)
 								{
 									//从补单列表中进行统计
 									var supply = _supplyOrders.FirstOrDefault(p => p.ID == order.ID);
@@ -888,7 +882,7 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 							orders.Remove(order);
 						}
 					}
-				}));
+				});
 			}
 		}
 
@@ -898,10 +892,10 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 
 		private void AddRecord(FixedFinanceRecord record)
 		{
-			ThreadDispatcher.Invoke((Action)(() =>
+			ThreadDispatcher.Invoke(() =>
 			{
 				RecordSource.Insert(0, record);
-			}));
+			});
 		}
 
 		#endregion
@@ -953,7 +947,7 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 				var result = StrategyManager.GetFinanceTradeOrder(_account.FundID, _strategyNo);
 				if (result != null)
 				{
-					ThreadDispatcher.Invoke((Action)(() =>
+					ThreadDispatcher.Invoke(() =>
 					{
 						foreach (var item in result)
 						{
@@ -987,7 +981,7 @@ namespace Quant.Strategies.FinanceTrade.ViewModels
 								}
 							}
 						}
-					}));
+					});
 				}
 				//绑定流水列表
 				BindRecord();
