@@ -488,14 +488,14 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                 return;
             // The follow mode is picked from the float window's source list. Values other than the
             // two handled below do nothing.
-            string thrid = windowView.thridName.SelectedValue.ToString();
-            switch (thrid)
+            string thirdParty = windowView.thirdPartyName.SelectedValue.ToString();
+            switch (thirdParty)
             {
                 case "东方财富":
                     try
                     {
                         // Errors from this source are only logged, so the timer keeps running.
-                        HandDfcfStockCode();
+                        HandleDfcfStockCode();
                     }
                     catch (Exception ex)
                     {
@@ -511,7 +511,7 @@ namespace Quant.Strategies.QuickOrder.ViewModels
             }
         }
 
-        private void HandDfcfStockCode()
+        private void HandleDfcfStockCode()
         {
             // Capture 1 is tried first. If it gives no match, capture 2 is tried; a stock that
             // neither yields is not published.
