@@ -1445,9 +1445,9 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                 // the margin available for the query.
                 if (_account.IsCreditAccount)
                 {
-                    decimal value = StockManager.GetAvailableCredit("0", _account.FundID);
-                    decimal servername = StockManager.GetAvailableMargin("0", AccountManager.GetSecuID("1", _account.FundID), "1", "600000", _account.FundID);
-                    _fund.AvailableMargin = Math.Min(value, servername);
+                    decimal credit = StockManager.GetAvailableCredit("0", _account.FundID);
+                    decimal margin = StockManager.GetAvailableMargin("0", AccountManager.GetSecuID("1", _account.FundID), "1", "600000", _account.FundID);
+                    _fund.AvailableMargin = Math.Min(credit, margin);
                 }
             });
         }
@@ -1462,9 +1462,9 @@ namespace Quant.Strategies.QuickOrder.ViewModels
             {
                 TaskHelper.Run(() =>
                 {
-                    decimal value = StockManager.GetAvailableCredit("0", _account.FundID);
-                    decimal servername = StockManager.GetAvailableMargin("0", AccountManager.GetSecuID("1", _account.FundID), "1", "600000", _account.FundID);
-                    _fund.AvailableMargin = Math.Min(value, servername);
+                    decimal credit = StockManager.GetAvailableCredit("0", _account.FundID);
+                    decimal margin = StockManager.GetAvailableMargin("0", AccountManager.GetSecuID("1", _account.FundID), "1", "600000", _account.FundID);
+                    _fund.AvailableMargin = Math.Min(credit, margin);
                 });
             }
         }
