@@ -1304,7 +1304,7 @@ namespace Quant.Strategies.QuickOrder.ViewModels
             {
                 try
                 {
-                    GenericResult<StockOrder> tuple = new GenericResult<StockOrder>();
+                    GenericResult<StockOrder> result = new GenericResult<StockOrder>();
                     List<string> errors = new List<string>();
                     decimal totalQuantity = OrderQuantity;
 
@@ -1331,11 +1331,11 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                         }
                         // Each chunk is placed on its own. A failed chunk is recorded in errors
                         // and does not stop the remaining chunks.
-                        tuple = TradeHelper.OrderStock(_account.CreditFlag, orderStock.MarketID, orderStock.StockCode, flag, price, quantity, creditType);
+                        result = TradeHelper.OrderStock(_account.CreditFlag, orderStock.MarketID, orderStock.StockCode, flag, price, quantity, creditType);
 
-                        if (!tuple.IsSuccess)
+                        if (!result.IsSuccess)
                         {
-                            errors.Add(tuple.Error);
+                            errors.Add(result.Error);
                         }
                         else if (creditType == "0")
                         {
@@ -1356,9 +1356,9 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                             }
                         }
 
-                        if (tuple.IsSuccess && credit == "2")
+                        if (result.IsSuccess && credit == "2")
                         {
-                            StockManager.PublishNotice($"委托序号为{tuple.Result.Ordersno}的委托，因账号存在融资负债，本次委托由普通卖出调整为卖券还款", tuple.Result.CreatedOn);
+                            StockManager.PublishNotice($"委托序号为{result.Result.Ordersno}的委托，因账号存在融资负债，本次委托由普通卖出调整为卖券还款", result.Result.CreatedOn);
                         }
                     }
 
@@ -1368,9 +1368,9 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                     }
                     else
                     {
-                        // tuple holds the result of the last chunk, so the success text shows the
+                        // result holds the outcome of the last chunk, so the success text shows the
                         // last order number.
-                        string text = LocaleHelper.GetString("LOrderSuccessMessage", tuple.Result.Ordersno);
+                        string text = LocaleHelper.GetString("LOrderSuccessMessage", result.Result.Ordersno);
                         if (credit == "2")
                         {
                             text += "\r\n因账号存在融资负债，本次委托由普通卖出调整为卖券还款";
