@@ -1168,7 +1168,7 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                     {
                         if (item.SelectedStock == null)
                             continue;
-                        var model = dataList.FirstOrDefault(p => p.MarketID == item.SelectedStock.MarketID.ToString() && p.StockCode == item.SelectedStock.StockCode);
+                        var model = dataList.FirstOrDefault(p => p.MarketID == item.SelectedStock.MarketID && p.StockCode == item.SelectedStock.StockCode);
                         if (model == null)
                             continue;
                         decimal price = model.NDealPrice;
@@ -1383,10 +1383,10 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                             WindowManager.ShowMessage(text);
                         }
                     }
-                    ThreadDispatcher.Invoke(new Action(() =>
+                    ThreadDispatcher.Invoke(() =>
                     {
                         _view.txtStockCode.Focus();
-                    }));
+                    });
                 }
                 catch (Exception ex)
                 {
