@@ -221,13 +221,13 @@ namespace Quant.Strategies.QuickOrder.ViewModels
             _loadTask = TaskHelper.Run(() =>
             {
                 var list = new ObservableCollection<StrategyStockParameter>();
-                ObservableCollection<StockAsset> assets2 = null;
+                ObservableCollection<StockAsset> shares = null;
                 // With more than 10 holdings, one bulk share query replaces a per-stock
                 // available-quantity call. With 10 or fewer, each row is queried on its own.
                 var isQuery = assets.Count() > 10;
                 if (credittype == "0" && isQuery)
                 {
-                    assets2 = StockManager.GetStockShare(_fundID);
+                    shares = StockManager.GetStockShare(_fundID);
                 }
                 int index = 1;
                 // assets is dereferenced here without a null check, unlike in the constructor.
@@ -251,12 +251,12 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                             assetItem.MaxQuantity = StockManager.GetAvailableQuantity(item.MarketID, item.StockCode, _fundID);
                             assetItem.Available = assetItem.MaxQuantity;
                         }
-                        else if (assets2 != null)
+                        else if (shares != null)
                         {
-                            var item2 = assets2.FirstOrDefault(p => p.MarketID == item.MarketID && p.StockCode == item.StockCode);
-                            if (item2 != null)
+                            var share = shares.FirstOrDefault(p => p.MarketID == item.MarketID && p.StockCode == item.StockCode);
+                            if (share != null)
                             {
-                                assetItem.MaxQuantity = item2.AvailableQuantity;
+                                assetItem.MaxQuantity = share.AvailableQuantity;
                                 assetItem.Available = assetItem.MaxQuantity;
                             }
                         }
