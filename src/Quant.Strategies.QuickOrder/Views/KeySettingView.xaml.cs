@@ -132,12 +132,11 @@ namespace Quant.Strategies.QuickOrder.Views
                 {
                     tmp.Add(_keys[0]);
                     var text = string.Join(" + ", tmp);
-                    var tb1 = (TextBox)sender;
-                    tb1.Text = text;
-                    CheckKeys(tb1);
+                    tb.Text = text;
+                    CheckKeys(tb);
                 }
                 else { 
-                    (((TextBox)sender)).Text = "";
+                    tb.Text = "";
                 }
                 _keys = null;
             }
