@@ -115,14 +115,14 @@ namespace Quant.Strategies.QuickOrder.Views
             var tb = sender as TextBox;
             if (tb != null && _keys != null)
             {
-                var tmp = new List<string>();
+                var chord = new List<string>();
                 // Modifiers go first in a fixed order, whatever order they were pressed in, so
                 // equal chords always yield equal text for CheckKeys to compare. Example: Shift
                 // then Ctrl then B gives "Ctrl + Shift + B".
                 foreach (var item in new string[] { "Ctrl", "Alt", "Shift" })
                 {
                     if (_keys.Contains(item)) {
-                        tmp.Add(item);
+                        chord.Add(item);
                         _keys.Remove(item);
                     }
                 }
@@ -130,8 +130,8 @@ namespace Quant.Strategies.QuickOrder.Views
                 // box instead of saving a bare modifier.
                 if (_keys.Count > 0)
                 {
-                    tmp.Add(_keys[0]);
-                    var text = string.Join(" + ", tmp);
+                    chord.Add(_keys[0]);
+                    var text = string.Join(" + ", chord);
                     tb.Text = text;
                     CheckKeys(tb);
                 }
@@ -154,8 +154,8 @@ namespace Quant.Strategies.QuickOrder.Views
         {
             string keyChar = string.Empty;
 
-            if (key == System.Windows.Input.Key.System || key == Key.None ||
-                key == System.Windows.Input.Key.LWin || key == System.Windows.Input.Key.RWin)
+            if (key == Key.System || key == Key.None ||
+                key == Key.LWin || key == Key.RWin)
             {
                 return;
             }
