@@ -488,14 +488,14 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                 return;
             // The follow mode is picked from the float window's source list. Values other than the
             // two handled below do nothing.
-            string thrid = windowView.thridName.SelectedValue.ToString();
-            switch (thrid)
+            string thirdParty = windowView.thirdPartyName.SelectedValue.ToString();
+            switch (thirdParty)
             {
                 case "东方财富":
                     try
                     {
                         // Errors from this source are only logged, so the timer keeps running.
-                        HandDfcfStockCode();
+                        HandleDfcfStockCode();
                     }
                     catch (Exception ex)
                     {
@@ -511,7 +511,7 @@ namespace Quant.Strategies.QuickOrder.ViewModels
             }
         }
 
-        private void HandDfcfStockCode()
+        private void HandleDfcfStockCode()
         {
             // Capture 1 is tried first. If it gives no match, capture 2 is tried; a stock that
             // neither yields is not published.
@@ -1168,7 +1168,7 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                     {
                         if (item.SelectedStock == null)
                             continue;
-                        var model = dataList.FirstOrDefault(p => p.MarketID == item.SelectedStock.MarketID.ToString() && p.StockCode == item.SelectedStock.StockCode);
+                        var model = dataList.FirstOrDefault(p => p.MarketID == item.SelectedStock.MarketID && p.StockCode == item.SelectedStock.StockCode);
                         if (model == null)
                             continue;
                         decimal price = model.NDealPrice;
@@ -1304,7 +1304,7 @@ namespace Quant.Strategies.QuickOrder.ViewModels
             {
                 try
                 {
-                    GenericResult<StockOrder> tuple = new GenericResult<StockOrder>();
+                    GenericResult<StockOrder> result = new GenericResult<StockOrder>();
                     List<string> errors = new List<string>();
                     decimal totalQuantity = OrderQuantity;
 
@@ -1331,11 +1331,11 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                         }
                         // Each chunk is placed on its own. A failed chunk is recorded in errors
                         // and does not stop the remaining chunks.
-                        tuple = TradeHelper.OrderStock(_account.CreditFlag, orderStock.MarketID, orderStock.StockCode, flag, price, quantity, creditType);
+                        result = TradeHelper.OrderStock(_account.CreditFlag, orderStock.MarketID, orderStock.StockCode, flag, price, quantity, creditType);
 
-                        if (!tuple.IsSuccess)
+                        if (!result.IsSuccess)
                         {
-                            errors.Add(tuple.Error);
+                            errors.Add(result.Error);
                         }
                         else if (creditType == "0")
                         {
@@ -1356,9 +1356,9 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                             }
                         }
 
-                        if (tuple.IsSuccess && credit == "2")
+                        if (result.IsSuccess && credit == "2")
                         {
-                            StockManager.PublishNotice($"委托序号为{tuple.Result.Ordersno}的委托，因账号存在融资负债，本次委托由普通卖出调整为卖券还款", tuple.Result.CreatedOn);
+                            StockManager.PublishNotice($"委托序号为{result.Result.Ordersno}的委托，因账号存在融资负债，本次委托由普通卖出调整为卖券还款", result.Result.CreatedOn);
                         }
                     }
 
@@ -1368,9 +1368,9 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                     }
                     else
                     {
-                        // tuple holds the result of the last chunk, so the success text shows the
+                        // result holds the outcome of the last chunk, so the success text shows the
                         // last order number.
-                        string text = LocaleHelper.GetString("LOrderSuccessMessage", tuple.Result.Ordersno);
+                        string text = LocaleHelper.GetString("LOrderSuccessMessage", result.Result.Ordersno);
                         if (credit == "2")
                         {
                             text += "\r\n因账号存在融资负债，本次委托由普通卖出调整为卖券还款";
@@ -1383,10 +1383,10 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                             WindowManager.ShowMessage(text);
                         }
                     }
-                    ThreadDispatcher.Invoke(new Action(() =>
+                    ThreadDispatcher.Invoke(() =>
                     {
                         _view.txtStockCode.Focus();
-                    }));
+                    });
                 }
                 catch (Exception ex)
                 {
@@ -1445,9 +1445,9 @@ namespace Quant.Strategies.QuickOrder.ViewModels
                 // the margin available for the query.
                 if (_account.IsCreditAccount)
                 {
-                    decimal value = StockManager.GetAvailableCredit("0", _account.FundID);
-                    decimal servername = StockManager.GetAvailableMargin("0", AccountManager.GetSecuID("1", _account.FundID), "1", "600000", _account.FundID);
-                    _fund.AvailableMargin = Math.Min(value, servername);
+                    decimal credit = StockManager.GetAvailableCredit("0", _account.FundID);
+                    decimal margin = StockManager.GetAvailableMargin("0", AccountManager.GetSecuID("1", _account.FundID), "1", "600000", _account.FundID);
+                    _fund.AvailableMargin = Math.Min(credit, margin);
                 }
             });
         }
@@ -1462,9 +1462,9 @@ namespace Quant.Strategies.QuickOrder.ViewModels
             {
                 TaskHelper.Run(() =>
                 {
-                    decimal value = StockManager.GetAvailableCredit("0", _account.FundID);
-                    decimal servername = StockManager.GetAvailableMargin("0", AccountManager.GetSecuID("1", _account.FundID), "1", "600000", _account.FundID);
-                    _fund.AvailableMargin = Math.Min(value, servername);
+                    decimal credit = StockManager.GetAvailableCredit("0", _account.FundID);
+                    decimal margin = StockManager.GetAvailableMargin("0", AccountManager.GetSecuID("1", _account.FundID), "1", "600000", _account.FundID);
+                    _fund.AvailableMargin = Math.Min(credit, margin);
                 });
             }
         }
