@@ -353,7 +353,7 @@ namespace Quant.Services
 								{
 									// Subscribers get a clone, so they cannot change the deal that
 									// is cached and batched below.
-									ServiceProvider.GetEvent<StrategyDealReportEvent>().Publish((StockDeal)((BaseEntity)deal).Clone());
+									ServiceProvider.GetEvent<StrategyDealReportEvent>().Publish((StockDeal)deal.Clone());
 								}
 								AddStockDeal(deal);
 								break;
@@ -382,7 +382,7 @@ namespace Quant.Services
 								log.FundID = cancelOrder.FundID;
 								log.StrategyNo = cancelOrder.StrategyNo;
 								log.TradeNo = cancelOrder.TradeNo;
-								log.Content = LocaleHelper.GetString("LCancelOrderFailed", new object[] { cancelOrder.StockName, cancelOrder.Error });
+								log.Content = LocaleHelper.GetString("LCancelOrderFailed", cancelOrder.StockName, cancelOrder.Error);
 								StockManager.PublishNotice(log.Content, cancelOrder.CreatedOn);
 								ServiceProvider.GetEvent<StockOrderErrorEvent>().Publish(cancelOrder);
 								break;
@@ -404,7 +404,7 @@ namespace Quant.Services
 							if (strategyType == StrategyTypeEnum.Procedural)
 							{
 								DynamicReport report = StockManager.GetDynamicReport(message);
-								ServiceProvider.GetEvent<ProcDynamicReportEvent>().Publish((DynamicReport)((BaseEntity)report).Clone());
+								ServiceProvider.GetEvent<ProcDynamicReportEvent>().Publish((DynamicReport)report.Clone());
 							}
 							else if (strategyType == StrategyTypeEnum.ETFArbitrage)
 							{
@@ -516,21 +516,21 @@ namespace Quant.Services
 					if (interfaceNo == "101")
 					{
 						DynamicReport report = StockManager.GetDynamicReport(message);
-						ServiceProvider.GetEvent<SequenceDynamicReportEvent>().Publish((DynamicReport)((BaseEntity)report).Clone());
+						ServiceProvider.GetEvent<SequenceDynamicReportEvent>().Publish((DynamicReport)report.Clone());
 					}
 					break;
 				case StrategyTypeEnum.Quote:
 					if (interfaceNo == "101")
 					{
 						DynamicReport report = StockManager.GetDynamicReport(message);
-						ServiceProvider.GetEvent<QuoteDynamicReportEvent>().Publish((DynamicReport)((BaseEntity)report).Clone());
+						ServiceProvider.GetEvent<QuoteDynamicReportEvent>().Publish((DynamicReport)report.Clone());
 					}
 					break;
 				case StrategyTypeEnum.Procedural:
 					if (interfaceNo == "101")
 					{
 						WapOrderReport orderReport = StockManager.GetWapOrderReport(message);
-						ServiceProvider.GetEvent<ProcOrderReportEvent>().Publish((WapOrderReport)((BaseEntity)orderReport).Clone());
+						ServiceProvider.GetEvent<ProcOrderReportEvent>().Publish((WapOrderReport)orderReport.Clone());
 					}
 					else if (interfaceNo == "203")
 					{
@@ -586,15 +586,15 @@ namespace Quant.Services
 				log.StrategyNo = order.StrategyNo;
 				log.TradeNo = order.TradeNo;
 				log.IsError = true;
-				string result = string.Format("{0}：{1}", LocaleHelper.GetString("LFail", new object[0]), order.Error);
+				string result = string.Format("{0}：{1}", LocaleHelper.GetString("LFail"), order.Error);
 				string tradeType = StockHelper.GetTradeType(order.BsFlag, "", order.CreditType);
 				// The fund ID is added to the log text only when the order belongs to a fund other
 				// than the logged-in account.
 				if (order.FundID != AccountManager.Account.FundID)
 				{
-					log.Content = LocaleHelper.GetString("LLogFundFormat", new object[] { order.FundID });
+					log.Content = LocaleHelper.GetString("LLogFundFormat", order.FundID);
 				}
-				log.Content += LocaleHelper.GetString("LLogOrderFormat", new object[] { order.StockName, tradeType, result, order.OrderQuantity, StockHelper.GetPrice(order.OrderPrice, 3) });
+				log.Content += LocaleHelper.GetString("LLogOrderFormat", order.StockName, tradeType, result, order.OrderQuantity, StockHelper.GetPrice(order.OrderPrice, 3));
 				log.Remark = string.Format("网卡地址：{0}，IP地址：{1}", GlobalCache.MacAddress, GlobalCache.PublicIP);
 				// The current time is used when the order has no creation time.
 				DateTime logDate = StockHelper.Now;
@@ -696,13 +696,13 @@ namespace Quant.Services
 				log.StrategyNo = order.StrategyNo;
 				log.TradeNo = order.TradeNo;
 				string coveredText = "非备兑";
-				string result = string.Format("{0}：{1}", LocaleHelper.GetString("LFail", new object[0]), order.Error);
+				string result = string.Format("{0}：{1}", LocaleHelper.GetString("LFail"), order.Error);
 				string tradeType = StockHelper.GetOptionTradeType(order.StockBusiness, order.IsWithdraw, ref coveredText);
 				if (order.FundID != AccountManager.Account.FundID)
 				{
-					log.Content = LocaleHelper.GetString("LLogFundFormat", new object[] { order.FundID });
+					log.Content = LocaleHelper.GetString("LLogFundFormat", order.FundID);
 				}
-				log.Content += LocaleHelper.GetString("LLogOrderFormat", new object[] { order.OptionName, tradeType, result, order.OrderQuantity, StockHelper.GetPrice(order.OrderPrice, 3) });
+				log.Content += LocaleHelper.GetString("LLogOrderFormat", order.OptionName, tradeType, result, order.OrderQuantity, StockHelper.GetPrice(order.OrderPrice, 3));
 				log.Remark = order.Error;
 				DateTime logDate = StockHelper.Now;
 				if (order.CreatedOn != DateTime.MinValue)
