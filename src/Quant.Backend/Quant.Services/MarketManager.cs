@@ -213,7 +213,7 @@ namespace Quant.Services
 			{
 				return null;
 			}
-			var marketData = GetMarketData(data.Value, stock.PriceDigits, stock.Market, new decimal(100));
+			var marketData = GetMarketData(data.Value, stock.PriceDigits, stock.Market, 100m);
 			marketData.MarketID = stock.MarketID;
 			marketData.StockCode = stock.StockCode;
 			marketData.StockName = stock.StockName;

@@ -97,7 +97,7 @@ namespace Quant.Services
 						Stock_MarketDataL1 dataL1 = (Stock_MarketDataL1)Marshal.PtrToStructure(pData, typeof(Stock_MarketDataL1));
 						int digits = MarketManager.GetPriceDigits(sCode, nMarketId.ToString());
 						string market = MarketManager.GetMarketByID(nMarketId.ToString());
-						MarketRealData realData = MarketManager.GetMarketData(dataL1, digits, market, new decimal(100));
+						MarketRealData realData = MarketManager.GetMarketData(dataL1, digits, market, 100m);
 						realData.MarketID = nMarketId.ToString();
 						realData.Market = market;
 						realData.StockCode = sCode;
@@ -109,7 +109,7 @@ namespace Quant.Services
 						Stock_MarketDataL2 dataL2 = (Stock_MarketDataL2)Marshal.PtrToStructure(pData, typeof(Stock_MarketDataL2));
 						int digits = MarketManager.GetPriceDigits(sCode, nMarketId.ToString());
 						string market = MarketManager.GetMarketByID(nMarketId.ToString());
-						MarketRealData realData = MarketManager.GetMarketData(dataL2, digits, market, new decimal(100));
+						MarketRealData realData = MarketManager.GetMarketData(dataL2, digits, market, 100m);
 						realData.MarketID = nMarketId.ToString();
 						realData.Market = market;
 						realData.StockCode = sCode;
@@ -118,7 +118,6 @@ namespace Quant.Services
 					}
 					else if (nServiceId == 1)
 					{
-						MarketManager.GetPriceDigits(sCode, nMarketId.ToString());
 						StockStepTrade stepTrade = null;
 						if (nMarketId == 1)
 						{
@@ -140,7 +139,6 @@ namespace Quant.Services
 					else if (nServiceId == 0)
 					{
 						Stock_IndexData rawIndex = (Stock_IndexData)Marshal.PtrToStructure(pData, typeof(Stock_IndexData));
-						MarketManager.GetPriceDigits(sCode, nMarketId.ToString());
 						string market = MarketManager.GetMarketByID(nMarketId.ToString());
 						StockIndexData indexData = MarketManager.GetIndexData(rawIndex);
 						indexData.Market = market;
