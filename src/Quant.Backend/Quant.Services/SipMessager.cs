@@ -67,7 +67,7 @@ namespace Quant.Services
 					}
 					if (nServiceId == 1)
 					{
-						ProcessDealMessage(message);
+						ProcessTradeMessage(message);
 					}
 					else if (nServiceId == 2)
 					{
@@ -219,7 +219,7 @@ namespace Quant.Services
 			}
 		}
 
-		private static void ProcessDealMessage(string message)
+		private static void ProcessTradeMessage(string message)
 		{
 			string messageType = string.Empty;
 			string interfaceNo = string.Empty;
@@ -716,7 +716,7 @@ namespace Quant.Services
 			{
 				// Option deals are looked up directly by fund ID plus order ID, not by scanning a list
 				// as stock deals are.
-				if (_dealOptionList.TryGetValue(order.FundID + order.OrderID, out deal))
+				if (_optionDealsByOrder.TryGetValue(order.FundID + order.OrderID, out deal))
 				{
 					StrategyManager.UpdateStrategyOrder(order, deal);
 					deal.IsMatched = true;
@@ -758,7 +758,7 @@ namespace Quant.Services
 			// although it is still put in the per-strategy cache below.
 			lock (_lock)
 			{
-				_dealOptionList.TryAdd(deal.FundID + deal.OrderID, deal);
+				_optionDealsByOrder.TryAdd(deal.FundID + deal.OrderID, deal);
 				_addedDate = DateTime.Now;
 				CacheResult<OptionDeal> cache;
 				if (_dictOptionDeals.ContainsKey(key))
@@ -896,9 +896,9 @@ namespace Quant.Services
 					{
 						_dealList.Clear();
 					}
-					if (_dealOptionList.Count > 0)
+					if (_optionDealsByOrder.Count > 0)
 					{
-						_dealOptionList.Clear();
+						_optionDealsByOrder.Clear();
 					}
 				}
 			}
@@ -922,7 +922,7 @@ namespace Quant.Services
 
 		private static List<StockDeal> _dealList = new List<StockDeal>();
 
-		private static ConcurrentDictionary<string, OptionDeal> _dealOptionList = new ConcurrentDictionary<string, OptionDeal>();
+		private static ConcurrentDictionary<string, OptionDeal> _optionDealsByOrder = new ConcurrentDictionary<string, OptionDeal>();
 
 		private static ConcurrentDictionary<string, StockOrder> _trashOrders = new ConcurrentDictionary<string, StockOrder>();
 	}
