@@ -113,7 +113,7 @@ namespace Quant.Services
 			{
 				if (r != null)
 				{
-					OptionDeal deal = new OptionDeal
+					return new OptionDeal
 					{
 						FundID = r.GetString("strFundid"),
 						StrategyNo = r.GetInt("nStrategyno"),
@@ -128,7 +128,6 @@ namespace Quant.Services
 						MatchAmount = r.GetDecimal("dMatchAmt"),
 						MatchTime = r.GetDate("strMatchTime")
 					};
-					return deal;
 				}
 			}
 			catch (Exception ex)
