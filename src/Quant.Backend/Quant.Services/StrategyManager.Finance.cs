@@ -55,12 +55,12 @@ namespace Quant.Services
 				{
 					continue;
 				}
-				var u = _financeUnits[i];
+				var prefix = _financeUnits[i];
 				if (unit.SelectedStock != null)
 				{
-					parameter += string.Format(",{0}market:{1},{0}stkcode:{2}", u, unit.SelectedStock.MarketID, unit.SelectedStock.StockCode);
+					parameter += string.Format(",{0}market:{1},{0}stkcode:{2}", prefix, unit.SelectedStock.MarketID, unit.SelectedStock.StockCode);
 				}
-				parameter += string.Format(CultureInfo.InvariantCulture, ",{0}credittype:{1},{0}pricelevel:{2},{0}amount:{3}", u,
+				parameter += string.Format(CultureInfo.InvariantCulture, ",{0}credittype:{1},{0}pricelevel:{2},{0}amount:{3}", prefix,
 					unit.TradeTypeSource == null ? null : unit.TradeTypeSource.SelectedValue, unit.PriceSource == null ? null : unit.PriceSource.SelectedValue, unit.Amount);
 			}
 			return StockApi.DoTrade("830920", parameter);
