@@ -27,13 +27,11 @@ namespace Quant.Services
 		/// </summary>
 		public static ComboBoxModel GetPriceSource()
 		{
-			var items = Enumerable.Range(1, 5).Reverse().Select(i => new ComboBoxItemModel { Value = (-i).ToString(), Text = "卖" + _levels[i] })
+			var items = Enumerable.Range(1, 5).Reverse().Select(i => new ComboBoxItemModel { Value = (-i).ToString(), Text = "卖" + _levelNames[i - 1] })
 				.Concat(new[] { new ComboBoxItemModel { Value = "0", Text = "最新价" } })
-				.Concat(Enumerable.Range(1, 5).Select(i => new ComboBoxItemModel { Value = i.ToString(), Text = "买" + _levels[i] }));
+				.Concat(Enumerable.Range(1, 5).Select(i => new ComboBoxItemModel { Value = i.ToString(), Text = "买" + _levelNames[i - 1] }));
 			return new ComboBoxModel(items);
 		}
-
-		private static readonly string[] _levels = { "", "一", "二", "三", "四", "五" };
 
 		/// <summary>
 		/// 下单比例：取值 n 为可用数量的 1/n，1 为全部
