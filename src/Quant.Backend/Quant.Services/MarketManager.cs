@@ -180,7 +180,7 @@ namespace Quant.Services
 		}
 
 		/// <summary>
-		/// 读取快照；isRequest为true时向服务器请求，否则取接口缓存。失败时返回null
+		/// 读取快照：call 把快照读进所给的内存，返回0为成功；行情接口未创建或失败时返回null
 		/// </summary>
 		private static T? GetSnapshot<T>(Func<IntPtr, int> call) where T : struct
 		{
