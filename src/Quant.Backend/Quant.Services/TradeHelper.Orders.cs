@@ -106,15 +106,15 @@ namespace Quant.Services
 				{
 					decimal quantity = Math.Min(total, MaxOrderQuantity);
 					total -= quantity;
-					GenericResult<StockOrder> order = OrderStock(p.TradeType != null ? p.TradeType : AccountManager.Account.CreditFlag, p.MarketID, p.StockCode, p.BsFlag, price, quantity, p.CreditType,
+					GenericResult<StockOrder> orderResult = OrderStock(p.TradeType != null ? p.TradeType : AccountManager.Account.CreditFlag, p.MarketID, p.StockCode, p.BsFlag, price, quantity, p.CreditType,
 						string.IsNullOrEmpty(p.FundID) ? fundID : p.FundID, strategyNo, tradeNo, true, priceType);
-					if (order.IsSuccess)
+					if (orderResult.IsSuccess)
 					{
-						result.Orders.Add(order.Result);
+						result.Orders.Add(orderResult.Result);
 					}
 					else
 					{
-						result.Errors.Add(string.Format("{0}：{1}", p.StockName != null ? p.StockName : p.StockCode, order.Error));
+						result.Errors.Add(string.Format("{0}：{1}", p.StockName != null ? p.StockName : p.StockCode, orderResult.Error));
 					}
 				}
 			}
