@@ -67,7 +67,7 @@ namespace Quant.Services
 					}
 					if (nServiceId == 1)
 					{
-						ProcessDealMessage(message);
+						ProcessTradeMessage(message);
 					}
 					else if (nServiceId == 2)
 					{
@@ -97,7 +97,7 @@ namespace Quant.Services
 						Stock_MarketDataL1 dataL1 = (Stock_MarketDataL1)Marshal.PtrToStructure(pData, typeof(Stock_MarketDataL1));
 						int digits = MarketManager.GetPriceDigits(sCode, nMarketId.ToString());
 						string market = MarketManager.GetMarketByID(nMarketId.ToString());
-						MarketRealData realData = MarketManager.GetMarketData(dataL1, digits, market, new decimal(100));
+						MarketRealData realData = MarketManager.GetMarketData(dataL1, digits, market, 100m);
 						realData.MarketID = nMarketId.ToString();
 						realData.Market = market;
 						realData.StockCode = sCode;
@@ -109,7 +109,7 @@ namespace Quant.Services
 						Stock_MarketDataL2 dataL2 = (Stock_MarketDataL2)Marshal.PtrToStructure(pData, typeof(Stock_MarketDataL2));
 						int digits = MarketManager.GetPriceDigits(sCode, nMarketId.ToString());
 						string market = MarketManager.GetMarketByID(nMarketId.ToString());
-						MarketRealData realData = MarketManager.GetMarketData(dataL2, digits, market, new decimal(100));
+						MarketRealData realData = MarketManager.GetMarketData(dataL2, digits, market, 100m);
 						realData.MarketID = nMarketId.ToString();
 						realData.Market = market;
 						realData.StockCode = sCode;
@@ -118,7 +118,6 @@ namespace Quant.Services
 					}
 					else if (nServiceId == 1)
 					{
-						MarketManager.GetPriceDigits(sCode, nMarketId.ToString());
 						StockStepTrade stepTrade = null;
 						if (nMarketId == 1)
 						{
@@ -140,7 +139,6 @@ namespace Quant.Services
 					else if (nServiceId == 0)
 					{
 						Stock_IndexData rawIndex = (Stock_IndexData)Marshal.PtrToStructure(pData, typeof(Stock_IndexData));
-						MarketManager.GetPriceDigits(sCode, nMarketId.ToString());
 						string market = MarketManager.GetMarketByID(nMarketId.ToString());
 						StockIndexData indexData = MarketManager.GetIndexData(rawIndex);
 						indexData.Market = market;
@@ -221,7 +219,7 @@ namespace Quant.Services
 			}
 		}
 
-		private static void ProcessDealMessage(string message)
+		private static void ProcessTradeMessage(string message)
 		{
 			string messageType = string.Empty;
 			string interfaceNo = string.Empty;
@@ -353,7 +351,7 @@ namespace Quant.Services
 								{
 									// Subscribers get a clone, so they cannot change the deal that
 									// is cached and batched below.
-									ServiceProvider.GetEvent<StrategyDealReportEvent>().Publish((StockDeal)((BaseEntity)deal).Clone());
+									ServiceProvider.GetEvent<StrategyDealReportEvent>().Publish((StockDeal)deal.Clone());
 								}
 								AddStockDeal(deal);
 								break;
@@ -382,7 +380,7 @@ namespace Quant.Services
 								log.FundID = cancelOrder.FundID;
 								log.StrategyNo = cancelOrder.StrategyNo;
 								log.TradeNo = cancelOrder.TradeNo;
-								log.Content = LocaleHelper.GetString("LCancelOrderFailed", new object[] { cancelOrder.StockName, cancelOrder.Error });
+								log.Content = LocaleHelper.GetString("LCancelOrderFailed", cancelOrder.StockName, cancelOrder.Error);
 								StockManager.PublishNotice(log.Content, cancelOrder.CreatedOn);
 								ServiceProvider.GetEvent<StockOrderErrorEvent>().Publish(cancelOrder);
 								break;
@@ -404,7 +402,7 @@ namespace Quant.Services
 							if (strategyType == StrategyTypeEnum.Procedural)
 							{
 								DynamicReport report = StockManager.GetDynamicReport(message);
-								ServiceProvider.GetEvent<ProcDynamicReportEvent>().Publish((DynamicReport)((BaseEntity)report).Clone());
+								ServiceProvider.GetEvent<ProcDynamicReportEvent>().Publish((DynamicReport)report.Clone());
 							}
 							else if (strategyType == StrategyTypeEnum.ETFArbitrage)
 							{
@@ -516,21 +514,21 @@ namespace Quant.Services
 					if (interfaceNo == "101")
 					{
 						DynamicReport report = StockManager.GetDynamicReport(message);
-						ServiceProvider.GetEvent<SequenceDynamicReportEvent>().Publish((DynamicReport)((BaseEntity)report).Clone());
+						ServiceProvider.GetEvent<SequenceDynamicReportEvent>().Publish((DynamicReport)report.Clone());
 					}
 					break;
 				case StrategyTypeEnum.Quote:
 					if (interfaceNo == "101")
 					{
 						DynamicReport report = StockManager.GetDynamicReport(message);
-						ServiceProvider.GetEvent<QuoteDynamicReportEvent>().Publish((DynamicReport)((BaseEntity)report).Clone());
+						ServiceProvider.GetEvent<QuoteDynamicReportEvent>().Publish((DynamicReport)report.Clone());
 					}
 					break;
 				case StrategyTypeEnum.Procedural:
 					if (interfaceNo == "101")
 					{
 						WapOrderReport orderReport = StockManager.GetWapOrderReport(message);
-						ServiceProvider.GetEvent<ProcOrderReportEvent>().Publish((WapOrderReport)((BaseEntity)orderReport).Clone());
+						ServiceProvider.GetEvent<ProcOrderReportEvent>().Publish((WapOrderReport)orderReport.Clone());
 					}
 					else if (interfaceNo == "203")
 					{
@@ -586,15 +584,15 @@ namespace Quant.Services
 				log.StrategyNo = order.StrategyNo;
 				log.TradeNo = order.TradeNo;
 				log.IsError = true;
-				string result = string.Format("{0}：{1}", LocaleHelper.GetString("LFail", new object[0]), order.Error);
+				string result = string.Format("{0}：{1}", LocaleHelper.GetString("LFail"), order.Error);
 				string tradeType = StockHelper.GetTradeType(order.BsFlag, "", order.CreditType);
 				// The fund ID is added to the log text only when the order belongs to a fund other
 				// than the logged-in account.
 				if (order.FundID != AccountManager.Account.FundID)
 				{
-					log.Content = LocaleHelper.GetString("LLogFundFormat", new object[] { order.FundID });
+					log.Content = LocaleHelper.GetString("LLogFundFormat", order.FundID);
 				}
-				log.Content += LocaleHelper.GetString("LLogOrderFormat", new object[] { order.StockName, tradeType, result, order.OrderQuantity, StockHelper.GetPrice(order.OrderPrice, 3) });
+				log.Content += LocaleHelper.GetString("LLogOrderFormat", order.StockName, tradeType, result, order.OrderQuantity, StockHelper.GetPrice(order.OrderPrice, 3));
 				log.Remark = string.Format("网卡地址：{0}，IP地址：{1}", GlobalCache.MacAddress, GlobalCache.PublicIP);
 				// The current time is used when the order has no creation time.
 				DateTime logDate = StockHelper.Now;
@@ -696,13 +694,13 @@ namespace Quant.Services
 				log.StrategyNo = order.StrategyNo;
 				log.TradeNo = order.TradeNo;
 				string coveredText = "非备兑";
-				string result = string.Format("{0}：{1}", LocaleHelper.GetString("LFail", new object[0]), order.Error);
+				string result = string.Format("{0}：{1}", LocaleHelper.GetString("LFail"), order.Error);
 				string tradeType = StockHelper.GetOptionTradeType(order.StockBusiness, order.IsWithdraw, ref coveredText);
 				if (order.FundID != AccountManager.Account.FundID)
 				{
-					log.Content = LocaleHelper.GetString("LLogFundFormat", new object[] { order.FundID });
+					log.Content = LocaleHelper.GetString("LLogFundFormat", order.FundID);
 				}
-				log.Content += LocaleHelper.GetString("LLogOrderFormat", new object[] { order.OptionName, tradeType, result, order.OrderQuantity, StockHelper.GetPrice(order.OrderPrice, 3) });
+				log.Content += LocaleHelper.GetString("LLogOrderFormat", order.OptionName, tradeType, result, order.OrderQuantity, StockHelper.GetPrice(order.OrderPrice, 3));
 				log.Remark = order.Error;
 				DateTime logDate = StockHelper.Now;
 				if (order.CreatedOn != DateTime.MinValue)
@@ -718,7 +716,7 @@ namespace Quant.Services
 			{
 				// Option deals are looked up directly by fund ID plus order ID, not by scanning a list
 				// as stock deals are.
-				if (_dealOptionList.TryGetValue(order.FundID + order.OrderID, out deal))
+				if (_optionDealsByOrder.TryGetValue(order.FundID + order.OrderID, out deal))
 				{
 					StrategyManager.UpdateStrategyOrder(order, deal);
 					deal.IsMatched = true;
@@ -760,7 +758,7 @@ namespace Quant.Services
 			// although it is still put in the per-strategy cache below.
 			lock (_lock)
 			{
-				_dealOptionList.TryAdd(deal.FundID + deal.OrderID, deal);
+				_optionDealsByOrder.TryAdd(deal.FundID + deal.OrderID, deal);
 				_addedDate = DateTime.Now;
 				CacheResult<OptionDeal> cache;
 				if (_dictOptionDeals.ContainsKey(key))
@@ -898,9 +896,9 @@ namespace Quant.Services
 					{
 						_dealList.Clear();
 					}
-					if (_dealOptionList.Count > 0)
+					if (_optionDealsByOrder.Count > 0)
 					{
-						_dealOptionList.Clear();
+						_optionDealsByOrder.Clear();
 					}
 				}
 			}
@@ -924,7 +922,7 @@ namespace Quant.Services
 
 		private static List<StockDeal> _dealList = new List<StockDeal>();
 
-		private static ConcurrentDictionary<string, OptionDeal> _dealOptionList = new ConcurrentDictionary<string, OptionDeal>();
+		private static ConcurrentDictionary<string, OptionDeal> _optionDealsByOrder = new ConcurrentDictionary<string, OptionDeal>();
 
 		private static ConcurrentDictionary<string, StockOrder> _trashOrders = new ConcurrentDictionary<string, StockOrder>();
 	}
