@@ -57,7 +57,7 @@ namespace Quant.Futures
 			IntPtr handle = connectionObject.Handle;
 			string orgID = AccountManager.Account.OrgID;
 			string accountID = AccountManager.Account.FundID;
-			int num = -1;
+			int ret = -1;
 			if (Monitor.TryEnter(connectionObject, timeout * 1000))
 			{
 				if (LogHelper.IsDebug)
@@ -76,23 +76,23 @@ namespace Quant.Futures
 					}
 					FuturesApi.CallbackDict.Add(targetID, callback);
 				}
-				num = TradeService.DoTrade(handle, funcid, parameter, stringBuilder, capacity, "", "");
-				if (num != 0)
+				ret = TradeService.DoTrade(handle, funcid, parameter, stringBuilder, capacity, "", "");
+				if (ret != 0)
 				{
 					FuturesApi.IsCallCompleted = true;
-					string text = stringBuilder.ToString();
-					StockApi.Error(text);
-					LogHelper.Error(string.Format("function {0}, {1}", funcid, text));
-					if (num == -2)
+					string errorText = stringBuilder.ToString();
+					StockApi.Error(errorText);
+					LogHelper.Error(string.Format("function {0}, {1}", funcid, errorText));
+					if (ret == -2)
 					{
 						connectionObject.Handle = IntPtr.Zero;
 					}
-					if (text.Contains("ErrCode=2054"))
+					if (errorText.Contains("ErrCode=2054"))
 					{
-						num = TradeService.DoTrade(handle, funcid, parameter, stringBuilder, capacity, orgID, accountID);
-						result = num == 0;
+						ret = TradeService.DoTrade(handle, funcid, parameter, stringBuilder, capacity, orgID, accountID);
+						result = ret == 0;
 					}
-					if (num != 0 && callback != null)
+					if (ret != 0 && callback != null)
 					{
 						FuturesApi.RemoveCache(targetID);
 					}
