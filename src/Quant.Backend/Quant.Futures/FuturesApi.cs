@@ -135,9 +135,9 @@ namespace Quant.Futures
 				}
 			}
 			DataRow dataRow = FuturesApi.CacheDict[targetID].NewRow();
-			foreach (FieldInfo fieldInfo2 in fields)
+			foreach (FieldInfo fieldInfo in fields)
 			{
-				dataRow[fieldInfo2.Name] = fieldInfo2.GetValue(structObject);
+				dataRow[fieldInfo.Name] = fieldInfo.GetValue(structObject);
 			}
 			FuturesApi.CacheDict[targetID].Rows.Add(dataRow);
 			FuturesApi.IsCallCompleted = isLastRow;
@@ -157,16 +157,16 @@ namespace Quant.Futures
 			FuturesApi.CallbackDict.Remove(targetID);
 		}
 
-		public static void RaiseError(int targetID, GlobalApi.CThostFtdcRspInfoField errorMsg)
+		public static void RaiseError(int targetID, GlobalApi.CThostFtdcRspInfoField rspInfo)
 		{
-			StockApi.Error(errorMsg.ErrorMsg);
+			StockApi.Error(rspInfo.ErrorMsg);
 			FuturesApi.IsCallCompleted = true;
 			if (FuturesApi.CallbackDict.Keys.Contains(targetID) && FuturesApi.CallbackDict[targetID] != null)
 			{
 				FuturesError error = new FuturesError
 				{
-					ErrorID = errorMsg.ErrorID,
-					ErrorMsg = errorMsg.ErrorMsg
+					ErrorID = rspInfo.ErrorID,
+					ErrorMsg = rspInfo.ErrorMsg
 				};
 				FuturesApi.CallbackDict[targetID](null, error);
 			}
