@@ -205,32 +205,24 @@ namespace Quant.Futures
 
 		public static bool QueryFund(DataReceived callback)
 		{
-			int num = FuturesApi.GetTargetID();
-			string parameter = string.Format(string.Concat(new string[]
-			{
-				"",
-				"targetid:{0}"
-			}), num);
-			return FuturesApi.DoTrade("830819", parameter, callback, num, 10);
+			int targetID = FuturesApi.GetTargetID();
+			string parameter = string.Format("targetid:{0}", targetID);
+			return FuturesApi.DoTrade("830819", parameter, callback, targetID, 10);
 		}
 
 		public static bool QueryPosition(DataReceived callback)
 		{
-			int num = FuturesApi.GetTargetID();
-			string parameter = string.Format(string.Concat(new string[]
-			{
-				"",
-				"targetid:{0}"
-			}), num);
-			return FuturesApi.DoTrade("830834", parameter, callback, num, 10);
+			int targetID = FuturesApi.GetTargetID();
+			string parameter = string.Format("targetid:{0}", targetID);
+			return FuturesApi.DoTrade("830834", parameter, callback, targetID, 10);
 		}
 
 		public static bool Order(DataReceived callback, int stparamid, int strategyno, int sttradeno, int substrategyno, int messageid, string investorid, string instrumentid, string direction, decimal limitprice, decimal volumetotaloriginal, string comboffsetflag, string combhedgeflag, decimal minvolume, string orderpricetype, string timecondition, string volumecondition, string contingentcondition, string forceclosereason, int isautosuspend, int userforceclose, int isswaporder, decimal stopprice, string gtddate, string businessunit, int requestid)
 		{
-			int num = FuturesApi.GetTargetID();
+			int targetID = FuturesApi.GetTargetID();
 			string parameter = string.Format("targetid:{0},stparamid:{1},strategyno:{2},sttradeno:{3},substrategyno:{4},messageid:{5},investorid:{6},instrumentid:{7},direction:{8},limitprice:{9},volumetotaloriginal:{10},comboffsetflag:{11},combhedgeflag:{12},minvolume:{13},orderpricetype:{14},timecondition:{15},volumecondition:{16},contingentcondition:{17},forceclosereason:{18},isautosuspend:{19},userforceclose:{20},isswaporder:{21},stopprice:{22},gtddate:{23},businessunit:{24},requestid:{25}", new object[]
 			{
-				num,
+				targetID,
 				stparamid,
 				strategyno,
 				sttradeno,
@@ -257,15 +249,15 @@ namespace Quant.Futures
 				businessunit,
 				requestid
 			});
-			return FuturesApi.DoTrade("830810", parameter, callback, num, 10);
+			return FuturesApi.DoTrade("830810", parameter, callback, targetID, 10);
 		}
 
 		public static bool ArbitrageOrder(DataReceived callback, int strategyno, int substrategyno, int stparamid, string fundid, string msgid, string execinst, string spotmarket, string spotindex, string futurescontract, int triggerdirection, decimal triggervalue, int triggertype, int basketid, string basketname, string futuresbsflag, string futuresoffsetflag, string futureshedgeflag, int futuresbsnum, string futuresorderpricetype, decimal futuresorderprice, int futuresorderpricelevel, int futuresbsfloat, string spotbsflag, int spotbsnum, string spotorderpricetype, decimal spotorderprice, int spotorderpricelevel, int spotbsfloat, string spottradetype, string spotcredittype, string baskettype = "1", string exectype = "StockFutureArbitrage")
 		{
-			int num = FuturesApi.GetTargetID();
+			int targetID = FuturesApi.GetTargetID();
 			string parameter = string.Format("targetID:{0},strategyno:{1},substrategyno:{2},stparamid:{3},fundid:{4},msgid:{5},execinst:{6},spotmarket:{7},spotindex:{8},futurescontract:{9},triggerdirectiont:{10},triggervalue:{11},triggertype:{12},basketid:{13},basketname:{14},futuresbsflag:{15},futuresoffsetflag:{16},futureshedgeflag:{17},futuresbsnum:{18},futuresorderpricetype:{19},futuresorderprice:{20},futuresorderpricelevel:{21},futuresbsfloat:{22},spotbsflag:{23},spotbsnum:{24},spotorderpricetype:{25},spotorderprice:{26},spotorderpricelevel:{27},spotbsfloat:{28},spottradetype:{29},spotcredittype:{30},baskettype:{31},exectype:{32}", new object[]
 			{
-				num,
+				targetID,
 				strategyno,
 				substrategyno,
 				stparamid,
@@ -299,15 +291,15 @@ namespace Quant.Futures
 				baskettype,
 				exectype
 			});
-			return FuturesApi.DoTrade("830838", parameter, callback, num, 10);
+			return FuturesApi.DoTrade("830838", parameter, callback, targetID, 10);
 		}
 
 		public static DataTable QueryArbitrage(int strategyno, int substrategyno, int sttradeno, int stparamid, string futuresfundid, string spotfundid)
 		{
-			int num = FuturesApi.GetTargetID();
+			int targetID = FuturesApi.GetTargetID();
 			string parameter = string.Format("targetid:{0},strategyno:{1},substrategyno:{2},sttradeno:{3},stparamid:{4},futuresfundid:{5},spotfundid:{6}", new object[]
 			{
-				num,
+				targetID,
 				strategyno,
 				substrategyno,
 				sttradeno,
@@ -330,10 +322,10 @@ namespace Quant.Futures
 
 		public static DataTable QueryArbitrageStockDetail(int strategyno, int substrategyno, int sttradeno, int stparamid, string spotfundid)
 		{
-			int num = FuturesApi.GetTargetID();
+			int targetID = FuturesApi.GetTargetID();
 			string parameter = string.Format("targetid:{0},strategyno:{1},substrategyno:{2},sttradeno:{3},stparamid:{4},spotfundid:{5}", new object[]
 			{
-				num,
+				targetID,
 				strategyno,
 				substrategyno,
 				sttradeno,
@@ -355,10 +347,10 @@ namespace Quant.Futures
 
 		public static DataTable QueryArbitrageFuturesDetail(int strategyno, int substrategyno, int sttradeno, int stparamid, string futuresfundid)
 		{
-			int num = FuturesApi.GetTargetID();
+			int targetID = FuturesApi.GetTargetID();
 			string parameter = string.Format("targetid:{0},strategyno:{1},substrategyno:{2},sttradeno:{3},stparamid:{4},futuresfundid:{5}", new object[]
 			{
-				num,
+				targetID,
 				strategyno,
 				substrategyno,
 				sttradeno,
