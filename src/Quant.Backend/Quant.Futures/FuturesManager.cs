@@ -236,8 +236,8 @@ namespace Quant.Futures
         /// <param name="param"></param>
         public static void OrderInsert(DataCallback<OrderInfo> callback, OrderParameter param)
         {
-            // Price is converted to double and quantity to int before being handed to the adapter.
-            _ctpTrade.InsertOrder(callback, param.InstrumentID, param.OpenCloseFlag, param.Direction, (double)param.Price, (int)param.Quantity, param.OrderRef);
+            // Price is converted to double before being handed to the adapter.
+            _ctpTrade.InsertOrder(callback, param.InstrumentID, param.OpenCloseFlag, param.Direction, (double)param.Price, param.Quantity, param.OrderRef);
         }
 
         /// <summary>
