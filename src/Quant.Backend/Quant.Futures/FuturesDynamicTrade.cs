@@ -166,7 +166,7 @@ namespace Quant.Futures
                     // Cleared before each recalculation so a trade from an earlier order cannot
                     // count as a fill for the next one.
                     _tradeInfo = null;
-                    if (!CalcuateConvertNumbers())
+                    if (!CalculateConvertNumbers())
                     {
                         return;
                     }
@@ -278,7 +278,7 @@ namespace Quant.Futures
         /// <summary>
         /// 计算折合合约手数
         /// </summary>
-        private bool CalcuateConvertNumbers()
+        private bool CalculateConvertNumbers()
         {
             var stockFund = StockManager.GetStockFund();
             var cash = stockFund.StockValue;
