@@ -170,7 +170,7 @@ namespace Quant.Futures
 			this.Dispose();
 		}
 
-		private void FristOrderInsert()
+		private void FirstOrderInsert()
 		{
 			this._count = 0;
 			this._order = null;
@@ -359,7 +359,7 @@ namespace Quant.Futures
 					this.AddStrategyLog(content6);
 					if (this._timerSign == 0)
 					{
-						this.FristOrderInsert();
+						this.FirstOrderInsert();
 					}
 					else if (this._timerSign == 1)
 					{
@@ -415,7 +415,7 @@ namespace Quant.Futures
 					+ Convert.ToDecimal(Convert.ToInt32(this._positionOrderPara.PriceFloat) * 0.01);
 				this._extensionOrderPara.Price = StockHelper.GetStockPrice(this.ExtensionMarketData, Convert.ToInt32(this._extensionOrderPara.PriceLevel))
 					+ Convert.ToDecimal(Convert.ToInt32(this._extensionOrderPara.PriceFloat) * 0.01);
-				this.FristOrderInsert();
+				this.FirstOrderInsert();
 			}
 		}
 
