@@ -27,7 +27,7 @@ namespace Quant.Futures
 		private int _eachVolume = 1;
 		private int _strategyNo;
 		private int _orderSort = 0;
-		private int _timerSign = 0;
+		private int _leg = 0;
 		private int _dealVolume = 0;
 		private int _tradedVolume = 0;
 		private OrderParameter _positionOrderPara;
@@ -176,7 +176,7 @@ namespace Quant.Futures
 			this._order = null;
 			this._returnOrder = null;
 			this.TradeOrders = null;
-			this._timerSign = 0;
+			this._leg = 0;
 			OrderParameter orderPara = new OrderParameter();
 			if (this._orderSort == 0)
 			{
@@ -199,7 +199,7 @@ namespace Quant.Futures
 			orderPara.OrderRef = "_" + this._strategyNo.ToString();
 			string direction = ConverterHelper.GetInsertOrderDirection(orderPara.Direction, orderPara.OpenCloseFlag);
 			string content = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单方向：{3}，报单数量：{4}，报单价格：{5}，开始报单",
-				this._dealVolume / this._eachVolume + 1, this._timerSign + 1, orderPara.InstrumentID, direction, orderPara.Quantity, orderPara.Price);
+				this._dealVolume / this._eachVolume + 1, this._leg + 1, orderPara.InstrumentID, direction, orderPara.Quantity, orderPara.Price);
 			this.AddStrategyLog(content);
 			FuturesManager.OrderInsert((result) =>
 			{
@@ -223,7 +223,7 @@ namespace Quant.Futures
 				else
 				{
 					Console.Write(result.Error);
-					string content3 = string.Format("第{0}轮第{1}腿，合约代码：{2} 报单失败", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, orderPara.InstrumentID);
+					string content3 = string.Format("第{0}轮第{1}腿，合约代码：{2} 报单失败", this._dealVolume / this._eachVolume + 1, this._leg + 1, orderPara.InstrumentID);
 					this.AddStrategyLog(content3, result.Error, true);
 					this.AddStrategyLog("异常停止", "", true);
 					this.Dispose();
@@ -237,7 +237,7 @@ namespace Quant.Futures
 			this._order = null;
 			this._returnOrder = null;
 			this.TradeOrders = null;
-			this._timerSign = 1;
+			this._leg = 1;
 			OrderParameter orderPara = new OrderParameter();
 			if (this._orderSort == 0)
 			{
@@ -260,7 +260,7 @@ namespace Quant.Futures
 			orderPara.OrderRef = "_" + this._strategyNo.ToString();
 			string direction = ConverterHelper.GetInsertOrderDirection(orderPara.Direction, orderPara.OpenCloseFlag);
 			string content = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单方向：{3}，报单数量：{4}，报单价格：{5}，开始报单",
-				this._dealVolume / this._eachVolume + 1, this._timerSign + 1, orderPara.InstrumentID, direction, orderPara.Quantity, orderPara.Price);
+				this._dealVolume / this._eachVolume + 1, this._leg + 1, orderPara.InstrumentID, direction, orderPara.Quantity, orderPara.Price);
 			this.AddStrategyLog(content);
 			FuturesManager.OrderInsert(result =>
 			{
@@ -281,7 +281,7 @@ namespace Quant.Futures
 				else
 				{
 					Console.WriteLine(result.Error);
-					string content3 = string.Format("第{0}轮第{1}腿，合约代码：{2} 报单失败", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, orderPara.InstrumentID);
+					string content3 = string.Format("第{0}轮第{1}腿，合约代码：{2} 报单失败", this._dealVolume / this._eachVolume + 1, this._leg + 1, orderPara.InstrumentID);
 					this.AddStrategyLog(content3, result.Error, true);
 					this.AddStrategyLog("异常停止", "", true);
 					this.Dispose();
@@ -307,17 +307,17 @@ namespace Quant.Futures
 				&& this.TradeOrders.Where(c => c.OrderSysID == this._returnOrder.OrderSysID).Sum(c => c.TradeQuantity) >= Convert.ToInt32(this._returnOrder.OrderQuantity))
 			{
 				this.StopTimer();
-				if (this._timerSign == 0)
+				if (this._leg == 0)
 				{
-					string content = string.Format("第{0}轮第{1}腿，合约代码：{2} 成交{3}手", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, this._returnOrder.InstrumentID, this._returnOrder.OrderQuantity);
+					string content = string.Format("第{0}轮第{1}腿，合约代码：{2} 成交{3}手", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._returnOrder.InstrumentID, this._returnOrder.OrderQuantity);
 					this.AddStrategyLog(content);
 					this._cancelCount = 0;
 					this._tradedVolume = 0;
 					this.SecondOrderInsert();
 				}
-				else if (this._timerSign == 1)
+				else if (this._leg == 1)
 				{
-					string content2 = string.Format("第{0}轮第{1}腿，合约代码：{2} 成交{3}手", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, this._returnOrder.InstrumentID, this._returnOrder.OrderQuantity);
+					string content2 = string.Format("第{0}轮第{1}腿，合约代码：{2} 成交{3}手", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._returnOrder.InstrumentID, this._returnOrder.OrderQuantity);
 					this.AddStrategyLog(content2);
 					this._dealVolume += Convert.ToInt32(this._order.OrderQuantity) + this._tradedVolume;
 					string content3 = string.Format("第{0}轮下单成功", this._dealVolume / this._eachVolume);
@@ -330,7 +330,7 @@ namespace Quant.Futures
 			else if (this._count > 10)
 			{
 				this.StopTimer();
-				string content4 = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 未成交！开始撤单", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, this._order.InstrumentID, this._order.OrderSysID);
+				string content4 = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 未成交！开始撤单", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._order.InstrumentID, this._order.OrderSysID);
 				this.AddStrategyLog(content4, "", true);
 				DataResult cresult = FuturesManager.SyncCancelOrder(new CancelOrderParameter
 				{
@@ -344,7 +344,7 @@ namespace Quant.Futures
 				{
 					if (this._cancelCount > 0)
 					{
-						string content5 = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 补单失败！已撤单", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, this._order.InstrumentID, this._order.OrderSysID);
+						string content5 = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 补单失败！已撤单", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._order.InstrumentID, this._order.OrderSysID);
 						this.AddStrategyLog(content5, "", true);
 						this.AddStrategyLog("异常停止", "", true);
 						this.Dispose();
@@ -355,20 +355,20 @@ namespace Quant.Futures
 					{
 						this._tradedVolume += this.TradeOrders.Where(c => c.OrderSysID == this._order.OrderSysID).Sum(c => c.TradeQuantity);
 					}
-					string content6 = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 撤单成功，进行补单", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, this._order.InstrumentID, this._order.OrderSysID);
+					string content6 = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 撤单成功，进行补单", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._order.InstrumentID, this._order.OrderSysID);
 					this.AddStrategyLog(content6);
-					if (this._timerSign == 0)
+					if (this._leg == 0)
 					{
 						this.FirstOrderInsert();
 					}
-					else if (this._timerSign == 1)
+					else if (this._leg == 1)
 					{
 						this.SecondOrderInsert();
 					}
 				}
 				else
 				{
-					string content7 = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 撤单失败", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, this._order.InstrumentID, this._order.OrderSysID);
+					string content7 = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 撤单失败", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._order.InstrumentID, this._order.OrderSysID);
 					this.AddStrategyLog(content7, cresult.Error, true);
 					this.AddStrategyLog("异常停止", "", true);
 					this.Dispose();
