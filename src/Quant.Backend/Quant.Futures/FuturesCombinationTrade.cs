@@ -214,8 +214,8 @@ namespace Quant.Futures
 							return;
 						}
 						this._order = result.Result;
-						string content2 = string.Format("合约代码：{0} 报单成功，报单编号：{1}，开始检查成交", result.Result.InstrumentID, result.Result.OrderSysID);
-						this.AddStrategyLog(content2);
+						string placedContent = string.Format("合约代码：{0} 报单成功，报单编号：{1}，开始检查成交", result.Result.InstrumentID, result.Result.OrderSysID);
+						this.AddStrategyLog(placedContent);
 						this._isAddValue = true;
 						this.StartTimer();
 					}
@@ -223,8 +223,8 @@ namespace Quant.Futures
 				else
 				{
 					Console.Write(result.Error);
-					string content3 = string.Format("第{0}轮第{1}腿，合约代码：{2} 报单失败", this._dealVolume / this._eachVolume + 1, this._leg + 1, orderPara.InstrumentID);
-					this.AddStrategyLog(content3, result.Error, true);
+					string failedContent = string.Format("第{0}轮第{1}腿，合约代码：{2} 报单失败", this._dealVolume / this._eachVolume + 1, this._leg + 1, orderPara.InstrumentID);
+					this.AddStrategyLog(failedContent, result.Error, true);
 					this.AddStrategyLog("异常停止", "", true);
 					this.Dispose();
 				}
@@ -273,16 +273,16 @@ namespace Quant.Futures
 						return;
 					}
 					this._order = result.Result;
-					string content2 = string.Format("合约代码：{0} 报单成功，报单编号：{1}，开始检查成交", result.Result.InstrumentID, result.Result.OrderSysID);
-					this.AddStrategyLog(content2);
+					string placedContent = string.Format("合约代码：{0} 报单成功，报单编号：{1}，开始检查成交", result.Result.InstrumentID, result.Result.OrderSysID);
+					this.AddStrategyLog(placedContent);
 					this._isAddValue = true;
 					this.StartTimer();
 				}
 				else
 				{
 					Console.WriteLine(result.Error);
-					string content3 = string.Format("第{0}轮第{1}腿，合约代码：{2} 报单失败", this._dealVolume / this._eachVolume + 1, this._leg + 1, orderPara.InstrumentID);
-					this.AddStrategyLog(content3, result.Error, true);
+					string failedContent = string.Format("第{0}轮第{1}腿，合约代码：{2} 报单失败", this._dealVolume / this._eachVolume + 1, this._leg + 1, orderPara.InstrumentID);
+					this.AddStrategyLog(failedContent, result.Error, true);
 					this.AddStrategyLog("异常停止", "", true);
 					this.Dispose();
 				}
@@ -317,11 +317,11 @@ namespace Quant.Futures
 				}
 				else if (this._leg == 1)
 				{
-					string content2 = string.Format("第{0}轮第{1}腿，合约代码：{2} 成交{3}手", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._returnOrder.InstrumentID, this._returnOrder.OrderQuantity);
-					this.AddStrategyLog(content2);
+					string content = string.Format("第{0}轮第{1}腿，合约代码：{2} 成交{3}手", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._returnOrder.InstrumentID, this._returnOrder.OrderQuantity);
+					this.AddStrategyLog(content);
 					this._dealVolume += Convert.ToInt32(this._order.OrderQuantity) + this._tradedVolume;
-					string content3 = string.Format("第{0}轮下单成功", this._dealVolume / this._eachVolume);
-					this.AddStrategyLog(content3);
+					string roundContent = string.Format("第{0}轮下单成功", this._dealVolume / this._eachVolume);
+					this.AddStrategyLog(roundContent);
 					this._cancelCount = 0;
 					this._tradedVolume = 0;
 					this.StartMonitorTimer();
@@ -330,9 +330,9 @@ namespace Quant.Futures
 			else if (this._count > 10)
 			{
 				this.StopTimer();
-				string content4 = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 未成交！开始撤单", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._order.InstrumentID, this._order.OrderSysID);
-				this.AddStrategyLog(content4, "", true);
-				DataResult cresult = FuturesManager.SyncCancelOrder(new CancelOrderParameter
+				string cancelContent = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 未成交！开始撤单", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._order.InstrumentID, this._order.OrderSysID);
+				this.AddStrategyLog(cancelContent, "", true);
+				DataResult cancelResult = FuturesManager.SyncCancelOrder(new CancelOrderParameter
 				{
 					InstrumentID = this._order.InstrumentID,
 					ExchangeID = this._order.ExchangeID,
@@ -340,12 +340,12 @@ namespace Quant.Futures
 					ActionFlag = ActionFlag.Delete,
 					OrderRef = this._order.OrderRef
 				}, 10);
-				if (cresult.IsSuccess)
+				if (cancelResult.IsSuccess)
 				{
 					if (this._cancelCount > 0)
 					{
-						string content5 = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 补单失败！已撤单", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._order.InstrumentID, this._order.OrderSysID);
-						this.AddStrategyLog(content5, "", true);
+						string retryFailedContent = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 补单失败！已撤单", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._order.InstrumentID, this._order.OrderSysID);
+						this.AddStrategyLog(retryFailedContent, "", true);
 						this.AddStrategyLog("异常停止", "", true);
 						this.Dispose();
 						return;
@@ -355,8 +355,8 @@ namespace Quant.Futures
 					{
 						this._tradedVolume += this.TradeOrders.Where(c => c.OrderSysID == this._order.OrderSysID).Sum(c => c.TradeQuantity);
 					}
-					string content6 = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 撤单成功，进行补单", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._order.InstrumentID, this._order.OrderSysID);
-					this.AddStrategyLog(content6);
+					string cancelledContent = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 撤单成功，进行补单", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._order.InstrumentID, this._order.OrderSysID);
+					this.AddStrategyLog(cancelledContent);
 					if (this._leg == 0)
 					{
 						this.FirstOrderInsert();
@@ -368,8 +368,8 @@ namespace Quant.Futures
 				}
 				else
 				{
-					string content7 = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 撤单失败", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._order.InstrumentID, this._order.OrderSysID);
-					this.AddStrategyLog(content7, cresult.Error, true);
+					string cancelFailedContent = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 撤单失败", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._order.InstrumentID, this._order.OrderSysID);
+					this.AddStrategyLog(cancelFailedContent, cancelResult.Error, true);
 					this.AddStrategyLog("异常停止", "", true);
 					this.Dispose();
 				}
