@@ -21,7 +21,7 @@ namespace Quant.Futures
 		private Timer _checkTradeTimer;
 		private Timer _monitorTimer;
 		private int _count;
-		private bool _isAddValue;
+		private bool _isCollectingTrades;
 		private int _cancelCount;
 		private int _goalVolume = 1;
 		private int _eachVolume = 1;
@@ -140,7 +140,7 @@ namespace Quant.Futures
 
 		private void TradeReturn(TradeInfo obj)
 		{
-			if (this._isAddValue)
+			if (this._isCollectingTrades)
 			{
 				if (this.TradeOrders == null)
 				{
@@ -216,7 +216,7 @@ namespace Quant.Futures
 						this._order = result.Result;
 						string placedContent = string.Format("合约代码：{0} 报单成功，报单编号：{1}，开始检查成交", result.Result.InstrumentID, result.Result.OrderSysID);
 						this.AddStrategyLog(placedContent);
-						this._isAddValue = true;
+						this._isCollectingTrades = true;
 						this.StartTimer();
 					}
 				}
@@ -275,7 +275,7 @@ namespace Quant.Futures
 					this._order = result.Result;
 					string placedContent = string.Format("合约代码：{0} 报单成功，报单编号：{1}，开始检查成交", result.Result.InstrumentID, result.Result.OrderSysID);
 					this.AddStrategyLog(placedContent);
-					this._isAddValue = true;
+					this._isCollectingTrades = true;
 					this.StartTimer();
 				}
 				else
