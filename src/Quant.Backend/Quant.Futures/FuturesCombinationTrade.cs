@@ -304,7 +304,7 @@ namespace Quant.Futures
 			Console.WriteLine(this._count.ToString());
 			this._count++;
 			if (this._returnOrder != null && this.TradeOrders != null
-				&& this.TradeOrders.Where(c => c.OrderSysID == this._returnOrder.OrderSysID).Sum(c => c.TradeQuantity) >= Convert.ToInt32(this._returnOrder.OrderQuantity))
+				&& this.TradeOrders.Where(c => c.OrderSysID == this._returnOrder.OrderSysID).Sum(c => c.TradeQuantity) >= this._returnOrder.OrderQuantity)
 			{
 				this.StopTimer();
 				if (this._leg == 0)
@@ -319,7 +319,7 @@ namespace Quant.Futures
 				{
 					string content = string.Format("第{0}轮第{1}腿，合约代码：{2} 成交{3}手", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._returnOrder.InstrumentID, this._returnOrder.OrderQuantity);
 					this.AddStrategyLog(content);
-					this._dealVolume += Convert.ToInt32(this._order.OrderQuantity) + this._tradedVolume;
+					this._dealVolume += this._order.OrderQuantity + this._tradedVolume;
 					string roundContent = string.Format("第{0}轮下单成功", this._dealVolume / this._eachVolume);
 					this.AddStrategyLog(roundContent);
 					this._cancelCount = 0;
@@ -411,10 +411,10 @@ namespace Quant.Futures
 				}
 				string strategyLog = string.Format("开始第{0}轮下单", this._dealVolume / this._eachVolume + 1);
 				this.AddStrategyLog(strategyLog);
-				this._positionOrderPara.Price = StockHelper.GetStockPrice(this.PositionMarketData, Convert.ToInt32(this._positionOrderPara.PriceLevel))
-					+ Convert.ToDecimal(Convert.ToInt32(this._positionOrderPara.PriceFloat) * 0.01);
-				this._extensionOrderPara.Price = StockHelper.GetStockPrice(this.ExtensionMarketData, Convert.ToInt32(this._extensionOrderPara.PriceLevel))
-					+ Convert.ToDecimal(Convert.ToInt32(this._extensionOrderPara.PriceFloat) * 0.01);
+				this._positionOrderPara.Price = StockHelper.GetStockPrice(this.PositionMarketData, this._positionOrderPara.PriceLevel)
+					+ Convert.ToDecimal(this._positionOrderPara.PriceFloat * 0.01);
+				this._extensionOrderPara.Price = StockHelper.GetStockPrice(this.ExtensionMarketData, this._extensionOrderPara.PriceLevel)
+					+ Convert.ToDecimal(this._extensionOrderPara.PriceFloat * 0.01);
 				this.FirstOrderInsert();
 			}
 		}
