@@ -42,7 +42,7 @@ namespace Quant.Futures
 		private OrderInfo _returnOrder;
 		private MarketRealData _extensionMarketData;
 		private MarketRealData _positionMarketData;
-		private List<TradeInfo> _tradeOrder;
+		private List<TradeInfo> _tradeOrders;
 
 		public MarketRealData ExtensionMarketData
 		{
@@ -81,11 +81,11 @@ namespace Quant.Futures
 		{
 			get
 			{
-				return _tradeOrder;
+				return _tradeOrders;
 			}
 			set
 			{
-				this._tradeOrder = value;
+				this._tradeOrders = value;
 			}
 		}
 
