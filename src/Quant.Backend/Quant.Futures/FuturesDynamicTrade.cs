@@ -281,7 +281,7 @@ namespace Quant.Futures
         private bool CalculateConvertNumbers()
         {
             var stockFund = StockManager.GetStockFund();
-            var cash = stockFund.StockValue;
+            var stockValue = stockFund.StockValue;
 
             if (_stockIndexData == null)
             {
@@ -306,7 +306,7 @@ namespace Quant.Futures
             }
             //卖空盈亏
             var sellAmount = _sellNumbers*_futureInfo.VolumeMultiple*_stockIndexData.LastIndex;
-            var amount = cash - sellAmount;
+            var amount = stockValue - sellAmount;
             _convertNumbers = Services.StockHelper.GetAmount(amount/ (_futureInfo.VolumeMultiple * _stockIndexData.LastIndex));
 
             //折合操作
