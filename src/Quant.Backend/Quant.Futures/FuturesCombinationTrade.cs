@@ -21,13 +21,13 @@ namespace Quant.Futures
 		private Timer _checkTradeTimer;
 		private Timer _monitorTimer;
 		private int _count;
-		private bool _isAddValue;
+		private bool _isCollectingTrades;
 		private int _cancelCount;
 		private int _goalVolume = 1;
 		private int _eachVolume = 1;
 		private int _strategyNo;
 		private int _orderSort = 0;
-		private int _timerSign = 0;
+		private int _leg = 0;
 		private int _dealVolume = 0;
 		private int _tradedVolume = 0;
 		private OrderParameter _positionOrderPara;
@@ -42,7 +42,7 @@ namespace Quant.Futures
 		private OrderInfo _returnOrder;
 		private MarketRealData _extensionMarketData;
 		private MarketRealData _positionMarketData;
-		private List<TradeInfo> _tradeOrder;
+		private List<TradeInfo> _tradeOrders;
 
 		public MarketRealData ExtensionMarketData
 		{
@@ -81,11 +81,11 @@ namespace Quant.Futures
 		{
 			get
 			{
-				return _tradeOrder;
+				return _tradeOrders;
 			}
 			set
 			{
-				this._tradeOrder = value;
+				this._tradeOrders = value;
 			}
 		}
 
@@ -140,7 +140,7 @@ namespace Quant.Futures
 
 		private void TradeReturn(TradeInfo obj)
 		{
-			if (this._isAddValue)
+			if (this._isCollectingTrades)
 			{
 				if (this.TradeOrders == null)
 				{
@@ -170,13 +170,13 @@ namespace Quant.Futures
 			this.Dispose();
 		}
 
-		private void FristOrderInsert()
+		private void FirstOrderInsert()
 		{
 			this._count = 0;
 			this._order = null;
 			this._returnOrder = null;
 			this.TradeOrders = null;
-			this._timerSign = 0;
+			this._leg = 0;
 			OrderParameter orderPara = new OrderParameter();
 			if (this._orderSort == 0)
 			{
@@ -199,7 +199,7 @@ namespace Quant.Futures
 			orderPara.OrderRef = "_" + this._strategyNo.ToString();
 			string direction = ConverterHelper.GetInsertOrderDirection(orderPara.Direction, orderPara.OpenCloseFlag);
 			string content = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单方向：{3}，报单数量：{4}，报单价格：{5}，开始报单",
-				this._dealVolume / this._eachVolume + 1, this._timerSign + 1, orderPara.InstrumentID, direction, orderPara.Quantity, orderPara.Price);
+				this._dealVolume / this._eachVolume + 1, this._leg + 1, orderPara.InstrumentID, direction, orderPara.Quantity, orderPara.Price);
 			this.AddStrategyLog(content);
 			FuturesManager.OrderInsert((result) =>
 			{
@@ -214,17 +214,17 @@ namespace Quant.Futures
 							return;
 						}
 						this._order = result.Result;
-						string content2 = string.Format("合约代码：{0} 报单成功，报单编号：{1}，开始检查成交", result.Result.InstrumentID, result.Result.OrderSysID);
-						this.AddStrategyLog(content2);
-						this._isAddValue = true;
+						string placedContent = string.Format("合约代码：{0} 报单成功，报单编号：{1}，开始检查成交", result.Result.InstrumentID, result.Result.OrderSysID);
+						this.AddStrategyLog(placedContent);
+						this._isCollectingTrades = true;
 						this.StartTimer();
 					}
 				}
 				else
 				{
 					Console.Write(result.Error);
-					string content3 = string.Format("第{0}轮第{1}腿，合约代码：{2} 报单失败", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, orderPara.InstrumentID);
-					this.AddStrategyLog(content3, result.Error, true);
+					string failedContent = string.Format("第{0}轮第{1}腿，合约代码：{2} 报单失败", this._dealVolume / this._eachVolume + 1, this._leg + 1, orderPara.InstrumentID);
+					this.AddStrategyLog(failedContent, result.Error, true);
 					this.AddStrategyLog("异常停止", "", true);
 					this.Dispose();
 				}
@@ -237,7 +237,7 @@ namespace Quant.Futures
 			this._order = null;
 			this._returnOrder = null;
 			this.TradeOrders = null;
-			this._timerSign = 1;
+			this._leg = 1;
 			OrderParameter orderPara = new OrderParameter();
 			if (this._orderSort == 0)
 			{
@@ -260,7 +260,7 @@ namespace Quant.Futures
 			orderPara.OrderRef = "_" + this._strategyNo.ToString();
 			string direction = ConverterHelper.GetInsertOrderDirection(orderPara.Direction, orderPara.OpenCloseFlag);
 			string content = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单方向：{3}，报单数量：{4}，报单价格：{5}，开始报单",
-				this._dealVolume / this._eachVolume + 1, this._timerSign + 1, orderPara.InstrumentID, direction, orderPara.Quantity, orderPara.Price);
+				this._dealVolume / this._eachVolume + 1, this._leg + 1, orderPara.InstrumentID, direction, orderPara.Quantity, orderPara.Price);
 			this.AddStrategyLog(content);
 			FuturesManager.OrderInsert(result =>
 			{
@@ -273,16 +273,16 @@ namespace Quant.Futures
 						return;
 					}
 					this._order = result.Result;
-					string content2 = string.Format("合约代码：{0} 报单成功，报单编号：{1}，开始检查成交", result.Result.InstrumentID, result.Result.OrderSysID);
-					this.AddStrategyLog(content2);
-					this._isAddValue = true;
+					string placedContent = string.Format("合约代码：{0} 报单成功，报单编号：{1}，开始检查成交", result.Result.InstrumentID, result.Result.OrderSysID);
+					this.AddStrategyLog(placedContent);
+					this._isCollectingTrades = true;
 					this.StartTimer();
 				}
 				else
 				{
 					Console.WriteLine(result.Error);
-					string content3 = string.Format("第{0}轮第{1}腿，合约代码：{2} 报单失败", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, orderPara.InstrumentID);
-					this.AddStrategyLog(content3, result.Error, true);
+					string failedContent = string.Format("第{0}轮第{1}腿，合约代码：{2} 报单失败", this._dealVolume / this._eachVolume + 1, this._leg + 1, orderPara.InstrumentID);
+					this.AddStrategyLog(failedContent, result.Error, true);
 					this.AddStrategyLog("异常停止", "", true);
 					this.Dispose();
 				}
@@ -304,24 +304,24 @@ namespace Quant.Futures
 			Console.WriteLine(this._count.ToString());
 			this._count++;
 			if (this._returnOrder != null && this.TradeOrders != null
-				&& this.TradeOrders.Where(c => c.OrderSysID == this._returnOrder.OrderSysID).Sum(c => c.TradeQuantity) >= Convert.ToInt32(this._returnOrder.OrderQuantity))
+				&& this.TradeOrders.Where(c => c.OrderSysID == this._returnOrder.OrderSysID).Sum(c => c.TradeQuantity) >= this._returnOrder.OrderQuantity)
 			{
 				this.StopTimer();
-				if (this._timerSign == 0)
+				if (this._leg == 0)
 				{
-					string content = string.Format("第{0}轮第{1}腿，合约代码：{2} 成交{3}手", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, this._returnOrder.InstrumentID, this._returnOrder.OrderQuantity);
+					string content = string.Format("第{0}轮第{1}腿，合约代码：{2} 成交{3}手", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._returnOrder.InstrumentID, this._returnOrder.OrderQuantity);
 					this.AddStrategyLog(content);
 					this._cancelCount = 0;
 					this._tradedVolume = 0;
 					this.SecondOrderInsert();
 				}
-				else if (this._timerSign == 1)
+				else if (this._leg == 1)
 				{
-					string content2 = string.Format("第{0}轮第{1}腿，合约代码：{2} 成交{3}手", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, this._returnOrder.InstrumentID, this._returnOrder.OrderQuantity);
-					this.AddStrategyLog(content2);
-					this._dealVolume += Convert.ToInt32(this._order.OrderQuantity) + this._tradedVolume;
-					string content3 = string.Format("第{0}轮下单成功", this._dealVolume / this._eachVolume);
-					this.AddStrategyLog(content3);
+					string content = string.Format("第{0}轮第{1}腿，合约代码：{2} 成交{3}手", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._returnOrder.InstrumentID, this._returnOrder.OrderQuantity);
+					this.AddStrategyLog(content);
+					this._dealVolume += this._order.OrderQuantity + this._tradedVolume;
+					string roundContent = string.Format("第{0}轮下单成功", this._dealVolume / this._eachVolume);
+					this.AddStrategyLog(roundContent);
 					this._cancelCount = 0;
 					this._tradedVolume = 0;
 					this.StartMonitorTimer();
@@ -330,9 +330,9 @@ namespace Quant.Futures
 			else if (this._count > 10)
 			{
 				this.StopTimer();
-				string content4 = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 未成交！开始撤单", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, this._order.InstrumentID, this._order.OrderSysID);
-				this.AddStrategyLog(content4, "", true);
-				DataResult cresult = FuturesManager.SyncCancelOrder(new CancelOrderParameter
+				string cancelContent = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 未成交！开始撤单", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._order.InstrumentID, this._order.OrderSysID);
+				this.AddStrategyLog(cancelContent, "", true);
+				DataResult cancelResult = FuturesManager.SyncCancelOrder(new CancelOrderParameter
 				{
 					InstrumentID = this._order.InstrumentID,
 					ExchangeID = this._order.ExchangeID,
@@ -340,12 +340,12 @@ namespace Quant.Futures
 					ActionFlag = ActionFlag.Delete,
 					OrderRef = this._order.OrderRef
 				}, 10);
-				if (cresult.IsSuccess)
+				if (cancelResult.IsSuccess)
 				{
 					if (this._cancelCount > 0)
 					{
-						string content5 = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 补单失败！已撤单", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, this._order.InstrumentID, this._order.OrderSysID);
-						this.AddStrategyLog(content5, "", true);
+						string retryFailedContent = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 补单失败！已撤单", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._order.InstrumentID, this._order.OrderSysID);
+						this.AddStrategyLog(retryFailedContent, "", true);
 						this.AddStrategyLog("异常停止", "", true);
 						this.Dispose();
 						return;
@@ -355,21 +355,21 @@ namespace Quant.Futures
 					{
 						this._tradedVolume += this.TradeOrders.Where(c => c.OrderSysID == this._order.OrderSysID).Sum(c => c.TradeQuantity);
 					}
-					string content6 = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 撤单成功，进行补单", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, this._order.InstrumentID, this._order.OrderSysID);
-					this.AddStrategyLog(content6);
-					if (this._timerSign == 0)
+					string cancelledContent = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 撤单成功，进行补单", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._order.InstrumentID, this._order.OrderSysID);
+					this.AddStrategyLog(cancelledContent);
+					if (this._leg == 0)
 					{
-						this.FristOrderInsert();
+						this.FirstOrderInsert();
 					}
-					else if (this._timerSign == 1)
+					else if (this._leg == 1)
 					{
 						this.SecondOrderInsert();
 					}
 				}
 				else
 				{
-					string content7 = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 撤单失败", this._dealVolume / this._eachVolume + 1, this._timerSign + 1, this._order.InstrumentID, this._order.OrderSysID);
-					this.AddStrategyLog(content7, cresult.Error, true);
+					string cancelFailedContent = string.Format("第{0}轮第{1}腿，合约代码：{2}，报单编号：{3} 撤单失败", this._dealVolume / this._eachVolume + 1, this._leg + 1, this._order.InstrumentID, this._order.OrderSysID);
+					this.AddStrategyLog(cancelFailedContent, cancelResult.Error, true);
 					this.AddStrategyLog("异常停止", "", true);
 					this.Dispose();
 				}
@@ -411,11 +411,11 @@ namespace Quant.Futures
 				}
 				string strategyLog = string.Format("开始第{0}轮下单", this._dealVolume / this._eachVolume + 1);
 				this.AddStrategyLog(strategyLog);
-				this._positionOrderPara.Price = StockHelper.GetStockPrice(this.PositionMarketData, Convert.ToInt32(this._positionOrderPara.PriceLevel))
-					+ Convert.ToDecimal(Convert.ToInt32(this._positionOrderPara.PriceFloat) * 0.01);
-				this._extensionOrderPara.Price = StockHelper.GetStockPrice(this.ExtensionMarketData, Convert.ToInt32(this._extensionOrderPara.PriceLevel))
-					+ Convert.ToDecimal(Convert.ToInt32(this._extensionOrderPara.PriceFloat) * 0.01);
-				this.FristOrderInsert();
+				this._positionOrderPara.Price = StockHelper.GetStockPrice(this.PositionMarketData, this._positionOrderPara.PriceLevel)
+					+ Convert.ToDecimal(this._positionOrderPara.PriceFloat * 0.01);
+				this._extensionOrderPara.Price = StockHelper.GetStockPrice(this.ExtensionMarketData, this._extensionOrderPara.PriceLevel)
+					+ Convert.ToDecimal(this._extensionOrderPara.PriceFloat * 0.01);
+				this.FirstOrderInsert();
 			}
 		}
 

@@ -166,7 +166,7 @@ namespace Quant.Futures
                     // Cleared before each recalculation so a trade from an earlier order cannot
                     // count as a fill for the next one.
                     _tradeInfo = null;
-                    if (!CalcuateConvertNumbers())
+                    if (!CalculateConvertNumbers())
                     {
                         return;
                     }
@@ -278,10 +278,10 @@ namespace Quant.Futures
         /// <summary>
         /// 计算折合合约手数
         /// </summary>
-        private bool CalcuateConvertNumbers()
+        private bool CalculateConvertNumbers()
         {
             var stockFund = StockManager.GetStockFund();
-            var cash = stockFund.StockValue;
+            var stockValue = stockFund.StockValue;
 
             if (_stockIndexData == null)
             {
@@ -306,7 +306,7 @@ namespace Quant.Futures
             }
             //卖空盈亏
             var sellAmount = _sellNumbers*_futureInfo.VolumeMultiple*_stockIndexData.LastIndex;
-            var amount = cash - sellAmount;
+            var amount = stockValue - sellAmount;
             _convertNumbers = Services.StockHelper.GetAmount(amount/ (_futureInfo.VolumeMultiple * _stockIndexData.LastIndex));
 
             //折合操作
